@@ -1,0 +1,71 @@
+namespace LorvaVel
+{
+    /// <summary>
+    /// Read-only after construction; every value comes from the constructor and none is checked or
+    /// trimmed.
+    /// </summary>
+    public class StatusMessage
+    {
+        private string m_MessageId;
+        private string m_MessageFile;
+        private string m_Text1stLevel;
+        private int m_2ndLevelLength;
+        private string m_Text2ndLevel;
+
+        /// <summary>
+        /// text2ndLevelLength is stored as given and is not compared with the actual length of
+        /// text2ndLevel.
+        /// </summary>
+        public StatusMessage(string messageId, string messageFile, string text1stLevel, int text2ndLevelLength, string text2ndLevel)
+        {
+            m_MessageId = messageId;
+            m_MessageFile = messageFile;
+            m_Text1stLevel = text1stLevel;
+            m_2ndLevelLength = text2ndLevelLength;
+            m_Text2ndLevel = text2ndLevel;
+        }
+
+        public string MessageId
+        {
+            get
+            {
+                return m_MessageId;
+            }
+        }
+
+        public string MessageFile
+        {
+            get
+            {
+                return m_MessageFile;
+            }
+        }
+
+        public string Text1stLevel
+        {
+            get
+            {
+                return m_Text1stLevel;
+            }
+        }
+
+        /// <summary>
+        /// Reports the length passed in, which may differ from Text2ndLevel.Length.
+        /// </summary>
+        public int Text2ndLevelLength
+        {
+            get
+            {
+                return m_2ndLevelLength;
+            }
+        }
+
+        public string Text2ndLevel
+        {
+            get
+            {
+                return m_Text2ndLevel;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace LorvaVel
+{
+  internal enum SystemVariableDataType
+  {
+    /// <summary>
+    /// Values are stored as numbers.
+    /// </summary>
+    Numeric = 0,
+    String = 1
+  }
+}

@@ -1,0 +1,11 @@
+namespace LorvaVel
+{
+  internal enum SystemVariableEvaluationRoutineType
+  {
+    /// <summary>
+    /// Values are stored as numbers.
+    /// </summary>
+    Function = 0,
+    Program = 1
+  }
+}

@@ -1,0 +1,5 @@
+using XCom;
+
+namespace LorvaVel
+{
+}

@@ -1,0 +1,4 @@
+namespace Daltavo.VisualStudio.RepositoryExplorer
+{
+    internal delegate void TableEntityViewDataHandler(TableEntity entity, TableDocumentUI documentUI);
+}
