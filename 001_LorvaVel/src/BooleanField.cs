@@ -3,7 +3,7 @@ namespace LorvaVel
     /// <summary>
     /// Holds a yes/no value that starts as true.
     /// </summary>
-    internal class BooleanField : Field
+    public class BooleanField : Field
     {
         internal BooleanField(FieldDefinition definition) : base(definition, typeof(bool)) 
         {

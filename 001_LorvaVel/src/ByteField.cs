@@ -5,7 +5,7 @@ namespace LorvaVel
     /// <summary>
     /// Holds raw bytes. It starts as a single zero byte.
     /// </summary>
-    internal class ByteField : Field
+    public class ByteField : Field
     {
         internal ByteField(FieldDefinition definition) : base(definition, typeof(byte[])) 
         {

@@ -6,7 +6,7 @@ namespace LorvaVel
     /// <summary>
     /// Holds a decimal value, checking packed digits, fraction digits and integer byte widths.
     /// </summary>
-    internal class DecimalField : Field
+    public class DecimalField : Field
     {
         internal DecimalField(FieldDefinition definition) : base(definition, typeof(decimal)) 
         {

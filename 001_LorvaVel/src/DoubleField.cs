@@ -7,7 +7,7 @@ namespace LorvaVel
     /// Holds a floating-point value and checks it against float width, packed digits or integer
     /// byte widths.
     /// </summary>
-    internal class DoubleField : Field
+    public class DoubleField : Field
     {
         internal DoubleField(FieldDefinition definition) : base(definition, typeof(double)) 
         {

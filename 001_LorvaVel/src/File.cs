@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using ResourceHandler;
 
 namespace LorvaVel
 {
@@ -9,7 +8,7 @@ namespace LorvaVel
 	/// Represents a database file on the host.
 	/// </summary>
 	/// <remarks>Each file is associated with a <see cref="LorvaVel.Session"/> and must have its fields registered before they are used in database operations.</remarks>
-	internal class File
+	public class File
 	{
 		// Return codes
 		

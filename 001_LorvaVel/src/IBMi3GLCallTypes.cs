@@ -4,7 +4,7 @@ namespace LorvaVel
   /// Values are 1000 for signed or 2000 for packed, plus ten times the digits plus the decimals,
   /// e.g. Packed_15_5 = 2000 + 150 + 5.
   /// </summary>
-  internal enum IBMi3GLCallTypes
+  public enum IBMi3GLCallTypes
   {
     Alpha = 0,
     Signed_1_0 = 1010,

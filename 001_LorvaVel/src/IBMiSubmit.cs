@@ -7,7 +7,7 @@ namespace LorvaVel
     /// <summary>
     /// This class provides access the IBM i function for submitting functions.
     /// </summary>
-    internal class IBMiSubmit
+    public class IBMiSubmit
     {
         /// <summary>
         /// The maximum number of pair of {code, value} fields that can be passed to the server.

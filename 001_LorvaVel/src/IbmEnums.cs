@@ -9,7 +9,7 @@ namespace LorvaVel
   /// <summary>
   /// Each member's value is the character code of a letter, e.g. None is 78 ('N').
   /// </summary>
-  internal enum FileAuthority : int
+  public enum FileAuthority : int
   {
     /// <summary>
     /// Do not grant any specific authority to the stream at open time.
@@ -28,7 +28,7 @@ namespace LorvaVel
   /// <summary>
   /// Specifies what determines the end of a line.
   /// </summary>
-  internal enum FileLineTerminator
+  public enum FileLineTerminator
   {
     /// <summary>
     /// Use all well known delimiters.
@@ -63,7 +63,7 @@ namespace LorvaVel
   /// <summary>
   /// Values are the character codes 'T' and 'B'.
   /// </summary>
-  internal enum FileMode : int
+  public enum FileMode : int
   {
     Text = 'T',
     Binary = 'B'
@@ -74,7 +74,7 @@ namespace LorvaVel
   /// <summary>
   /// Numbering matches IbmMailImportance in the entity model, so a cast keeps the meaning.
   /// </summary>
-  internal enum IBMiEmailImportance
+  public enum IBMiEmailImportance
   {
     /// <summary>
     /// Mail has normal importance sensitivity.
@@ -93,7 +93,7 @@ namespace LorvaVel
   /// <summary>
   /// Numbering matches IbmMailPriority in the entity model.
   /// </summary>
-  internal enum IBMiEmailPriority
+  public enum IBMiEmailPriority
   {
     /// <summary>
     /// Mail has normal priority.
@@ -112,7 +112,7 @@ namespace LorvaVel
   /// <summary>
   /// Numbering matches IbmMailSensitivity in the entity model.
   /// </summary>
-  internal enum IBMiEmailSensitivity
+  public enum IBMiEmailSensitivity
   {
     /// <summary>
     /// Mail has no sensitivity.
@@ -136,7 +136,7 @@ namespace LorvaVel
   /// <summary>
   /// Provides basic information about an object in IBM i.
   /// </summary>
-  internal struct IBMiObjectDetails
+  public struct IBMiObjectDetails
   {
     public string name;
     public string library;
@@ -148,7 +148,7 @@ namespace LorvaVel
   /// Values are the character codes 'I', 'O' and 'B'; the public IbmProgramParameterDirection uses
   /// 0 to 2 instead, so the two cannot be cast into each other.
   /// </summary>
-  internal enum IBMiParameterDirection
+  public enum IBMiParameterDirection
   {
     ///<summary>
     ///Represents the input-only mode.
@@ -168,7 +168,7 @@ namespace LorvaVel
   /// <summary>
   /// Plain value holder; every field is public and none is checked.
   /// </summary>
-  internal struct IBMiSpoolFile
+  public struct IBMiSpoolFile
   {
     public string name;
     public string jobName;
@@ -189,7 +189,7 @@ namespace LorvaVel
   /// <summary>
   /// Same letter codes as IbmSpoolFilePrintControlCharacter in the entity model.
   /// </summary>
-  internal enum IBMiSpoolFilePrintControlCharacter
+  public enum IBMiSpoolFilePrintControlCharacter
   {
     None = 'N',
     FirstCharacter = 'F',

@@ -6,7 +6,7 @@ namespace LorvaVel
     /// <summary>
     /// Holds a whole-number value as Int64 and checks it against the field's length, sign and type.
     /// </summary>
-    internal class IntegerField : Field
+    public class IntegerField : Field
     {
         internal IntegerField(FieldDefinition definition) : base(definition, typeof(System.Int64)) 
         {

@@ -1,6 +1,6 @@
 namespace LorvaVel
 {
-  internal enum LogLevel
+  public enum LogLevel
   {
     /// <summary>
     /// Always is below Emergency, so a "level &lt;= threshold" test lets it pass at every

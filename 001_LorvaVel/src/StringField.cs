@@ -7,7 +7,7 @@ namespace LorvaVel
     /// Holds a text field value and checks keyboard shift, case, null, full length, object-name
     /// rules and length before storing it.
     /// </summary>
-    internal class StringField : Field
+    public class StringField : Field
     {
         internal StringField(FieldDefinition definition) : base(definition, typeof(string)) 
         {

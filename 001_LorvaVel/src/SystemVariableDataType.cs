@@ -1,6 +1,6 @@
 namespace LorvaVel
 {
-  internal enum SystemVariableDataType
+  public enum SystemVariableDataType
   {
     /// <summary>
     /// Values are stored as numbers.

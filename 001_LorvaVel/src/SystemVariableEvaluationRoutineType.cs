@@ -1,6 +1,6 @@
 namespace LorvaVel
 {
-  internal enum SystemVariableEvaluationRoutineType
+  public enum SystemVariableEvaluationRoutineType
   {
     /// <summary>
     /// Values are stored as numbers.

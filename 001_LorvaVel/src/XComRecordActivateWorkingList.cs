@@ -21,7 +21,7 @@ namespace LorvaVel
             m_ListObjectId = listObjectId;
         }
 
-        public override int BufferRecord(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        public override int BufferRecord(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             if (!connected)
             {

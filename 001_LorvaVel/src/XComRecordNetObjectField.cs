@@ -25,7 +25,7 @@ namespace LorvaVel
             m_Fields = fields;
         }
 
-        public override int BufferRecord(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        public override int BufferRecord(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             // Servers before version 4042 get the older layout, which sends the raw field type and
             // has no Version or MaxLength entries.
@@ -197,7 +197,7 @@ namespace LorvaVel
         /// Same layout as BufferRecord minus the Version and MaxLength entries, and it sends
         /// field.Type rather than GetServerType.
         /// </summary>
-        private int BufferRecordPreV12(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        private int BufferRecordPreV12(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             // Data block offset.
             int locationInBuffer = Convert.ToInt32(XComRecordNetObjectOffsets.Data);

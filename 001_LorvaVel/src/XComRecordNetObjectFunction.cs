@@ -33,7 +33,7 @@ namespace LorvaVel
                 m_FunctionState = 0;
         }
 
-        public override int BufferRecord(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        public override int BufferRecord(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             // 68 is used as the start position when not connected, so the lengths stay at the
             // header size.

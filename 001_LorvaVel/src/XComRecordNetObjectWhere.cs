@@ -24,7 +24,7 @@ namespace LorvaVel
             m_VectorNumbers = vectorNumbers;
         }
 
-        public override int BufferRecord(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        public override int BufferRecord(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             int locationInBuffer = 68;
 

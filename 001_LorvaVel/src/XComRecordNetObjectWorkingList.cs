@@ -35,7 +35,7 @@ namespace LorvaVel
             m_PageSize = pageSize;
         }
 
-        public override int BufferRecord(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        public override int BufferRecord(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             // Data block offset.
             int locationInBuffer = 68;

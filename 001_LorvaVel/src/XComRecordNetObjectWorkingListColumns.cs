@@ -17,7 +17,7 @@ namespace LorvaVel
             m_Fields = fields;
         }
 
-        public override int BufferRecord(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        public override int BufferRecord(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             // Servers before version 4042 get the older column layout, without the Version and
             // MaxLength entries.
@@ -184,7 +184,7 @@ namespace LorvaVel
         /// The older column layout sends the raw field type and has no Version or MaxLength
         /// entries.
         /// </summary>
-        private int BufferRecordPreV12(bool connected, XComRecord.ConnectionType connectionType, XComDataConversion dataConversion)
+        private int BufferRecordPreV12(bool connected, ConnectionType connectionType, XComDataConversion dataConversion)
         {
             // Data block offset.
             int locationInBuffer = Convert.ToInt32(XComRecordNetObjectOffsets.Data);

@@ -1,4 +1,3 @@
-using XCom;
 
 namespace LorvaVel
 {
