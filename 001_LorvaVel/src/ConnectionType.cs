@@ -12,6 +12,7 @@ namespace LorvaVel
     ClientToVL400 = 0x0040,
     ClientToUnknown = 0x0050,
     ClientToWindows = 0x0060,
-    ClientToLinux = 0x0070
+    ClientToLinux = 0x0070,
+    ComPort = 0x0080
   }
 }

@@ -59,7 +59,7 @@ namespace LorvaVel
         {
             m_Strings = strings;
             m_Log = log;
-            m_CommsBridge = new Bridge(tcpHostName, tcpPort, tcpNoDelay, false, tcpKeepAlive, false, log);
+            m_CommsBridge = new Bridge(tcpHostName, tcpPort, tcpNoDelay, tcpKeepAlive, false, false, log);
             m_BytesInBuffer = 0;
             m_InBufferNextPos = 0;
             // Both buffers are 85000 bytes, a limit that SendRecord and ReceiveRecord check

@@ -1626,6 +1626,64 @@ namespace LorvaVel {
         }
 
         /// <summary>
+        /// Encodes a value as the server reads it, the inverse of SetFieldValue and ConvertFieldValue:
+        /// Packed as BCD with a C/D sign nibble, Signed as digits with 0x40 set in the last byte when
+        /// negative, Binary as its bytes, NChar as UTF-8, Boolean as "1"/"0", other numbers as text,
+        /// and text types in m_Encoding, padded with blanks (binary with zeros) to the field's length.
+        /// </summary>
+        internal byte[] GetFieldValue(XComField field, object rawValue)
+        {
+            XComFieldType type = field.Type;
+            if (type == XComFieldType.Packed || type == XComFieldType.Signed)
+            {
+                decimal number = rawValue == null ? 0m : Convert.ToDecimal(rawValue, System.Globalization.CultureInfo.InvariantCulture);
+                int count = type == XComFieldType.Packed ? (field.Length / 2) * 2 + 1 : field.Length;
+                string digits = Math.Round(Math.Abs(number) * (decimal)Math.Pow(10, field.Decimals), 0)
+                    .ToString("0", System.Globalization.CultureInfo.InvariantCulture).PadLeft(count, '0');
+                digits = digits.Substring(digits.Length - count);
+                byte[] result = new byte[type == XComFieldType.Packed ? (count + 1) / 2 : count];
+                for (int i = 0; i < count; i++)
+                {
+                    if (type == XComFieldType.Signed)
+                        result[i] = (byte)digits[i];
+                    else
+                        result[i / 2] |= (byte)((digits[i] - '0') << ((i % 2) == 0 ? 4 : 0));
+                }
+                if (type == XComFieldType.Packed)
+                    result[result.Length - 1] |= (byte)(number < 0 ? 0x0d : 0x0c);
+                else if (number < 0)
+                    result[result.Length - 1] |= 0x40;
+                return result;
+            }
+            if (type == XComFieldType.NChar || type == XComFieldType.NVarchar)
+                return System.Text.Encoding.UTF8.GetBytes(rawValue == null ? "" : rawValue.ToString());
+            if (type == XComFieldType.Boolean)
+                return this.m_Encoding.GetBytes(rawValue != null && Convert.ToBoolean(rawValue) ? "1" : "0");
+            if (type == XComFieldType.Integer || type == XComFieldType.Float || type == XComFieldType.Double ||
+                type == XComFieldType.Decimal)
+                return this.m_Encoding.GetBytes(Convert.ToString(rawValue, ServerNumberCultureInfo));
+
+            bool binary = type == XComFieldType.Binary || type == XComFieldType.Varbinary;
+            byte[] value = rawValue as byte[];
+            if (value == null)
+            {
+                string text = rawValue == null ? "" : rawValue.ToString();
+                if (!binary)
+                    MapUnicodeCharactersToServer(ref text);
+                value = this.m_Encoding.GetBytes(text);
+            }
+            int length = field.IsRdmlX ? (rawValue == null ? 0 : field.GetDataLength(rawValue)) : field.ByteLength;
+            if (value.Length < length)
+            {
+                int used = value.Length;
+                Array.Resize(ref value, length);
+                for (int i = used; i < length; i++)
+                    value[i] = binary ? (byte)0 : this.m_Encoding.GetBytes(" ")[0];
+            }
+            return value;
+        }
+
+        /// <summary>
         /// Packed and Signed return a double, Binary and Varbinary return a copy of the bytes,
         /// NChar and NVarchar decode UTF-8, and every other type is decoded with m_Encoding, passed
         /// through the server-to-client Unicode mappings and trimmed of trailing spaces and nulls.

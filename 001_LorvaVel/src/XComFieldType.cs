@@ -38,6 +38,11 @@ namespace LorvaVel
     Variant = (sbyte)'6',
     Tmap = (sbyte)'T',
     Ignore = (sbyte)'X',
-    LL2 = (sbyte)'Q'
+    LL2 = (sbyte)'Q',
+    /// <summary>
+    /// Character year; XComField maps it to ShortChar like Char. The letter is not taken by any
+    /// other type.
+    /// </summary>
+    CharYear = (sbyte)'G'
   }
 }

@@ -22,7 +22,7 @@ namespace LorvaVel
                        
             try
             {
-                sourceStream = new FileStream(sourceFilePathName, FileMode.Open);
+                sourceStream = new FileStream(sourceFilePathName, System.IO.FileMode.Open);
 
                 FileInfo fileInfo = new FileInfo(sourceFilePathName);
                 DateTime dt = fileInfo.LastWriteTime;
@@ -149,6 +149,50 @@ namespace LorvaVel
             xferResult.BufferRecord(connected, connectionType, dataConversion);
             comms.SendRecord(connected, xferResult); //signify end of file transfer                                       
 
+        }
+
+        /// <summary>
+        /// The counterpart of SendFile: reads create directory, open file, the write records, close
+        /// (52) and the result in the same order, writes the file under the session's temporary
+        /// directory with the server's date and time, and returns its local path. Text files (type 2)
+        /// are translated to client bytes; other types are kept as they arrive.
+        /// </summary>
+        internal static string ReceiveFile(bool connected, ConnectionType connectionType, XCom comms, XComDataConversion dataConversion, MultilingualString strings, Logger log)
+        {
+            XComRecordCreateTransferDirectory createDir = new XComRecordCreateTransferDirectory(strings, log);
+            comms.ReceiveRecord(connected, false, createDir);
+            createDir.SetFromBuffer(connectionType, dataConversion);
+            XComRecordOpenTransferFile openFile = new XComRecordOpenTransferFile(strings, log);
+            comms.ReceiveRecord(connected, false, openFile);
+            openFile.SetFromBuffer(connectionType, dataConversion);
+
+            string directory = Path.Combine(comms.TempDirectory, createDir.Path.Trim().TrimStart('*'));
+            Directory.CreateDirectory(directory);
+            string fileName = Path.Combine(directory, Path.GetFileName(openFile.Name.Trim()));
+            using (FileStream target = new FileStream(fileName, System.IO.FileMode.Create))
+            {
+                XComRecordWriteTransferFile writeFile = new XComRecordWriteTransferFile(strings, log);
+                while (comms.ReceiveRecord(connected, true, writeFile) == 51)
+                {
+                    comms.ReceiveRecord(connected, false, writeFile);
+                    writeFile.SetFromBuffer(connectionType, dataConversion);
+                    byte[] data = openFile.Type == 2 ? writeFile.GetDataAsText(connectionType, dataConversion) : writeFile.Data;
+                    target.Write(data, 0, writeFile.Length);
+                }
+            }
+            comms.ReceiveRecord(connected, false, new XComRecord(52, 3, strings, log));
+            XComRecordTransferResult result = new XComRecordTransferResult(strings, log);
+            comms.ReceiveRecord(connected, false, result);
+            result.SetFromBuffer(connectionType, dataConversion);
+            if (result.Result != "OK")
+                throw new XComLOBFileException(string.Format(strings.MString(33), fileName, result.Result));
+
+            short day = 0, month = 0, year = 0, hour = 0, minute = 0, second = 0;
+            LODosDateToFileTime(openFile.Date, ref day, ref month, ref year);
+            LODosTimeToFileTime(openFile.Time, ref hour, ref minute, ref second);
+            if (year > 1980 && month >= 1 && month <= 12 && day >= 1 && day <= DateTime.DaysInMonth(year, month) && hour < 24 && minute < 60 && second < 60)
+                System.IO.File.SetLastWriteTime(fileName, new DateTime(year, month, day, hour, minute, second));
+            return fileName;
         }
 
         //Create an MS-DOS time stamp

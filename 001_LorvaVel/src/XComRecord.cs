@@ -17,6 +17,12 @@ namespace LorvaVel
     /// <see href="XComRecordTextMessage.html">XComRecordTextMessage.cs</see>
     class XComRecord
     {
+        /// <summary>Bytes of the record header: two of length and one of type.</summary>
+        public const int XCOM_HEADER_LENGTH = 3;
+
+        /// <summary>Width of a path in the file-transfer records (0x31, 0x61).</summary>
+        public const int XCOM_PATH_LENGTH = 256;
+
         /// <summary>
         /// Holds the whole record including its 3-byte header: two bytes of big-endian length
         /// followed by one byte of record type.

@@ -26,7 +26,7 @@ namespace LorvaVel
             if (!connected)
             {
                 m_RecordLength = 0;
-                throw new XComNoConnectionException(strings.MessageNoConnection);
+                throw new XComNoConnectionException(m_Strings);
             }
             // The list number is written as a server numeric, while the object id is written as
             // raw bytes in machine byte order.

@@ -19,6 +19,17 @@ namespace	LorvaVel
 		private Logger   m_Log;
 
 
+		/// <summary>
+		/// An empty record to receive into or fill by BufferRecordData: type 21 adds a field to the
+		/// exchange list, 57 replaces one; 29 bytes of attributes and up to 256 of value.
+		/// </summary>
+		public XComRecordAddToExchangeList(bool replace, MultilingualString strings, Logger log)
+			: base((byte)(replace ? 57 : 21), 285, strings, log)
+		{
+			m_Strings = strings;
+			m_Log = log;
+		}
+
 		public string Name
 		{
 			get { return m_Name; }
@@ -131,7 +142,7 @@ namespace	LorvaVel
 			m_BufferPosition += 1;
 			if (!m_UsingDirect)
 			{
-				dataConversion.SetComInteger(m_DataLength, m_Buffer, m_BufferPosition);
+				dataConversion.GetComInteger(m_Buffer, m_BufferPosition, ref m_DataLength);
 				m_BufferPosition += 11;
 			}
 			else

@@ -53,7 +53,7 @@ namespace LorvaVel
                         field.Name.ToCharArray(),
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -70,7 +70,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -83,7 +83,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -99,7 +99,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -151,7 +151,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -220,7 +220,7 @@ namespace LorvaVel
                         field.Name.ToCharArray(),
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -237,7 +237,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -250,7 +250,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -266,7 +266,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -312,7 +312,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);

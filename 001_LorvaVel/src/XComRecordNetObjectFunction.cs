@@ -61,7 +61,7 @@ namespace LorvaVel
                     m_OwnerProcess.ToCharArray(),
                     connectionType,
                     false,
-                    '\0',
+                    (sbyte)'\0',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -73,7 +73,7 @@ namespace LorvaVel
                     m_Name.ToCharArray(),
                     connectionType,
                     false,
-                    '\0',
+                    (sbyte)'\0',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -85,7 +85,7 @@ namespace LorvaVel
                     m_Description.ToCharArray(),
                     connectionType,
                     false,
-                    '\0',
+                    (sbyte)'\0',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -98,7 +98,7 @@ namespace LorvaVel
                     temp.ToCharArray(),
                     connectionType,
                     false,
-                    '\0',
+                    (sbyte)'\0',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -117,7 +117,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -129,7 +129,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -141,7 +141,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -153,7 +153,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -165,7 +165,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -177,7 +177,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -190,7 +190,7 @@ namespace LorvaVel
                     temp2.ToCharArray(),
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     true,
                     m_Buffer,
                     locationInBuffer);
@@ -210,7 +210,7 @@ namespace LorvaVel
                     charBuffer2,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -223,7 +223,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);
@@ -243,7 +243,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);

@@ -25,7 +25,7 @@ namespace LorvaVel
             if (!connected)
             {
                 m_RecordLength = 0;
-                throw new XComNoConnectionException(strings.MessageNoConnection);
+                throw new XComNoConnectionException(m_Strings);
             }
 
             // Add Vectornumbers to buffer

@@ -33,7 +33,7 @@ namespace LorvaVel
             if (!connected)
             {
                 m_RecordLength = 0;
-                throw new XComNoConnectionException(strings.MessageNoConnection);
+                throw new XComNoConnectionException(m_Strings);
             }
 
             // Add Where data to buffer
@@ -50,7 +50,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);

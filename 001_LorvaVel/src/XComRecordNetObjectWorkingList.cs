@@ -55,7 +55,7 @@ namespace LorvaVel
                     m_Name.ToCharArray(),
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     69);
@@ -67,7 +67,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     80);
@@ -134,7 +134,7 @@ namespace LorvaVel
                     charBuffer,
                     connectionType,
                     false,
-                    ' ',
+                    (sbyte)' ',
                     false,
                     m_Buffer,
                     locationInBuffer);

@@ -44,7 +44,7 @@ namespace LorvaVel
                         field.Name.ToCharArray(0, Math.Min(field.Name.Length, Convert.ToInt32(9))),
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -61,7 +61,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -74,7 +74,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -90,7 +90,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -141,7 +141,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -207,7 +207,7 @@ namespace LorvaVel
                         field.Name.ToCharArray(),
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -224,7 +224,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -237,7 +237,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -253,7 +253,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);
@@ -300,7 +300,7 @@ namespace LorvaVel
                         charBuffer,
                         connectionType,
                         false,
-                        ' ',
+                        (sbyte)' ',
                         false,
                         m_Buffer,
                         locationInBuffer);

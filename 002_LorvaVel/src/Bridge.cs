@@ -1125,7 +1125,7 @@ namespace LorvaVel
             reqHdrMsg.hostVersion = 0;
             reqHdrMsg.codePage = 0;
             reqHdrMsg.errorCode = 0; // Spec: Set this field 0 when the LOGON is sent.
-            reqHdrMsg.logOnType = this.p_useKerberos ? LogOnTypes.LUHPPLAContainer : LogOnTypes.None;
+            reqHdrMsg.logOnType = this.p_useKerberos ? LogOnTypes.Kerberos : LogOnTypes.None;
             this.DoSendPacket(reqHdrMsg);
 
             // Receive LOGON Response.
@@ -1852,7 +1852,7 @@ namespace LorvaVel
             // If the value of <send_type> is 0, this function is equivalent to CMSEND.
             // If <send_type> is not 0:
             // If the buffer already contains a block of data, send all of the data in the buffer, and add the new block of data to the buffer.
-            if (this.p_sendType == SendType.SendBuffered)
+            if (this.p_sendType == SendType.BufferData)
             {
                 this.BufferSendData(data, offset, count);
             }
@@ -2069,8 +2069,8 @@ namespace LorvaVel
                 data = SimpleCompressor.Decompress(data, dataHdrMsg.dataLen);
             }
 
-            StatusReceived statusReceived = dataHdrMsg.IsTurnaround ? StatusReceived.RequestToSend : StatusReceived.FurtherData;
-            if (statusReceived == StatusReceived.FurtherData && this.CheckTurnaround())
+            StatusReceived statusReceived = dataHdrMsg.IsTurnaround ? StatusReceived.RequestToSend : StatusReceived.NoStatus;
+            if (statusReceived == StatusReceived.NoStatus && this.CheckTurnaround())
             {
                 statusReceived = StatusReceived.RequestToSend;
             }

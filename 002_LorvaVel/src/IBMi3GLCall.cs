@@ -148,7 +148,7 @@ namespace LorvaVel
 			m_OwnerSession.FieldDefinitionByIdentifier(identifier, FieldType.Alpha, false, 6, "", "", "", "", "", "", false, false);
 		    StringField subField = m_Program.StringField(identifier);
 			
-		    if (type == IBMi3GLCallTypes.ITypeALPHA)
+		    if (type == IBMi3GLCallTypes.Alpha)
 			{
 				// The six-character descriptor is the direction character, 'A' for alpha, then a
 				// length of 256 and 0 decimal places, e.g. direction 'I' gives "IA2560".
@@ -272,7 +272,7 @@ namespace LorvaVel
 		/// </returns>
 		public string GetFieldValue(short number, IBMi3GLCallTypes type)
 		{
-			if (type == IBMi3GLCallTypes.ITypeALPHA)
+			if (type == IBMi3GLCallTypes.Alpha)
 			{
 				return m_StringField[number - 1].Value;
 			}

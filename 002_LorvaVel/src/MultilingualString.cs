@@ -85,6 +85,23 @@ namespace LorvaVel
         }
 
         /// <summary>
+        /// Numbers of the messages that the runtime's exceptions format; the texts are in the
+        /// embedded MultilingualStrings.x_{eng,fra,jpn}.txt.gz tables (sources in 001_LorvaVel/src/Resources).
+        /// </summary>
+        public static class ReasonCode
+        {
+            public const short NoConnection = 8;
+            public const short NullPointerPassed = 12;
+            public const short ConnectionAttributeError = 40;
+            public const short FieldNotResolved = 41;
+            public const short NameResolution = 42;
+            public const short InvalidDataLength = 43;
+            public const short Fata3GLCallInvalidFieldType = 44;
+            public const short WhereClauseParsingError = 45;
+            public const short NotInWorkingList = 46;
+        }
+
+        /// <summary>
         /// This method retrieves the message for a particular error number in the current language.
         /// </summary>
         /// <param name="messageNo"></param>

@@ -486,7 +486,7 @@ namespace LorvaVel
             {
                 throw new ConnectionExistsException(ex.Message);
             }
-            catch (UserIdBlankException ex)
+            catch (XComUserIdBlankException ex)
             {
                 throw new UserIdBlankException(ex.Message);
             }
@@ -2476,7 +2476,7 @@ namespace LorvaVel
                 length.Value = variable.Length;
                 decimals.Value = variable.Decimals;
                 eventHandlerName.Value = variable.EvaluationRoutineName;
-                eventHandlerType.Value = variable.EvaluationRoutineType == SystemVariableEvaluationRoutineType.RDML ? "FUN" : "3GL";
+                eventHandlerType.Value = variable.EvaluationRoutineType == SystemVariableEvaluationRoutineType.Function ? "FUN" : "3GL";
 
                 inList.AddEntry();
             }

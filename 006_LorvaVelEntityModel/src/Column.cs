@@ -3,8 +3,6 @@ namespace LorvaVel.EntityModel
     using System;
 
     using LorvaVel;
-    using LorvaVel.Logger;
-    using LorvaVel.EntityModel.DBAccess;
     using System.ComponentModel;
 
     /// <summary>

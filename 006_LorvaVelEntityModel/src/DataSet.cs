@@ -12,7 +12,7 @@ namespace LorvaVel.EntityModel
     /// In-memory set of rows kept in one list per exact runtime type; Count and enumeration go
     /// across all of them.
     /// </summary>
-    public abstract class DataSet : ICollection<DataObject>, ISerializable
+    public abstract class DataSet : ICollection<DataObject>, ICollection, ISerializable
     {
         #region Properties
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 
-using LorvaVel.XCom;
 using LorvaVel;
 
 namespace LorvaVel.EntityModel

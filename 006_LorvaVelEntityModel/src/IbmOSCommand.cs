@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 
-using LorvaVel.XCom;
 using LorvaVel;
 
 namespace LorvaVel.EntityModel

@@ -330,8 +330,8 @@ namespace LorvaVel.EntityModel
                 // update parms
                 for (int idx = 0; idx < parameters.Length; idx++)
                 {
-                    if (directions[idx] == IBMiParameterDirection.Output
-                        || directions[idx] == IBMiParameterDirection.Both)
+                    if (directions[idx] == IBMiParameterDirection.OutputOnly
+                        || directions[idx] == IBMiParameterDirection.InputAndOutput)
                     {
                         parameters[idx].Value = values[idx];
                     }
@@ -851,7 +851,7 @@ namespace LorvaVel.EntityModel
 
         private IBMiEmailImportance Map(IbmMailImportance importance)
         {
-            // An importance without a case keeps the value 0. Normal maps to None, not to 0.
+            // An importance without a case keeps the value 0.
             IBMiEmailImportance retval = 0; // zero = default
             switch (importance)
             {
@@ -862,7 +862,7 @@ namespace LorvaVel.EntityModel
                     retval = IBMiEmailImportance.Low;
                     break;
                 case IbmMailImportance.Normal:
-                    retval = IBMiEmailImportance.None;
+                    retval = IBMiEmailImportance.Normal;
                     break;
                 default:
                     break;
@@ -896,7 +896,7 @@ namespace LorvaVel.EntityModel
 
         private IBMiEmailPriority Map(IbmMailPriority p)
         {
-            // A priority without a case keeps the value 0. Normal maps to None.
+            // A priority without a case keeps the value 0.
             IBMiEmailPriority retval = 0; // zero = default
             switch (p)
             {
@@ -904,7 +904,7 @@ namespace LorvaVel.EntityModel
                     retval = IBMiEmailPriority.Low;
                     break;
                 case IbmMailPriority.Normal:
-                    retval = IBMiEmailPriority.None;
+                    retval = IBMiEmailPriority.Normal;
                     break;
                 case IbmMailPriority.Urgent:
                     retval = IBMiEmailPriority.Urgent;
@@ -951,13 +951,13 @@ namespace LorvaVel.EntityModel
             switch (p)
             {
                 case IbmProgramParameterDirection.Both:
-                    retval = IBMiParameterDirection.Both;
+                    retval = IBMiParameterDirection.InputAndOutput;
                     break;
                 case IbmProgramParameterDirection.Input:
-                    retval = IBMiParameterDirection.Input;
+                    retval = IBMiParameterDirection.InputOnly;
                     break;
                 case IbmProgramParameterDirection.Output:
-                    retval = IBMiParameterDirection.Output;
+                    retval = IBMiParameterDirection.OutputOnly;
                     break;
                 default:
                     break;
@@ -1067,9 +1067,9 @@ namespace LorvaVel.EntityModel
         public IbmProgramParameter(IbmProgramParameterDirection direction, IbmProgramParameterType type)
             : this(direction, type, null)
         {
-            // Without a value, Char0 parameters start as an empty string and every other type
+            // Without a value, Alpha parameters start as an empty string and every other type
             // starts as a boxed int 0.
-            if (type == IbmProgramParameterType.Char0)
+            if (type == IbmProgramParameterType.Alpha)
             {
                 Value = "";
             }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using LorvaVel;
-using LorvaVel.XCom;
 using System.Windows.Forms;
 
 

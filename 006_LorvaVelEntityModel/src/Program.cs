@@ -31,15 +31,15 @@ namespace LorvaVel.EntityModel
                     // A parameter flagged as neither in nor out is passed as out.
                     if (parameter.IsIn && parameter.IsOut)
                     {
-                        direction = IBMiParameterDirection.InOut;
+                        direction = IBMiParameterDirection.InputAndOutput;
                     }
                     else if (parameter.IsIn)
                     {
-                        direction = IBMiParameterDirection.In;
+                        direction = IBMiParameterDirection.InputOnly;
                     }
                     else
                     {
-                        direction = IBMiParameterDirection.Out;
+                        direction = IBMiParameterDirection.OutputOnly;
                     }
                     directions.Add(direction);
                     paramValues.Add(primValues[0].Value);
@@ -56,7 +56,7 @@ namespace LorvaVel.EntityModel
                     }
                     else
                     {
-                        dataType = IBMi3GLCallTypes.Unknown;
+                        dataType = IBMi3GLCallTypes.Alpha;
                     }
                     dataTypes.Add(dataType);
                 }

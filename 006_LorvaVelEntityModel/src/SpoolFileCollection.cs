@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
-using LorvaVel.XCom;
 using LorvaVel;
 using System.Collections;
 

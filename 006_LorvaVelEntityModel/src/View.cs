@@ -8,6 +8,8 @@ using LorvaVel;
 using Daltavo.Util;
 namespace LorvaVel.EntityModel
 {
+	using Utility = Daltavo.Util.Utility;
+
 	#region View
 	/// <summary>
 	/// Represents a view in the entity model.

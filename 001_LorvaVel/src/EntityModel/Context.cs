@@ -5,10 +5,7 @@ using System.Threading;
 using System.Text;
 using LorvaVel;
 using LorvaVel.EntityModel;
-using LorvaVel.EntityModel.SystemDatabase;
-using LorvaVel.EntityModel.IBM;
 using Daltavo.Connection;
-using Daltavo.CommunicationsSystemObjects;
 using System.Reflection;
 using System.Data;
 using Daltavo;
@@ -1413,11 +1410,11 @@ namespace LorvaVel.EntityModel
                 // query server-side
                 SystemVariableInfo serverQuery = new SystemVariableInfo();
                 serverQuery.Name = name;
-                serverQuery.DataType = definition.IsNumeric ? SystemVariableDataType.Numeric : SystemVariableDataType.Character;
+                serverQuery.DataType = definition.IsNumeric ? SystemVariableDataType.Numeric : SystemVariableDataType.String;
                 serverQuery.Length = definition.Length;
                 serverQuery.Decimals = definition.Decimals;
                 serverQuery.EvaluationRoutineName = definition.Program;
-                serverQuery.EvaluationRoutineType = definition.IsFunction ? SystemVariableEvaluationRoutineType.Function : SystemVariableEvaluationRoutineType.Procedure;
+                serverQuery.EvaluationRoutineType = definition.IsFunction ? SystemVariableEvaluationRoutineType.Function : SystemVariableEvaluationRoutineType.Program;
                 // Dynamic variables are fetched on every call and never cached.
                 bool cacheResult = !definition.IsDynamic;
 

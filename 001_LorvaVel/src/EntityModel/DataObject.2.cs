@@ -1,7 +1,6 @@
 #region Using
 
 using LorvaVel;
-using Daltavo.EntityModel.EntityExtension;
 using Daltavo.Util;
 
 

@@ -5,7 +5,6 @@ using System.Text;
 using System.Collections.Generic;
 
 using LorvaVel;
-using Daltavo.EntityModel.EntityExtension;
 using Daltavo.Util;
 
 
@@ -13,6 +12,8 @@ using Daltavo.Util;
 
 namespace LorvaVel.EntityModel
 {
+    using Utility = Daltavo.Util.Utility;
+
     /// <summary>
     /// Serves as the base class for all generated data objects.
     /// In a normal multi-usage pattern this will be invariably referred to by its derived typename, e.g. CustomerRow.

@@ -3,6 +3,15 @@ using System.IO;
 namespace LorvaVel.EntityModel
 {
     /// <summary>
+    /// What Context.Serialize needs of any function call's parameters, whatever their types.
+    /// </summary>
+    public abstract class FunctionInvokeInfo
+    {
+        internal abstract void Serialize(SerializationContext sc, BinaryWriter writer);
+        internal abstract void Deserialize(SerializationContext sc, BinaryReader reader);
+    }
+
+    /// <summary>
     /// Bundles the input parameters, output parameters and working lists of one server function
     /// call, each created once and kept for the life of the instance.
     /// </summary>

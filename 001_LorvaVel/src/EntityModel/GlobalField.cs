@@ -1,6 +1,5 @@
 using System;
 
-using LorvaVel.Internals;
 
 namespace LorvaVel.EntityModel {
 	/// <summary>

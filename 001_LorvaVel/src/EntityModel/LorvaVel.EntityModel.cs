@@ -24,6 +24,7 @@ namespace LorvaVel.EntityModel
     [Flags()]
     public enum RelationshipAutoTransferForeignKeyValuesFor
     {
+        None = 0,
         NewRelation = 1,
         ExistingRelation = 2,
         RemovedRelation = 4
@@ -61,6 +62,7 @@ namespace LorvaVel.EntityModel
         /// Always sits below Emergency, so any filter that passes levels at or below a threshold
         /// always passes it. Lower numbers are more severe.
         /// </summary>
+        Unchanged = int.MinValue,
         Always = -1,
         Emergency = 0,
         Alert = 1,

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using LorvaVel;
-using Daltavo.EntityModel.EntityExtension;
 using Daltavo.Util;
 
 #endregion

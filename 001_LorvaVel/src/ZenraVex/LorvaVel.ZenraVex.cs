@@ -80,7 +80,7 @@ namespace LorvaVel.ZenraVex
         ReceiveImmediate
     }
 
-    enum ReturnCode
+    public enum ReturnCode
     {
         OK = 0,
         SecurityNotValid = 6,

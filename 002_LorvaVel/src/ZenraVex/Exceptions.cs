@@ -5,7 +5,7 @@ using System.Security.Permissions;
 namespace LorvaVel.ZenraVex
 {
     [Serializable]
-    internal abstract class FatalException : LorvaVel.FatalException
+    public abstract class FatalException : LorvaVel.FatalException
     {
         private ReturnCode p_returnCode;
 
@@ -242,7 +242,7 @@ namespace LorvaVel.ZenraVex
     }
 
     [Serializable]
-    internal class DeallocatedAbendException : FatalException
+    public class DeallocatedAbendException : FatalException
     {
         public DeallocatedAbendException()
             : base(ReturnCode.DeallocatedAbend)
