@@ -352,11 +352,11 @@ namespace LorvaVel
                 byte recordType = m_InBuffer[nextPos + 2];
                 switch (recordType)
                 {
-                    // Type 64 is logged and the loop continues without advancing the cursor. If
-                    // this record is complete, the loop sees it again on every pass.
+                    // Type 64 is logged and skipped.
                     case 64:
                         object[] netObjectArgs = new object[0];
                         m_Log.Log(LogLevel.Debug, "LorvaVel::XCom::ReceiveRecord", "We shouldn't be receiving a X_CID_NET_OBJECT record ???", netObjectArgs);
+                        m_InBufferNextPos += recordLength;
                         continue;
                     // Text messages are pulled out and stored in Messages whenever they arrive,
                     // even in peek mode. The caller only ever sees the next non-message record

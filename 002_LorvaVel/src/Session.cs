@@ -2553,14 +2553,14 @@ namespace LorvaVel
             {
                 // Fields made here are not cached in the session and not queued for name
                 // resolution, unlike those from the public getters.
-                var definition = new FieldDefinition(owner, name, LorvaVel.FieldDefinition.NameType.Name, type, length, decimals, owner.ShortCharCutOff);
+                var definition = new FieldDefinition(owner, name, LorvaVel.FieldDefinition.NameType.Identifier, type, length, decimals, owner.ShortCharCutOff);
                 var field = new LNField<T>(definition);
                 return field;
             }
 
             public LNField<T> Field<T>(string name, FieldType type, int length, bool isDbcs)
             {
-                var definition = new FieldDefinition(owner, name, LorvaVel.FieldDefinition.NameType.Name, type, isDbcs, length, "", "", "", "", "", "", false, false, owner.ShortCharCutOff);
+                var definition = new FieldDefinition(owner, name, LorvaVel.FieldDefinition.NameType.Identifier, type, isDbcs, length, "", "", "", "", "", "", false, false, owner.ShortCharCutOff);
                 var field = new LNField<T>(definition);
 
                 return field;

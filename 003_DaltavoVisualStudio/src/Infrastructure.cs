@@ -8,6 +8,7 @@ using System.Security.Principal;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using Daltavo.Util;
+using Utility = Daltavo.Util.Utility;
 
 namespace Daltavo.VisualStudio
 {

@@ -10,6 +10,7 @@ using Daltavo.Util;
 using Daltavo.VisualStudio.ComponentModel;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
 using Daltavo.VisualStudio.RepositoryExplorer;
+using TableEntity = Daltavo.VisualStudio.RepositoryExplorer.TableEntity;
 using Microsoft.CSharp;
 
 namespace Daltavo.VisualStudio

@@ -6,7 +6,7 @@ namespace Daltavo.VisualStudio
     /// <summary>
     /// The main program entry point.
     /// </summary>
-    static class Program
+    static class DesignerProgram
     {
         /// <summary>
         /// The main entry point for the application.

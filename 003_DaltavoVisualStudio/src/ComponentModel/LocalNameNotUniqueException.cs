@@ -1,5 +1,4 @@
 using System;
-using Daltavo.VisualStudio.Localizable.Language;
 
 namespace Daltavo.VisualStudio.ComponentModel
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.ComponentModel.Operations;
+using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
 
 namespace Daltavo.VisualStudio.ComponentModel {
 	/// <summary>

@@ -3,12 +3,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using Daltavo.VisualStudio.ComponentModel.Operations;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
-using Daltavo.VisualStudio.Localizable.Language;
 using Microsoft.Win32;
-using Daltavo.VisualStudio.UICommand;
-using Daltavo.VisualStudio.Serialization;
 using Daltavo.Util;
-using Daltavo.VisualStudio.Dialogs;
 
 namespace Daltavo.VisualStudio.ComponentModel
 {

@@ -3,7 +3,6 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;
-	using LorvaVel.EntityModel;
 	using LorvaVel.ZenraVex;
 	using Daltavo.VisualStudio.RepositoryExplorer;
 	using System.Windows.Forms;

@@ -5,7 +5,6 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 	using System.Drawing;
 	using Daltavo.VisualStudio;
 	using Daltavo.VisualStudio.SchemaModel;
-	using LorvaVel.EntityModel;
 	using Daltavo.VisualStudio.RepositoryExplorer;
 	using System.Windows.Forms;
 	using Daltavo.Util;

@@ -3,7 +3,6 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 	using System;
 	using System.Windows.Forms;
 	using LorvaVel.ZenraVex;
-	using Daltavo.Scripting;
 	using Daltavo.Util;
 
 	/// <summary>

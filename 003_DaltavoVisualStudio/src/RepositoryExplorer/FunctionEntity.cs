@@ -1,8 +1,6 @@
 namespace Daltavo.VisualStudio.RepositoryExplorer
 {
 	using System.Collections.Generic;
-	using LorvaVel.EntityModel;
-	using LorvaVel.LKernel;
 	using LorvaVel.ZenraVex;
 	using Daltavo.VisualStudio.SchemaModel;
 	using Daltavo.VisualStudio.RepositoryExplorer;

@@ -2,7 +2,6 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 {
 	using System.Collections.Generic;
 	using System.Drawing;
-	using LorvaVel.EntityModel;
 	using LorvaVel.ZenraVex;
 	using Daltavo.VisualStudio;
 	using Daltavo.VisualStudio.RepositoryExplorer;

@@ -3,7 +3,6 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 	using System;
 	using System.Windows.Forms;
 	using LorvaVel.ZenraVex;
-	using LorvaVel.EntityModel;
 	using Daltavo.VisualStudio.SchemaModel;
 
 	/// <summary>

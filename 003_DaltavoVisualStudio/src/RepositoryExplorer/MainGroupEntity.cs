@@ -4,7 +4,6 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Drawing;
-	using LorvaVel.EntityModel;
 	using LorvaVel.ZenraVex;
 	using Daltavo.VisualStudio;
 	using Daltavo.VisualStudio.RepositoryExplorer;

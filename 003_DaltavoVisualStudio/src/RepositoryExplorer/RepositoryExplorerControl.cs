@@ -3,7 +3,6 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel;
-using Daltavo.VisualStudio.Helpers;
 
 namespace Daltavo.VisualStudio.RepositoryExplorer
 {

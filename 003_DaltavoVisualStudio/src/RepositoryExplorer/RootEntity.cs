@@ -14,6 +14,7 @@ using Daltavo.Util;
 
 namespace Daltavo.VisualStudio.RepositoryExplorer
 {
+	using Connection = Daltavo.VisualStudio.RepositoryExplorer.PersistentObjects.Connection;
 	/// <summary>
 	/// Represents the root node in DALTAVO repository explorer.
 	/// </summary>

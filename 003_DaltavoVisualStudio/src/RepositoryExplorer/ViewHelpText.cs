@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Daltavo.VisualStudio.Helpers;
 
 namespace Daltavo.VisualStudio.RepositoryExplorer
 {

@@ -5,6 +5,7 @@ using System.Data;
 using System.Windows.Forms;
 using LorvaVel;
 using Daltavo.Util;
+using Utility = Daltavo.Util.Utility;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel.DaltavoParser;
 

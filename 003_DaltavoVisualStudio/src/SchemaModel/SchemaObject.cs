@@ -277,26 +277,31 @@ namespace Daltavo.VisualStudio.SchemaModel
                 this.owner = owner;
             }
 
-            public Function Function(string name)
+            public LorvaVel.Function Function(string name)
             {
                 return owner.Session.Function(name);
             }
 
-            public LNField<T> Field<T>(string name, FieldType type, int length, int decimals)
+            public LNField<T> Field<T>(string name, LorvaVel.FieldType type, int length, int decimals)
             {
-                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.QL, type, length, decimals, owner.Session.ShortCharCutOff);
+                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.Name, type, length, decimals, owner.Session.ShortCharCutOff);
                 LNField<T> ret = new LNField<T>(definition);
                 return ret;
             }
 
-            public LNField<T> Field<T>(string name, FieldType type, int length, bool isDbcs)
+            public LNField<T> Field<T>(string name, LorvaVel.FieldType type, int length, bool isDbcs)
             {
-                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.QL, type, isDbcs, length, "", "", "", "", "", "", false, false, owner.Session.ShortCharCutOff);
+                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.Name, type, isDbcs, length, "", "", "", "", "", "", false, false, owner.Session.ShortCharCutOff);
                 LNField<T> ret = new LNField<T>(definition);
                 return ret;
             }
 
-            public LNList List(Function function, string name, params Field[] fields)
+            public LNField<T> Field<T>(string name, LorvaVel.FieldType type, int length)
+            {
+                return Field<T>(name, type, length, 0);
+            }
+
+            public LNList List(LorvaVel.Function function, string name, params LorvaVel.Field[] fields)
             {
                 return new LNList(function, name, fields);
             }
@@ -305,10 +310,10 @@ namespace Daltavo.VisualStudio.SchemaModel
         protected class LNList
         {
             private readonly WorkingList workingList;
-            private readonly Field[] fields;
+            private readonly LorvaVel.Field[] fields;
             private bool isFirst;
 
-            public LNList(Function function, string name, Field[] fields)
+            public LNList(LorvaVel.Function function, string name, LorvaVel.Field[] fields)
             {
                 this.workingList = function.WorkingList(name, 9999, fields);
                 this.fields = fields;
@@ -356,7 +361,7 @@ namespace Daltavo.VisualStudio.SchemaModel
             }
         }
 
-        protected class LNField<T> : Field
+        protected class LNField<T> : LorvaVel.Field
         {
             public LNField(FieldDefinition definition)
                 : base(definition)

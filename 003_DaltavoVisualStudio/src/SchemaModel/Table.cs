@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Daltavo.VisualStudio.Localizable;
-using Daltavo.VisualStudio.SchemaModel.Collections;
 using Daltavo.VisualStudio.SchemaModel.DaltavoParser;
-using Daltavo.VisualStudio.Util;
 using LorvaVel;
 #endregion
 

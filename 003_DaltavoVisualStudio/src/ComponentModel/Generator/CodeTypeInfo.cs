@@ -117,7 +117,7 @@ namespace Daltavo.VisualStudio.ComponentModel.Generator
 						}
 						else if (member is FieldInfo)
 						{
-							accessibe = IsMemberVisible((int)((FieldInfo)member).Attributes);
+							accessibe = IsMemberVisible((int)((System.Reflection.FieldInfo)member).Attributes);
 						}
 						// if we can access it, then add
 						if (accessibe)

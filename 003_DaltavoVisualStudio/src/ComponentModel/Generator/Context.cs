@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using Daltavo.VisualStudio.SchemaModel;
-using Daltavo.VisualStudio.ComponentModel.PersistentObjects.Resources;
 using LorvaVel.EntityModel;
 using L = Daltavo.VisualStudio;
 using L2 = Daltavo.VisualStudio.ComponentModel;
+using Field = LorvaVel.EntityModel.Field;
+using View = LorvaVel.EntityModel.View;
+using SystemVariable = LorvaVel.EntityModel.SystemVariable;
+using MultilingualVariable = LorvaVel.EntityModel.MultilingualVariable;
 
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
@@ -427,7 +430,7 @@ namespace Daltavo.VisualStudio.ComponentModel.Generator
                 // Numeric variables with no decimals map to IntSystemVariable and numeric
                 // variables with decimals to DecimalSystemVariable. Every non-numeric data type
                 // maps to StringSystemVariable.
-                if (sysVar.DataType == L2.PersistentObjects.SystemVariable.SystemVariableDataType.Numeric)
+                if (sysVar.DataType == SysVarDataType.Numeric)
                 {
                     if (sysVar.Decimals == 0)
                         baseType = typeof(IntSystemVariable);
@@ -993,12 +996,12 @@ namespace Daltavo.VisualStudio.ComponentModel.Generator
                 // Create link expressions for each relationship key
                 var linkExprList = new List<CodeExpression>();
                 // One link expression per relationship key, in key order. A key whose Type is none
-                // of Relationship, Value or Variable puts a null entry into the array.
+                // of Field, Value or Variable puts a null entry into the array.
                 foreach (L2.PersistentObjects.RelationshipKey key in relPO.Keys.Ordered())
                 {
                     var columnField = GetInfo<FieldInfo>(key.Column.BaseColumn.Field).DefinitionField.StaticReference;
                     CodeExpression linkExpr = null;
-                    if (key.Type == L2.PersistentObjects.KeyExpressionType.Relationship)
+                    if (key.Type == L2.PersistentObjects.KeyExpressionType.Field)
                     {
                         var parent = GetInfo<FieldInfo>(key.ParentTableColumn.Field).DefinitionField.StaticReference;
                         linkExpr = Expr.CreateObj(typeof(ColumnLinkExpression), columnField, parent);

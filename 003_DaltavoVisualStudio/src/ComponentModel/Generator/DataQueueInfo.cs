@@ -1,6 +1,7 @@
 using System.CodeDom;
 using LorvaVel.EntityModel;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
+using IbmDataQueue = Daltavo.VisualStudio.ComponentModel.PersistentObjects.IbmDataQueue;
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
 {

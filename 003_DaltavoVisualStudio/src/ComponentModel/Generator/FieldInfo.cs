@@ -3,6 +3,9 @@ using System.CodeDom;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
 using LorvaVel.EntityModel;
 using Daltavo.VisualStudio.SchemaModel;
+using FieldType = LorvaVel.EntityModel.FieldType;
+using Schema = Daltavo.VisualStudio.ComponentModel.PersistentObjects.Schema;
+using SystemVariable = Daltavo.VisualStudio.ComponentModel.PersistentObjects.SystemVariable;
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
 {

@@ -1,6 +1,7 @@
 using System.CodeDom;
 using LorvaVel.EntityModel;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
+using IbmOSCommand = Daltavo.VisualStudio.ComponentModel.PersistentObjects.IbmOSCommand;
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
 {

@@ -1,6 +1,7 @@
 using System.CodeDom;
 using LorvaVel.EntityModel;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
+using LogicalLock = Daltavo.VisualStudio.ComponentModel.PersistentObjects.LogicalLock;
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
 {

@@ -1,6 +1,7 @@
 using System.CodeDom;
 using LorvaVel.EntityModel;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
+using Program = Daltavo.VisualStudio.ComponentModel.PersistentObjects.Program;
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
 {

@@ -2,6 +2,7 @@ using System;
 using System.CodeDom;
 using LorvaVel.EntityModel;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
+using SystemVariable = Daltavo.VisualStudio.ComponentModel.PersistentObjects.SystemVariable;
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
 {

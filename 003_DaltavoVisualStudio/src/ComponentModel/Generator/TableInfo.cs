@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.CodeDom;
 using System.Resources;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
+using View = Daltavo.VisualStudio.ComponentModel.PersistentObjects.View;
 using LorvaVel.EntityModel;
 
 namespace Daltavo.VisualStudio.ComponentModel.Generator
@@ -370,7 +371,7 @@ namespace Daltavo.VisualStudio.ComponentModel.Generator
 				PersistentObjects.Field field = column.Field;
 				switch (field.EffectiveDataType)
 				{
-					case LorvaVel.EntityModel.DataType.Character:
+					case LorvaVel.EntityModel.DataType.String:
 						exprType = typeof(StringExpression<>);
 						break;
 

@@ -4,10 +4,6 @@ using System.ComponentModel;
 using LorvaVel;
 
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
-using Daltavo.VisualStudio.Executor;
-using Daltavo.VisualStudio.Serialization;
-using Daltavo.VisualStudio.XmlPersistence;
-using Daltavo.VisualStudio.Utilities;
 using Daltavo.VisualStudio.Localizable;
 using LocalResources = Daltavo.VisualStudio.Localizable.Resources;
 
@@ -49,8 +45,8 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
         PropertyDescriptor[] IProperties.Properties
         {
             get { return new PropertyDescriptor[] {
-					PersistentObject.LocalNameProperty,
-					PersistentObject.IbmObjectNameProperty,
+					LocalNameProperty,
+					IbmObjectNameProperty,
 					IbmDataAreaBase.TypeProperty,
 					IbmDataAreaBase.LibraryProperty,
 				}; 
@@ -97,8 +93,8 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
             get
             {
                 return new PropertyDescriptor[] {
-                    PersistentObject.LocalNameProperty,
-					PersistentObject.IbmObjectNameProperty,
+                    LocalNameProperty,
+					IbmObjectNameProperty,
 					IbmDataAreaBase.TypeProperty,
 					IbmDataAreaBase.LibraryProperty,
 				};

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
+using IDescription = Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures.IDescription;
 using Daltavo.VisualStudio.SchemaModel;
 using Daltavo.VisualStudio.Localizable;
 using System.Windows.Forms;

@@ -1,4 +1,5 @@
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
+using IDescription = Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures.IDescription;
 using Daltavo.VisualStudio.SchemaModel;
 using System.ComponentModel;
 using Daltavo.VisualStudio.Localizable;

@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 using Daltavo.Util;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
+using IDescription = Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures.IDescription;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel;

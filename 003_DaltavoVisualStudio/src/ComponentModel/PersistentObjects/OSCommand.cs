@@ -3,10 +3,6 @@ using System.ComponentModel;
 using LorvaVel;
 
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
-using Daltavo.VisualStudio.Executor;
-using Daltavo.VisualStudio.Serialization;
-using Daltavo.VisualStudio.XmlPersistence;
-using Daltavo.VisualStudio.Utilities;
 using Daltavo.VisualStudio.Localizable;
 using LocalResources = Daltavo.VisualStudio.Localizable.Resources;
 
@@ -68,7 +64,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
             get
             {
                 return new PropertyDescriptor[] {
-					PersistentObject.LocalNameProperty,
+					LocalNameProperty,
 					MaxLengthProperty,
 					IsStringProperty,
 				};
@@ -157,7 +153,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
             get
             {
                 return new PropertyDescriptor[] {
-					PersistentObject.LocalNameProperty,
+					LocalNameProperty,
 					CommandProperty,
 				};
             }

@@ -2,8 +2,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
 
-using Daltavo.VisualStudio.Common;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
+using IDescription = Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures.IDescription;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel;
 
@@ -135,7 +135,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
                     this.Document.RefreshCollection<RelationshipKey>(this.Keys, relationship.GetKeys(), true, options);
 
                     // TableRelation has either 1..1 or 1Child..1Parent relationtype, set the local property Relationshiptype accordingly
-                    this.RelationshipType = relationship.RelationshipType == SchemaModel.RelationshipType.One ? RelationshipType.One : RelationshipType.OneChild;
+                    this.RelationshipType = relationship.RelationshipType == SchemaModel.RelationshipType.One ? RelationshipType.One : RelationshipType.Many;
 
                     this.description = relationship.Description;
                 }

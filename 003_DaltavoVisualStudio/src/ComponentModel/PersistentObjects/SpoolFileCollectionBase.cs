@@ -2,10 +2,6 @@ using System.Runtime.Serialization;
 using System.ComponentModel;
 
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
-using Daltavo.VisualStudio.Executor;
-using Daltavo.VisualStudio.Serialization;
-using Daltavo.VisualStudio.XmlPersistence;
-using Daltavo.VisualStudio.Utilities;
 using Daltavo.VisualStudio.Localizable;
 using LocalResources = Daltavo.VisualStudio.Localizable.Resources;
 
@@ -74,7 +70,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
         PropertyDescriptor[] IProperties.Properties
         {
             get { return new PropertyDescriptor[] {
-					PersistentObject.LocalNameProperty,
+					LocalNameProperty,
 					QueueNameProperty,
 					LibraryNameProperty,
 				}; 
@@ -135,7 +131,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
             get
             {
                 return new PropertyDescriptor[] {
-					PersistentObject.LocalNameProperty,
+					LocalNameProperty,
 					UserNameProperty,
 				};
             }

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using Daltavo.Util;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
+using IDescription = Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures.IDescription;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel;
 
@@ -173,7 +174,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
         SchemaModel.Schema schemaSchema = server.GetSchema(schema.LogicalName);
         if (schemaSchema != null)
         {
-          SchemaSearchConstraint constraint = new SysVarSearchConstraint.NameIn(LogicalName);
+          SysVarSearchConstraint constraint = new SysVarSearchConstraint.NameIn(LogicalName);
           // This takes the first match, or null when no variable has that name.
           result = Utility.First(schemaSchema.GetSystemVariables(constraint));
         }

@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using Daltavo.VisualStudio.ComponentModel.ObjectDecorators;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
+using IDescription = Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures.IDescription;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel;
 using SchemaObject = Daltavo.VisualStudio.SchemaModel.SchemaObject;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using Daltavo.Util;
-using Daltavo.VisualStudio.ComponentModel.ObjectDecorators;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel;

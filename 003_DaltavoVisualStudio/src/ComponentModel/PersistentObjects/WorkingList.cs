@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using Daltavo.VisualStudio.ComponentModel.ObjectDecorators;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
 using Daltavo.VisualStudio.Localizable;
 using Daltavo.VisualStudio.SchemaModel;

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Runtime.Serialization;
 using System.ComponentModel;
-using Daltavo.VisualStudio.ComponentModel.ObjectDecorators;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjectFeatures;
 using Daltavo.VisualStudio.Localizable;
 

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using LorvaVel;
 using LorvaVel.EntityModel;
-using Daltavo.VisualStudio.Commands;
 using System.Windows.Forms;
 using Daltavo.Util;
+using Utility = Daltavo.Util.Utility;
 
 namespace Daltavo.VisualStudio.SchemaModel.Raw
 {
@@ -45,14 +45,14 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
         protected override void GetTables(TableSearchConstraint.NameIn constraint, TableCache result)
         {
             var function = Session.Function("LOSY51A");
-            var aFileId = Util.Field<string>("LOSY051A_FileIdentifier", LorvaVel.FieldType.Character, 10);
-            var aFileLib = Util.Field<string>("LOSY051A_FileLibrary", LorvaVel.FieldType.Character, 10);
-            var aFileDescription = Util.Field<string>("LOSY051A_FileDescription", LorvaVel.FieldType.Character, 40);
-            var aFound = Util.Field<string>("LOSY051A_Found", LorvaVel.FieldType.Character, 2);
-            var aReturnAll = Util.Field<string>("LOSY051A_ReturnAll", LorvaVel.FieldType.Character, 1);
-            var aLast = Util.Field<string>("LOSY051A_Last", LorvaVel.FieldType.Character, 10);
-            var aReturnCode = Util.Field<string>("LOSY051A_ReturnCode", LorvaVel.FieldType.Character, 2);
-            var aFileLongName = Util.Field<string>("LOSY051A_FileLongName", LorvaVel.FieldType.Unicode, 256);
+            var aFileId = Util.Field<string>("LOSY051A_FileIdentifier", LorvaVel.FieldType.Alpha, 10);
+            var aFileLib = Util.Field<string>("LOSY051A_FileLibrary", LorvaVel.FieldType.Alpha, 10);
+            var aFileDescription = Util.Field<string>("LOSY051A_FileDescription", LorvaVel.FieldType.Alpha, 40);
+            var aFound = Util.Field<string>("LOSY051A_Found", LorvaVel.FieldType.Alpha, 2);
+            var aReturnAll = Util.Field<string>("LOSY051A_ReturnAll", LorvaVel.FieldType.Alpha, 1);
+            var aLast = Util.Field<string>("LOSY051A_Last", LorvaVel.FieldType.Alpha, 10);
+            var aReturnCode = Util.Field<string>("LOSY051A_ReturnCode", LorvaVel.FieldType.Alpha, 2);
+            var aFileLongName = Util.Field<string>("LOSY051A_FileLongName", LorvaVel.FieldType.NVarchar, 256);
 
             var outFields = new LorvaVel.Field[] { aFileId, aFileLib, aFileDescription, aFound, aFileLongName };
             var list = function.WorkingList("LIST_OUT", 9999, outFields);
@@ -119,14 +119,14 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
             } while (moreData);
         }
 
-        protected override System.Collections.Generic.ICollection<Table> GetPhysicalOfLogicalTables(LogicalTableSearchConstraint.NameIn constraint)
+        protected override System.Collections.Generic.ICollection<SchemaModel.Table> GetPhysicalOfLogicalTables(LogicalTableSearchConstraint.NameIn constraint)
         {
-            var tables = new List<Table>();
+            var tables = new List<SchemaModel.Table>();
             var function = Util.Function("LOSY058");
 
-            var fileIn = Util.Field<string>("FILEIN", LorvaVel.FieldType.Character, 10);
-            var fileLib = Util.Field<string>("FILELIB", LorvaVel.FieldType.Character, 10);
-            var fileType = Util.Field<string>("FILETYPE", LorvaVel.FieldType.Character, 1);
+            var fileIn = Util.Field<string>("FILEIN", LorvaVel.FieldType.Alpha, 10);
+            var fileLib = Util.Field<string>("FILELIB", LorvaVel.FieldType.Alpha, 10);
+            var fileType = Util.Field<string>("FILETYPE", LorvaVel.FieldType.Alpha, 1);
             var inFields = new LorvaVel.Field[] { fileIn, fileLib, fileType };
             var list = Util.List(function, "LIST", inFields);
 
@@ -170,26 +170,26 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
         private ICollection<object> GetFields(IEnumerable<string> names, bool includeCore, bool includeExtended)
         {
             var function = Util.Function("LOSY56A");
-            var call1InFieldIdField = Util.Field<string>("LOSY056A_FieldIdentifier", LorvaVel.FieldType.Character, 10);
-            var call1FieldLongNameField = Util.Field<string>("LOSY056A_FieldLongName", LorvaVel.FieldType.Unicode, 256);
-            var call1FieldTypeField = Util.Field<string>("LOSY056A_FieldType", LorvaVel.FieldType.Character, 1);
-            var call1FieldLengthField = Util.Field<int>("LOSY056A_FieldLength", LorvaVel.FieldType.SignedNumber, 7, 0);
-            var call1FieldDecPlacesField = Util.Field<int>("LOSY056A_FieldDecimalPlaces", LorvaVel.FieldType.SignedNumber, 3, 0);
-            var call1FieldDescriptionField = Util.Field<string>("LOSY056A_FieldDescription", LorvaVel.FieldType.Character, 40, true);
-            var call1FieldReferenceFieldField = Util.Field<string>("LOSY056A_FieldReferenceField", LorvaVel.FieldType.Character, 10);
-            var call1FieldEditcodeField = Util.Field<string>("LOSY056A_FieldEditCode", LorvaVel.FieldType.Character, 20, true);
-            var call1FieldDefaultValueField = Util.Field<string>("LOSY056A_FieldDefaultValue", LorvaVel.FieldType.Character, 20, true);
-            var call1FieldLabelField = Util.Field<string>("LOSY056A_FieldLabel", LorvaVel.FieldType.Character, 15, true);
-            var call1FieldColumnHeading1Field = Util.Field<string>("LOSY056A_FieldColumnHeading1", LorvaVel.FieldType.Character, 20, true);
-            var call1FieldColumnHeading2Field = Util.Field<string>("LOSY056A_FieldColumnHeading2", LorvaVel.FieldType.Character, 20, true);
-            var call1FieldColumnHeading3Field = Util.Field<string>("LOSY056A_FieldColumnHeading3", LorvaVel.FieldType.Character, 20, true);
-            var call1FieldInputAttributesField = Util.Field<string>("LOSY056A_FieldInputAttributes", LorvaVel.FieldType.Character, 40, true);
-            var call1FieldKeyboardShiftField = Util.Field<string>("LOSY056A_FieldKeyboardShift", LorvaVel.FieldType.Character, 1, true);
-            var call1ReturnCodeField = Util.Field<string>("LOSY056A_ReturnCode", LorvaVel.FieldType.Character, 2);
-            var call1GetAllFieldsField = Util.Field<string>("LOSY056A_GetAllFields", LorvaVel.FieldType.Character, 1);
-            var call1TypeOfFieldInfoField = Util.Field<string>("LOSY056A_TypeOfFieldInfo", LorvaVel.FieldType.Character, 1);
-            var call1ReturnCodeField2 = Util.Field<string>("LOSY056A_ReturnCode", LorvaVel.FieldType.Character, 2);
-            var call1LastFieldField = Util.Field<string>("LOSY056A_LastField", LorvaVel.FieldType.Character, 10);
+            var call1InFieldIdField = Util.Field<string>("LOSY056A_FieldIdentifier", LorvaVel.FieldType.Alpha, 10);
+            var call1FieldLongNameField = Util.Field<string>("LOSY056A_FieldLongName", LorvaVel.FieldType.NVarchar, 256);
+            var call1FieldTypeField = Util.Field<string>("LOSY056A_FieldType", LorvaVel.FieldType.Alpha, 1);
+            var call1FieldLengthField = Util.Field<int>("LOSY056A_FieldLength", LorvaVel.FieldType.Signed, 7, 0);
+            var call1FieldDecPlacesField = Util.Field<int>("LOSY056A_FieldDecimalPlaces", LorvaVel.FieldType.Signed, 3, 0);
+            var call1FieldDescriptionField = Util.Field<string>("LOSY056A_FieldDescription", LorvaVel.FieldType.Alpha, 40, true);
+            var call1FieldReferenceFieldField = Util.Field<string>("LOSY056A_FieldReferenceField", LorvaVel.FieldType.Alpha, 10);
+            var call1FieldEditcodeField = Util.Field<string>("LOSY056A_FieldEditCode", LorvaVel.FieldType.Alpha, 20, true);
+            var call1FieldDefaultValueField = Util.Field<string>("LOSY056A_FieldDefaultValue", LorvaVel.FieldType.Alpha, 20, true);
+            var call1FieldLabelField = Util.Field<string>("LOSY056A_FieldLabel", LorvaVel.FieldType.Alpha, 15, true);
+            var call1FieldColumnHeading1Field = Util.Field<string>("LOSY056A_FieldColumnHeading1", LorvaVel.FieldType.Alpha, 20, true);
+            var call1FieldColumnHeading2Field = Util.Field<string>("LOSY056A_FieldColumnHeading2", LorvaVel.FieldType.Alpha, 20, true);
+            var call1FieldColumnHeading3Field = Util.Field<string>("LOSY056A_FieldColumnHeading3", LorvaVel.FieldType.Alpha, 20, true);
+            var call1FieldInputAttributesField = Util.Field<string>("LOSY056A_FieldInputAttributes", LorvaVel.FieldType.Alpha, 40, true);
+            var call1FieldKeyboardShiftField = Util.Field<string>("LOSY056A_FieldKeyboardShift", LorvaVel.FieldType.Alpha, 1, true);
+            var call1ReturnCodeField = Util.Field<string>("LOSY056A_ReturnCode", LorvaVel.FieldType.Alpha, 2);
+            var call1GetAllFieldsField = Util.Field<string>("LOSY056A_GetAllFields", LorvaVel.FieldType.Alpha, 1);
+            var call1TypeOfFieldInfoField = Util.Field<string>("LOSY056A_TypeOfFieldInfo", LorvaVel.FieldType.Alpha, 1);
+            var call1ReturnCodeField2 = Util.Field<string>("LOSY056A_ReturnCode", LorvaVel.FieldType.Alpha, 2);
+            var call1LastFieldField = Util.Field<string>("LOSY056A_LastField", LorvaVel.FieldType.Alpha, 10);
 
             var pOutCore = new LorvaVel.Field[] { call1ReturnCodeField, call1InFieldIdField, call1FieldLongNameField, call1FieldTypeField, call1FieldLengthField, call1FieldDecPlacesField, call1FieldDescriptionField, call1FieldReferenceFieldField };
             var pOutExtended = new LorvaVel.Field[] { call1ReturnCodeField, call1InFieldIdField, call1FieldLongNameField, call1FieldEditcodeField, call1FieldDefaultValueField, call1FieldLabelField, call1FieldColumnHeading1Field, call1FieldColumnHeading2Field, call1FieldColumnHeading3Field, call1FieldInputAttributesField, call1FieldKeyboardShiftField };
@@ -353,18 +353,18 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
         {
             var function = Util.Function("LOSY061");
 
-            var allFields = Util.Field<string>("ALL_FLD", LorvaVel.FieldType.Character, 1);
-            var getVarField = Util.Field<string>("NAME_FLD", LorvaVel.FieldType.Character, 20);
-            var descriptionField = Util.Field<string>("DESC_FLD", LorvaVel.FieldType.Character, 40);
-            var retcFields = Util.Field<string>("RETC_FLD", LorvaVel.FieldType.Character, 2);
-            var retcodeField = Util.Field<string>("RETCODE", LorvaVel.FieldType.Character, 2);
-            var lastVarField = Util.Field<string>("LASTVAR", LorvaVel.FieldType.Character, 20);
-            var derivedField = Util.Field<string>("DERV_FLD", LorvaVel.FieldType.Character, 1);
-            var dataTypeField = Util.Field<string>("DTTP_FLD", LorvaVel.FieldType.Character, 1);
-            var lengthField = Util.Field<int>("LENG_FLD", LorvaVel.FieldType.PackedNumber, 3);
-            var decimalField = Util.Field<int>("DEC_FLD", LorvaVel.FieldType.PackedNumber, 1);
-            var evalField = Util.Field<string>("EVAL_FLD", LorvaVel.FieldType.Character, 10);
-            var evalTypeField = Util.Field<string>("EVTP_FLD", LorvaVel.FieldType.Character, 1);
+            var allFields = Util.Field<string>("ALL_FLD", LorvaVel.FieldType.Alpha, 1);
+            var getVarField = Util.Field<string>("NAME_FLD", LorvaVel.FieldType.Alpha, 20);
+            var descriptionField = Util.Field<string>("DESC_FLD", LorvaVel.FieldType.Alpha, 40);
+            var retcFields = Util.Field<string>("RETC_FLD", LorvaVel.FieldType.Alpha, 2);
+            var retcodeField = Util.Field<string>("RETCODE", LorvaVel.FieldType.Alpha, 2);
+            var lastVarField = Util.Field<string>("LASTVAR", LorvaVel.FieldType.Alpha, 20);
+            var derivedField = Util.Field<string>("DERV_FLD", LorvaVel.FieldType.Alpha, 1);
+            var dataTypeField = Util.Field<string>("DTTP_FLD", LorvaVel.FieldType.Alpha, 1);
+            var lengthField = Util.Field<int>("LENG_FLD", LorvaVel.FieldType.Packed, 3);
+            var decimalField = Util.Field<int>("DEC_FLD", LorvaVel.FieldType.Packed, 1);
+            var evalField = Util.Field<string>("EVAL_FLD", LorvaVel.FieldType.Alpha, 10);
+            var evalTypeField = Util.Field<string>("EVTP_FLD", LorvaVel.FieldType.Alpha, 1);
             var pIn = new LorvaVel.Field[] { getVarField };
             var pOut = new LorvaVel.Field[] { getVarField, descriptionField, derivedField, dataTypeField, lengthField, decimalField, evalField, evalTypeField, retcFields };
 
@@ -411,7 +411,7 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
                         {
                             var systemVariable = new SystemVariable(this, getVarField.Value,
                                 getVarField.Value, descriptionField.Value,
-                                (dataTypeField.Value == "N" ? SysVarDataType.Number : SysVarDataType.Character),
+                                (dataTypeField.Value == "N" ? SysVarDataType.Numeric : SysVarDataType.String),
                                 lengthField.Value, decimalField.Value, derivedField.Value == "D",
                                 evalField.Value, evalTypeField.Value == "F"
                             );
@@ -435,17 +435,17 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
         {
             var function = Session.Function("LOSY55A");
 
-            var call1GetAllFunctionsField = Util.Field<string>("LOSY055A_GetAllFunctions", LorvaVel.FieldType.Character, 1);
-            var call1ProcessIdField = Util.Field<string>("LOSY055A_ProcessIdentifier", LorvaVel.FieldType.Character, 10);
-            var call1ProcessIdLongNameField = Util.Field<string>("LOSY055A_ProcessLongName", LorvaVel.FieldType.Unicode, 256);
-            var call1FunctionIdField = Util.Field<string>("LOSY055A_FunctionIdentifier", LorvaVel.FieldType.Character, 7);
-            var call1FunctionIdLongNameField = Util.Field<string>("LOSY055A_FunctionLongName", LorvaVel.FieldType.Unicode, 256);
-            var call1FunctionIsRdmlxField = Util.Field<string>("LOSY055A_FunctionIsRdmlx", LorvaVel.FieldType.Character, 1);
-            var call1FunctionDescription = Util.Field<string>("STD_DESCL", LorvaVel.FieldType.Character, 40);
-            var call1FoundField = Util.Field<string>("LOSY055A_Found", LorvaVel.FieldType.Character, 2);
-            var call1LastProcessField = Util.Field<string>("LOSY055A_LastProcess", LorvaVel.FieldType.Character, 10);
-            var call1LastFunctionField = Util.Field<string>("LOSY055A_LastFunction", LorvaVel.FieldType.Character, 7);
-            var call1ReturnCodeField = Util.Field<string>("LOSY055A_ReturnCode", LorvaVel.FieldType.Character, 2);
+            var call1GetAllFunctionsField = Util.Field<string>("LOSY055A_GetAllFunctions", LorvaVel.FieldType.Alpha, 1);
+            var call1ProcessIdField = Util.Field<string>("LOSY055A_ProcessIdentifier", LorvaVel.FieldType.Alpha, 10);
+            var call1ProcessIdLongNameField = Util.Field<string>("LOSY055A_ProcessLongName", LorvaVel.FieldType.NVarchar, 256);
+            var call1FunctionIdField = Util.Field<string>("LOSY055A_FunctionIdentifier", LorvaVel.FieldType.Alpha, 7);
+            var call1FunctionIdLongNameField = Util.Field<string>("LOSY055A_FunctionLongName", LorvaVel.FieldType.NVarchar, 256);
+            var call1FunctionIsRdmlxField = Util.Field<string>("LOSY055A_FunctionIsRdmlx", LorvaVel.FieldType.Alpha, 1);
+            var call1FunctionDescription = Util.Field<string>("STD_DESCL", LorvaVel.FieldType.Alpha, 40);
+            var call1FoundField = Util.Field<string>("LOSY055A_Found", LorvaVel.FieldType.Alpha, 2);
+            var call1LastProcessField = Util.Field<string>("LOSY055A_LastProcess", LorvaVel.FieldType.Alpha, 10);
+            var call1LastFunctionField = Util.Field<string>("LOSY055A_LastFunction", LorvaVel.FieldType.Alpha, 7);
+            var call1ReturnCodeField = Util.Field<string>("LOSY055A_ReturnCode", LorvaVel.FieldType.Alpha, 2);
 
             var pOut = new LorvaVel.Field[] { call1ProcessIdField, call1ProcessIdLongNameField, call1FunctionIdField, call1FunctionIdLongNameField, call1FunctionDescription, call1FunctionIsRdmlxField, call1FoundField };
             var pIn = new LorvaVel.Field[] { call1ProcessIdField, call1FunctionIdField };
@@ -529,12 +529,12 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
         protected override void GetMultilingualVariables(MultilingualVarSearchConstraint.NameIn constraint, bool extendedInfo, Map<MultilingualVariable> result)
         {
             var function = Util.Function("LOSY057");
-            var nameField = Util.Field<string>("NAME_FLD", LorvaVel.FieldType.Character, 20);
-            var valueField = Util.Field<string>("VALUE_FLD", LorvaVel.FieldType.Character, 78, true);
-            var retcFields = Util.Field<string>("RETC_FLD", LorvaVel.FieldType.Character, 2);
-            var allFields = Util.Field<string>("ALL_FLD", LorvaVel.FieldType.Character, 1);
-            var retcodeField = Util.Field<string>("RETCODE", LorvaVel.FieldType.Character, 2);
-            var lastVarField = Util.Field<string>("LASTVAR", LorvaVel.FieldType.Character, 20);
+            var nameField = Util.Field<string>("NAME_FLD", LorvaVel.FieldType.Alpha, 20);
+            var valueField = Util.Field<string>("VALUE_FLD", LorvaVel.FieldType.Alpha, 78, true);
+            var retcFields = Util.Field<string>("RETC_FLD", LorvaVel.FieldType.Alpha, 2);
+            var allFields = Util.Field<string>("ALL_FLD", LorvaVel.FieldType.Alpha, 1);
+            var retcodeField = Util.Field<string>("RETCODE", LorvaVel.FieldType.Alpha, 2);
+            var lastVarField = Util.Field<string>("LASTVAR", LorvaVel.FieldType.Alpha, 20);
 
             var pIn = new LorvaVel.Field[] { nameField };
             var pOut = new LorvaVel.Field[] { nameField, valueField, retcFields };
@@ -588,14 +588,14 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
         {
             var function = Util.Function("LOSY059");
 
-            var getCodepageField = Util.Field<string>("LANGUAGE", LorvaVel.FieldType.Character, 4);
-            var getIsDefaultField = Util.Field<string>("DFTLANG", LorvaVel.FieldType.Character, 1);
-            var getIsDbcsField = Util.Field<string>("ISDBCS", LorvaVel.FieldType.Character, 1);
-            var getWindowsCodepageField = Util.Field<string>("WINCODEP", LorvaVel.FieldType.Character, 5);
-            var getCCSIDField = Util.Field<string>("CCSID", LorvaVel.FieldType.Character, 5);
-            var getLanguageDescField = Util.Field<string>("LANGDESC", LorvaVel.FieldType.Character, 20);
-            var getQRLTBField = Util.Field<string>("RLTB", LorvaVel.FieldType.Character, 1);
-            var retcodeField = Util.Field<string>("RETCODE", LorvaVel.FieldType.Character, 2);
+            var getCodepageField = Util.Field<string>("LANGUAGE", LorvaVel.FieldType.Alpha, 4);
+            var getIsDefaultField = Util.Field<string>("DFTLANG", LorvaVel.FieldType.Alpha, 1);
+            var getIsDbcsField = Util.Field<string>("ISDBCS", LorvaVel.FieldType.Alpha, 1);
+            var getWindowsCodepageField = Util.Field<string>("WINCODEP", LorvaVel.FieldType.Alpha, 5);
+            var getCCSIDField = Util.Field<string>("CCSID", LorvaVel.FieldType.Alpha, 5);
+            var getLanguageDescField = Util.Field<string>("LANGDESC", LorvaVel.FieldType.Alpha, 20);
+            var getQRLTBField = Util.Field<string>("RLTB", LorvaVel.FieldType.Alpha, 1);
+            var retcodeField = Util.Field<string>("RETCODE", LorvaVel.FieldType.Alpha, 2);
 
             var pOut = new LorvaVel.Field[] { getCodepageField, getLanguageDescField, getIsDefaultField, getIsDbcsField, getQRLTBField, getWindowsCodepageField, getCCSIDField };
 

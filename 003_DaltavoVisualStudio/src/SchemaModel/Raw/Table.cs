@@ -2,13 +2,13 @@
 using System;
 using System.Collections.Generic;
 using Daltavo.VisualStudio.Localizable;
-using Daltavo.VisualStudio.SchemaModel.Collections;
 using Daltavo.VisualStudio.SchemaModel.DaltavoParser;
 using LorvaVel;
 #endregion
 
 namespace Daltavo.VisualStudio.SchemaModel.Raw
 {
+	using FieldType = LorvaVel.FieldType;
 	internal class Table: Daltavo.VisualStudio.SchemaModel.Table
 	{
 		#region Constructors
@@ -204,9 +204,9 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
 							var fieldRegister = new FieldNameToColumnDictionary(GetColumns(fieldConstraint));
 							// Create the relationship
 							var schema = this.GetAncestor<Daltavo.VisualStudio.SchemaModel.Schema>();
-							// MAXREC "N" gives a Standard relationship; any other value gives
-							// Virtual.
-							var relationship = new Relationship(name, this, file, desc, type == "N" ? RelationshipType.Standard : RelationshipType.Virtual);
+							// MAXREC "N" (any number of records) gives a one-to-many relationship; any other value gives
+							// one-to-one.
+							var relationship = new Relationship(name, this, file, desc, type == "N" ? RelationshipType.Many : RelationshipType.One);
 							// Then create the keys
 							var columns = Daltavo.Util.Utility.ToArray(file.GetKeyColumns());
 							int i1 = 0;
@@ -242,7 +242,7 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
 			var startField = Util.Field<string>("LOSY054A_TempStart", FieldType.Alpha, 5);
 			var endField = Util.Field<string>("LOSY054A_TempEnd", FieldType.Alpha, 5);
 			var nameField = Util.Field<string>("LOSY054A_TempName", FieldType.Alpha, 10);
-			var lnameField = Util.Field<string>("LOSY054A_TempLongName", FieldType.NVarChar, 256);
+			var lnameField = Util.Field<string>("LOSY054A_TempLongName", FieldType.NVarchar, 256);
 			var retcodeField = Util.Field<string>("LOSY054A_ReturnCode", FieldType.Alpha, 2 );
 
 			var outArgs = new LorvaVel.Field[]{nameField, lnameField, descField, startField, endField};

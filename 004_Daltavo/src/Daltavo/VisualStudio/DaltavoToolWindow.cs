@@ -7,7 +7,6 @@ using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.OLE.Interop;
-using Microsoft.VisualStudio.Editors.PropertyPages;
 using Microsoft.VisualStudio.PlatformUI;
 using Daltavo.VisualStudio.Localizable;
 

@@ -266,7 +266,7 @@ namespace Daltavo.VisualStudio
         void IWizard.ProjectItemFinishedGenerating(EnvDTE.ProjectItem projectItem)
         {
             // Index 0 of FileNames is the item's own file path.
-            this.SetupFileContent(projectItem[0]);
+            this.SetupFileContent(projectItem.FileNames[0]);
         }
 
         void IWizard.RunFinished()
