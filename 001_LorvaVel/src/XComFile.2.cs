@@ -30,6 +30,9 @@ namespace LorvaVel
 			// Whole-number literals with fewer digits than these fit an Integer 4 or an Integer 8.
 			m_MaxIntegerLength = 10;
 			m_MaxLongLength = 19;
+			// Vector 0 is the relative record number: the statements give 0 as its vector and
+			// send and read it under this name.
+			AddField(new XComField("LopnRrno", (char) XComFieldType.Packed, false, ' ', 15, 0, false, false, false, 0, false));
 		}
 
 		/// <summary>

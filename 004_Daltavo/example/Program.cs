@@ -10,7 +10,6 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.ComponentModel.Design;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -57,7 +56,7 @@ namespace Daltavo.VisualStudio.Example
             RunWizard(false);
 
             toolFrame.Close();
-            if (documentFrame != null) documentFrame.Close();
+            documentFrame.Close();
             return 0;
         }
 

@@ -222,7 +222,7 @@ namespace StandInServer
         }
 
         /// <summary>One value as ConvertVectorToServer writes it.</summary>
-        private static string ReadValue(byte[] b, ref int pos, Column c)
+        internal static string ReadValue(byte[] b, ref int pos, Column c)
         {
             int length = c.ByteLength;
             if (c.IsRdmlX)
@@ -413,7 +413,7 @@ namespace StandInServer
             return recs;
         }
 
-        private static byte[] WriteValue(Column c, string value)
+        internal static byte[] WriteValue(Column c, string value)
         {
             value = value ?? "";
             byte[] v;

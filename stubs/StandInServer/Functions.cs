@@ -58,7 +58,7 @@ namespace StandInServer
                 case "LOSY017": Submit(c, job); break;
                 case "LOSY018": DataQueue(c, job.Store); break;
                 case "LOSY060": SystemVariables(c, job); break;
-                default: Generic(c, job.Store); break;
+                default: if (!Repository.Run(c, job.Store)) Generic(c, job.Store); break;
             }
         }
 

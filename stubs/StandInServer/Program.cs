@@ -51,6 +51,11 @@ namespace StandInServer
                         wire.SendTurn(OpenSession());
                         continue;
                     }
+                    if (Database.Handles(turn))
+                    {
+                        wire.SendTurn(Database.Serve(turn, job));
+                        continue;
+                    }
                     Call call;
                     try
                     {

@@ -14,7 +14,7 @@ namespace Tests.VisualStudio
     /// </summary>
     public class ComponentModelGeneratorTests
     {
-        class Progress : IVsGeneratorProgress
+        class GeneratorProgress : IVsGeneratorProgress
         {
             public readonly List<string> Errors = new List<string>();
             public readonly List<string> Steps = new List<string>();
@@ -32,7 +32,67 @@ namespace Tests.VisualStudio
             }
         }
 
-        static int Generate(string model, Progress progress, out byte[] output)
+        /// <summary>
+        /// A model as the designer saves it: namespace Sales, context class OrdersContext, one
+        /// packed field Quantity whose default value is the number {0}.
+        /// </summary>
+        const string Model = @"<Document xmlns:c='http://schemas.datacontract.org/2004/07/Daltavo.VisualStudio.ComponentModel' xmlns:p='http://schemas.datacontract.org/2004/07/Daltavo.VisualStudio.ComponentModel.PersistentObjects' xmlns:i='http://www.w3.org/2001/XMLSchema-instance' z:Id='1' xmlns:z='http://schemas.microsoft.com/2003/10/Serialization/' xmlns='www.daltavo.com'>
+<c:Alias i:nil='true' />
+<c:Parent i:nil='true' />
+<c:Key i:nil='true' />
+<c:LName z:Id='2' />
+<c:Name z:Id='3'>Entity1</c:Name>
+<p:Connection z:Id='4'>
+<p:Partition z:Ref='2' i:nil='true' />
+<p:Port>0</p:Port>
+<p:Server z:Ref='2' i:nil='true' />
+</p:Connection>
+<p:ContextClass z:Id='5'>OrdersContext</p:ContextClass>
+<p:Dta z:Id='6' z:Size='0' />
+<p:Dtq z:Id='7' z:Size='0' />
+<p:FldHlp>false</p:FldHlp>
+<p:FldRes>Embedded</p:FldRes>
+<p:Flds z:Id='8' z:Size='1'>
+<p:Field z:Id='9'>
+<c:Alias i:nil='true' />
+<c:Parent z:Ref='1' i:nil='true' />
+<c:Key i:nil='true' />
+<c:LName z:Ref='2' i:nil='true' />
+<c:Name z:Id='10'>Quantity</c:Name>
+<p:DataType>Packed</p:DataType>
+<p:Decimals>0</p:Decimals>
+<p:DefVal z:Id='11'>{0}</p:DefVal>
+<p:DefValType>NumberValue</p:DefValType>
+<p:DefValVar z:Id='12' z:Size='0' />
+<p:Desc z:Ref='2' i:nil='true' />
+<p:EditMask z:Ref='2' i:nil='true' />
+<p:Hlp>Default</p:Hlp>
+<p:InAttrs>0</p:InAttrs>
+<p:KeyShift>32</p:KeyShift>
+<p:Length>5</p:Length>
+<p:NumDT>Default</p:NumDT>
+<p:Ref z:Id='13' z:Size='0' />
+<p:Res>Default</p:Res>
+<p:Texts i:nil='true' />
+</p:Field>
+</p:Flds>
+<p:FormatVer>1</p:FormatVer>
+<p:Functions z:Id='14' z:Size='0' />
+<p:LLocks z:Id='15' z:Size='0' />
+<p:Languages z:Id='16' z:Size='0' />
+<p:MVarRes>Embedded</p:MVarRes>
+<p:MVars z:Id='17' z:Size='0' />
+<p:ModelVer z:Id='18'>1.0.0.0</p:ModelVer>
+<p:Namespace z:Id='19'>Sales</p:Namespace>
+<p:OSCommands z:Id='20' z:Size='0' />
+<p:Programs z:Id='21' z:Size='0' />
+<p:SVars z:Id='22' z:Size='0' />
+<p:SpoolFileCollections z:Id='23' z:Size='0' />
+<p:Tables z:Id='24' z:Size='0' />
+<p:Views z:Id='25' z:Size='0' />
+</Document>";
+
+        static int Generate(string model, GeneratorProgress progress, out byte[] output)
         {
             IVsSingleFileGenerator tool = new DaltavoComponentModelGenerator();
             var buffer = new IntPtr[1];
@@ -55,9 +115,9 @@ namespace Tests.VisualStudio
             Assert.Equal(VSConstants.S_OK, ((IVsSingleFileGenerator)new DaltavoComponentModelGenerator()).DefaultExtension(out extension));
             Assert.Equal(".cs", extension);
 
-            var progress = new Progress();
+            var progress = new GeneratorProgress();
             byte[] output;
-            Assert.Equal(VSConstants.S_OK, Generate(Models.Orders, progress, out output));
+            Assert.Equal(VSConstants.S_OK, Generate(string.Format(Model, "12"), progress, out output));
 
             Assert.Equal(new byte[] { 0xFF, 0xFE }, new[] { output[0], output[1] });
             string code = Encoding.Unicode.GetString(output, 2, output.Length - 2);
@@ -71,9 +131,9 @@ namespace Tests.VisualStudio
         [Fact]
         public void GenerationFailureGoesToTheErrorListAndGivesNoOutput()
         {
-            var progress = new Progress();
+            var progress = new GeneratorProgress();
             byte[] output;
-            Assert.Equal(VSConstants.E_FAIL, Generate(Models.BadDefaultValue, progress, out output));
+            Assert.Equal(VSConstants.E_FAIL, Generate(string.Format(Model, "twelve"), progress, out output));
 
             Assert.Null(output);
             Assert.Empty(progress.Steps);
