@@ -4,7 +4,7 @@
 // 67/68, key count 0x56, vector lists 128, CallIOModule 0x42 (50 fetch, 100/101 select, 130 select
 // close, 70 insert, 120 update, 40 delete, 20 close), commit 18, rollback 19. Out: vector lists 128
 // (rows of a select split by 72), error list 81, last DBMS error 0x87, text messages 4, IO response
-// 0x47 (return code and cursor) and 5. Tables: entries table and column (K key, R real) in
+// 0x47 (return code and cursor) and 5. Tables: entries table and column (K key, R real), views in
 // standin.dat, records in db/TABLE.txt. A job changes its own copy of a table until it commits;
 // rollback and the end of the job drop the copy.
 using System;
@@ -27,6 +27,14 @@ namespace StandInServer
         public int Column(string name)
         {
             return Array.FindIndex(Columns, c => c.Equals(name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The same records (shared) under other keys.</summary>
+        public Table Keyed(string[] keys)
+        {
+            Table t = (Table)MemberwiseClone();
+            t.Keys = keys;
+            return t;
         }
 
         public Table Copy()
@@ -163,10 +171,19 @@ namespace StandInServer
             return r;
         }
 
-        /// <summary>The committed table, or this job's copy; with forUpdate the copy is made.</summary>
+        /// <summary>
+        /// The committed table, or this job's copy; with forUpdate the copy is made. A view (logical
+        /// table) is its table's records in the order of the view's keys.
+        /// </summary>
         private Table Open(string name, bool forUpdate)
         {
             Table t;
+            string[] view = store.Find("view", name);
+            if (view != null)
+            {
+                t = Open(view[2], forUpdate);
+                return t == null ? null : t.Keyed(view.Skip(4).ToArray());
+            }
             if (pending.TryGetValue(name, out t)) return t;
             lock (committed)
             {
@@ -207,9 +224,10 @@ namespace StandInServer
                 return;
             }
             Queue<int> rows;
-            if (action == 101 && cursors.TryGetValue(cursor, out rows))
+            if (action == 101)
             {
-                Block(st, cols, Open(st.Table, false), rows, cursor, block, limit, reply);
+                if (cursors.TryGetValue(cursor, out rows)) Block(st, cols, Open(st.Table, false), rows, cursor, block, reply);
+                else reply.Add(Response("EF", cursor));
                 return;
             }
             // Values by vector number: the first of a number is the group value, the last the key,
@@ -224,8 +242,7 @@ namespace StandInServer
                     if (!first.ContainsKey(n)) first[n] = value;
                     last[n] = value;
                 }
-            bool update = action == 70 || action == 120 || action == 40;
-            Table t = Open(st.Table, update && !st.ValidateOnly);
+            Table t = Open(st.Table, (action == 70 || action == 120 || action == 40) && !st.ValidateOnly);
             if (t == null)
             {
                 Fail(reply, "ER", "LON0101", "File " + st.Table + " not found.");
@@ -271,8 +288,13 @@ namespace StandInServer
             }
             else if (action == 100)
             {
-                cursors[++lastCursor] = new Queue<int>(match);
-                Block(st, cols, t, cursors[lastCursor], lastCursor, block, limit, reply);
+                cursors[++lastCursor] = new Queue<int>(limit > 0 ? match.Take(limit) : match);
+                Block(st, cols, t, cursors[lastCursor], lastCursor, block, reply);
+                return;
+            }
+            else if (action != 40 && action != 120)
+            {
+                Fail(reply, "ER", "LON0100", "Request " + action + " is not supported.");
                 return;
             }
             else if (!st.ValidateOnly)
@@ -303,8 +325,11 @@ namespace StandInServer
             reply.Add(Response(rc, 0));
         }
 
-        /// <summary>The next rows of a select: a vector list each, then 72; EF when the cursor is done.</summary>
-        private static void Block(Statement st, List<Column> cols, Table t, Queue<int> rows, short cursor, int block, int limit, List<Rec> reply)
+        /// <summary>
+        /// The next block of a select (all rows for block size 0): a vector list each, then 72, which
+        /// ends the row; OK while rows are left, EF when the cursor is done.
+        /// </summary>
+        private static void Block(Statement st, List<Column> cols, Table t, Queue<int> rows, short cursor, int block, List<Rec> reply)
         {
             short[] numbers = st.ReturnRrno ? st.Group.Concat(new short[] { 0 }).ToArray() : st.Group;
             for (int sent = 0; rows.Count > 0 && (block <= 0 || sent < block); sent++)

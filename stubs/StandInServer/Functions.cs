@@ -295,7 +295,7 @@ namespace StandInServer
                     c.Set("LopnJob", "STANDIN");
                     c.Set("LopnBJNo", holder.ToString("000000"));
                     c.Set("LopnBUsr", "");
-                    Rc(c, c.Fail("LON0010", "Object " + key.Trim() + " is locked by job " + holder.ToString("000000") + "."));
+                    Rc(c, "ER"); // the call succeeds: its answer is that another job holds the lock
                     return;
                 }
                 if (c.Get("LopnActn") == "LK")

@@ -44,7 +44,7 @@ namespace Tests.EntityModelJobs
         /// <summary>A new updatable StandIn.StandInContext.</summary>
         public static dynamic NewContext()
         {
-            return Activator.CreateInstance(Type("StandIn.StandInContext"), true);
+            return Activator.CreateInstance(Type("StandIn.StandInContext"), new object[] { true });
         }
 
         public static dynamic New(string type)
@@ -56,10 +56,10 @@ namespace Tests.EntityModelJobs
         /// A new context that runs on a session the stand-in host opened up to the licence check,
         /// as Connect would leave it had the check passed.
         /// </summary>
-        public static dynamic BehindTheCheck(StandInHost host)
+        public static dynamic BehindTheCheck(StandInHost host, string user = "QUSER")
         {
             dynamic context = NewContext();
-            ((Context)context).RootData.Session = new SessionHandle(host.Open());
+            ((Context)context).RootData.Session = new SessionHandle(host.Open(user));
             return context;
         }
     }

@@ -56,6 +56,15 @@ namespace Daltavo.VisualStudio.ComponentModel
             get { return (string)persistentObject.RuntimeIdentity; }
         }
 
+        /// <summary>
+        /// The model is in memory, so children are built at once; new objects then show (and
+        /// get selected) as soon as their group is refreshed.
+        /// </summary>
+        public override bool LoadChildrenOnDemand
+        {
+            get { return false; }
+        }
+
         public override string Text
         {
             get { return persistentObject.ToString(); }
@@ -184,6 +193,11 @@ namespace Daltavo.VisualStudio.ComponentModel
         public override bool SortChildren
         {
             get { return sortChildren; }
+        }
+
+        public override bool LoadChildrenOnDemand
+        {
+            get { return false; }
         }
 
         public override EntityInitialState InitialState

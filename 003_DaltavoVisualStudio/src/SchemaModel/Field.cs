@@ -120,7 +120,7 @@ namespace Daltavo.VisualStudio.SchemaModel
         /// </summary>
         public string GetHelpText()
         {
-            string[] lines = Session.FieldDefinition(Name).HelpText();
+            string[] lines = Session.FieldDefinitionByIdentifier(PhysicalName).HelpText();
             return lines == null ? "" : string.Join(Environment.NewLine, lines);
         }
 

@@ -284,14 +284,14 @@ namespace Daltavo.VisualStudio.SchemaModel
 
             public LNField<T> Field<T>(string name, LorvaVel.FieldType type, int length, int decimals)
             {
-                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.Name, type, length, decimals, owner.Session.ShortCharCutOff);
+                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.Local, type, length, decimals, owner.Session.ShortCharCutOff);
                 LNField<T> ret = new LNField<T>(definition);
                 return ret;
             }
 
             public LNField<T> Field<T>(string name, LorvaVel.FieldType type, int length, bool isDbcs)
             {
-                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.Name, type, isDbcs, length, "", "", "", "", "", "", false, false, owner.Session.ShortCharCutOff);
+                FieldDefinition definition = new FieldDefinition(owner.Session, name, FieldDefinition.NameType.Local, type, isDbcs, length, "", "", "", "", "", "", false, false, owner.Session.ShortCharCutOff);
                 LNField<T> ret = new LNField<T>(definition);
                 return ret;
             }

@@ -29,7 +29,7 @@ namespace Daltavo.VisualStudio.SchemaModel
             int length, int decimals, bool isDynamic, string programName, bool isDaltavoFunction)
             : base(schema)
         {
-            this.name = name.Trim();
+            this.name = name.Trim().TrimStart('*');
             this.physicalName = physicalName.Trim();
             this.description = description.Trim();
             this.dataType = dataType;
