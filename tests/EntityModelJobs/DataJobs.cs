@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.EntityModelJobs
 {
-    [Collection("StandIn")]
+    [Collection("EntityModelJobs")]
     public class DataJobs
     {
         private readonly StandInHost host;

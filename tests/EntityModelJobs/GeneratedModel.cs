@@ -9,6 +9,7 @@ using System.Reflection;
 using LorvaVel.EntityModel;
 using Microsoft.CSharp;
 using Tests.StandIn;
+using Xunit;
 
 namespace Tests.EntityModelJobs
 {
@@ -34,6 +35,12 @@ namespace Tests.EntityModelJobs
             foreach (CompilerError error in results.Errors)
                 if (!error.IsWarning) throw new InvalidOperationException("Generated model: " + error);
             return Assembly.LoadFrom(results.PathToAssembly);
+        }
+
+        /// <summary>The compiled model assembly, beside which a caller program can be built.</summary>
+        public static string AssemblyPath
+        {
+            get { return assembly.Value.Location; }
         }
 
         public static Type Type(string name)
@@ -62,5 +69,11 @@ namespace Tests.EntityModelJobs
             ((Context)context).RootData.Session = new SessionHandle(host.Open(user));
             return context;
         }
+    }
+
+    /// <summary>The jobs run on a stand-in server of their own, so its data is theirs alone.</summary>
+    [CollectionDefinition("EntityModelJobs")]
+    public class EntityModelJobsCollection : ICollectionFixture<StandInHost>
+    {
     }
 }

@@ -12,7 +12,7 @@ using File = System.IO.File;
 
 namespace Tests.EntityModelJobs
 {
-    [Collection("StandIn")]
+    [Collection("EntityModelJobs")]
     public class ServerJobs
     {
         private readonly StandInHost host;

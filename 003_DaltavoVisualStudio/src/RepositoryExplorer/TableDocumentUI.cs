@@ -312,12 +312,12 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 
         private void deleteRowButton_Click(object sender, EventArgs e)
         {
-            DataGridViewRow dr = dataGridView.CurrentRow;
+            DataRowView dr = dataGridView.CurrentRow == null ? null : dataGridView.CurrentRow.DataBoundItem as DataRowView;
             if (dr != null)
             {
-                // Removing a bound grid row deletes its DataRow. That row is what the Deleted
-                // count reports.
-                dataGridView.Rows.Remove(dr);
+                // Deleting the bound DataRow (Mono's grid drops only its own row on Rows.Remove)
+                // removes the grid row too. That row is what the Deleted count reports.
+                dr.Delete();
             }
         }
 
