@@ -58,12 +58,13 @@ namespace Daltavo.VisualStudio
         {
             control.Dock = DockStyle.Fill;
             if (control is CheckBox)
+            {
+                // A check box carries its own text and sits in the input column.
                 control.Text = label;
-            else
-                table.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
+                label = "";
+            }
+            table.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
             table.Controls.Add(control);
-            if (control is CheckBox)
-                table.SetColumn(control, 1);
             return control;
         }
 

@@ -180,6 +180,11 @@ namespace Daltavo.VisualStudio.ComponentModel
             get { return image ?? Resources.TreeViewFolderImage; }
         }
 
+        public override Image DefaultChildrenImage
+        {
+            get { return Image; }
+        }
+
         public override int Order
         {
             get { return order; }

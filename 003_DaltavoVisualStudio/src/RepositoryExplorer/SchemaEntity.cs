@@ -351,9 +351,10 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
                                 connection.Password = connectUI.Password;
 
                                 // Replaces the schema with a fresh one built from the new
-                                // settings, dropping the old server object. The new schema's UI is
-                                // not set here.
+                                // settings, dropping the old server object, and links it back to
+                                // this node as the constructor does.
                                 this.Schema = GetSchema(connection);
+                                this.Schema.UI = this;
                                 Refresh(EntityRefreshBehaviour.Self);
                             }
                         }

@@ -467,12 +467,12 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
                 foreach (var name in constraint.Names)
                 {
                     var elements = name.Trim().Split('/');
-                    // A name must be "process/function"; other shapes leave the previous values in
+                    // A name must be "function/process", the form of the result keys below; other shapes leave the previous values in
                     // the fields and that pair is sent again.
                     if (elements.Length == 2)
                     {
-                        call1ProcessIdField.Value = elements[0].Trim().ToUpperInvariant();
-                        call1FunctionIdField.Value = elements[1].Trim().ToUpperInvariant();
+                        call1ProcessIdField.Value = elements[1].Trim().ToUpperInvariant();
+                        call1FunctionIdField.Value = elements[0].Trim().ToUpperInvariant();
                     }
                     listIn.AddRecord(pIn);
                 }

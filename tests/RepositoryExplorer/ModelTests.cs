@@ -1,0 +1,106 @@
+// Jobs of the explorer with a model: drag a table, field or function from the repository into a
+// model, and refresh the model's objects from the server.
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Daltavo.VisualStudio;
+using ComponentModelEditor = Daltavo.VisualStudio.ComponentModel.ComponentModelEditor;
+using Daltavo.VisualStudio.RepositoryExplorer;
+using Tests.StandIn;
+using Xunit;
+using static Tests.RepositoryExplorer.Answers;
+using static Tests.RepositoryExplorer.Explorer;
+using Model = Daltavo.VisualStudio.ComponentModel.PersistentObjects;
+
+namespace Tests.RepositoryExplorer
+{
+    [Collection("StandIn")]
+    public class ModelTests
+    {
+        private readonly StandInHost host;
+
+        public ModelTests(StandInHost host)
+        {
+            this.host = host;
+        }
+
+        /// <summary>Drops what an explorer node drags onto the model editor's tree.</summary>
+        private static void Drop(ComponentModelEditor editor, Entity dragged)
+        {
+            EntityDragContainer container = new EntityDragContainer();
+            container.Add(dragged.DragInfo.DraggedItem);
+            Control tree = (Control)typeof(ComponentModelEditor).GetField("treeHost", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+            typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tree, new object[] { new DragEventArgs(new DataObject(container), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move) });
+        }
+
+        private static Entity Letter(Entity group, string letter)
+        {
+            return Child<AlphaGroupEntity>(group, letter);
+        }
+
+        /// <summary>A new model in the editor, as the designer's New model opens it.</summary>
+        private static ComponentModelEditor NewModel(Form window)
+        {
+            ComponentModelEditor editor = new ComponentModelEditor { Dock = DockStyle.Fill };
+            window.Controls.Add(editor);
+            window.Show();
+            editor.NewDocument();
+            return editor;
+        }
+
+        [Fact]
+        public void TablesFieldsAndFunctionsDraggedFromTheRepositoryJoinTheModel()
+        {
+            using (Explorer x = new Explorer(host, "ENG"))
+            using (Form window = new Form())
+            {
+                SchemaEntity repository = Child<SchemaEntity>(x.Root);
+                x.Open(repository);
+                ComponentModelEditor editor = NewModel(window);
+                Drop(editor, Children(Letter(Child<TableGroup>(repository), "C")).Single());
+                Drop(editor, Child<FieldEntity>(Letter(Child<FieldGroup>(repository), "B")));
+                Drop(editor, Child<FunctionEntity>(Letter(Child<FunctionGroup>(repository), "O")));
+                Model.Schema model = editor.Document.Root;
+                Assert.Equal(new[] { "CUSTOMER_MASTER" }, model.Tables.OfType<Model.Table>().Select(t => t.LogicalName));
+                Assert.Equal(3, model.Tables.OfType<Model.Table>().Single().Columns.Count);
+                Assert.Equal(new[] { "ACCOUNT_BALANCE" }, model.Fields.OfType<Model.Field>().Select(f => f.LogicalName));
+                Assert.Equal(new[] { "ORDER_TOTALS" }, model.Functions.OfType<Model.Function>().Select(f => f.LogicalName));
+                Assert.Equal(new[] { "ENG" }, model.Languages.OfType<Model.Language>().Select(l => l.LogicalName));
+                Assert.Equal("127.0.0.1", model.ConnectionInfo.Server);
+                Assert.Equal(host.Port, model.ConnectionInfo.PortNumber);
+                Assert.Equal("DEM", model.ConnectionInfo.Partition);
+            }
+        }
+
+        [Fact]
+        public void RefreshObjectsReadsTheModelsObjectsAgainFromTheServer()
+        {
+            using (Explorer x = new Explorer(host, "ENG"))
+            using (Form window = new Form())
+            {
+                SchemaEntity repository = Child<SchemaEntity>(x.Root);
+                x.Open(repository);
+                ComponentModelEditor editor = NewModel(window);
+                Drop(editor, Children(Letter(Child<MultilingualVariableGroup>(repository), "W")).Single());
+                Model.Schema model = editor.Document.Root;
+                Model.MultilingualVariable welcome = model.MultilingualVariables.OfType<Model.MultilingualVariable>().Single();
+                welcome.Description = "Changed";
+                welcome.TextContainer["ENG"] = "Changed";
+
+                x.Register("ENG", "QUSER");
+                using (new Answers(Press(DialogResult.OK, f =>
+                {
+                    ConnectionControl c = Content<ConnectionControl>(f);
+                    c.UserName = "QUSER";
+                    c.ShouldRefreshSchema = true;
+                    c.ShouldRefreshMultilingualTexts = true;
+                })))
+                    Run(editor.Document.EntityContainer.RootEntity, Resources.ModelEditorRefreshObjects);
+                Assert.Equal("Welcome", welcome.Description);
+                Assert.Equal("Welcome", welcome.TextContainer["ENG"]);
+            }
+        }
+    }
+}
