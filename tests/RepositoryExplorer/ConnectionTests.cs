@@ -1,4 +1,5 @@
-// Jobs of the repository explorer's connection list: new, edit and delete a repository connection.
+// Jobs of the repository explorer on its connections: new, edit and delete a repository connection,
+// connect (the stand-in refuses the licence, and the user is told) and disconnect.
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -16,6 +16,10 @@ using Tests.StandIn;
 using Schema = Daltavo.VisualStudio.SchemaModel.Schema;
 using Server = Daltavo.VisualStudio.SchemaModel.Server;
 
+// Windows Forms under Mono is not safe with windows on two test threads at once (the designer's
+// tests share one image list and the X11 driver): the test collections run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests.RepositoryExplorer
 {
     internal sealed class Explorer : IDisposable

@@ -1,11 +1,13 @@
+extern alias vspackage;
+
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
-using Daltavo.VisualStudio.ComponentModel;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using Xunit;
+using DaltavoComponentModelGenerator = vspackage::Daltavo.VisualStudio.ComponentModel.DaltavoComponentModelGenerator;
 
 namespace Tests.VisualStudio
 {

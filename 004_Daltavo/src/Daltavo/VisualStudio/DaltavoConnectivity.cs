@@ -47,7 +47,7 @@ namespace Daltavo.VisualStudio
             ToolWindowPane window = FindToolWindow(typeof(DaltavoToolWindow), 0, true);
             if (window == null || window.Frame == null)
             {
-                throw new NotSupportedException(Localizable.Resources.ToolWindowTitle);
+                throw new NotSupportedException("The Repository Explorer tool window cannot be created.");
             }
             ErrorHandler.ThrowOnFailure(((IVsWindowFrame)window.Frame).Show());
         }
