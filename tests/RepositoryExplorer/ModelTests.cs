@@ -83,10 +83,16 @@ namespace Tests.RepositoryExplorer
                 SchemaEntity repository = Child<SchemaEntity>(x.Root);
                 x.Open(repository);
                 ComponentModelEditor editor = NewModel(window);
+                Drop(editor, Children(Letter(Child<TableGroup>(repository), "C")).Single());
+                Drop(editor, Child<FieldEntity>(Letter(Child<FieldGroup>(repository), "B")));
+                Drop(editor, Child<FunctionEntity>(Letter(Child<FunctionGroup>(repository), "O")));
                 Drop(editor, Children(Letter(Child<MultilingualVariableGroup>(repository), "W")).Single());
                 Model.Schema model = editor.Document.Root;
+                Model.Table customers = model.Tables.OfType<Model.Table>().Single();
+                Model.Field balance = model.Fields.OfType<Model.Field>().Single();
+                Model.Function totals = model.Functions.OfType<Model.Function>().Single();
                 Model.MultilingualVariable welcome = model.MultilingualVariables.OfType<Model.MultilingualVariable>().Single();
-                welcome.Description = "Changed";
+                customers.Description = balance.Description = totals.Description = "Changed";
                 welcome.TextContainer["ENG"] = "Changed";
 
                 x.Register("ENG", "QUSER");
@@ -98,7 +104,7 @@ namespace Tests.RepositoryExplorer
                     c.ShouldRefreshMultilingualTexts = true;
                 })))
                     Run(editor.Document.EntityContainer.RootEntity, Resources.ModelEditorRefreshObjects);
-                Assert.Equal("Welcome", welcome.Description);
+                Assert.Equal(new[] { "Customer master", "Account balance", "Order totals" }, new[] { customers.Description, balance.Description, totals.Description });
                 Assert.Equal("Welcome", welcome.TextContainer["ENG"]);
             }
         }

@@ -116,9 +116,9 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
                 var schema = server.GetSchema(schema_info.LogicalName);
                 if (schema != null)
                 {
-                    // The server identifies a function by "logicalName/processName". For example,
+                    // The server identifies a function by "identifier/processName". For example,
                     // "ORD/PRC1". Changing ProcessName changes which server function is matched.
-                    SchemaModel.FunctionSearchConstraint fsc = new SchemaModel.FunctionSearchConstraint.NameIn(new string[] { LogicalName + "/" + ProcessName });
+                    SchemaModel.FunctionSearchConstraint fsc = new SchemaModel.FunctionSearchConstraint.NameIn(new string[] { DaltavoName + "/" + ProcessName });
                     info = Daltavo.Util.Utility.First(schema.GetFunctions(fsc));
                 }
             }

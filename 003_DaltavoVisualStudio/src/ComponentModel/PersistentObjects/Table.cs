@@ -126,7 +126,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
     var schema = server.GetSchema(designerSchema.LogicalName);
     if (schema != null)
     {
-     var tableRef = new TableRef(LogicalName, LibraryName);
+     var tableRef = new TableRef(DaltavoName, LibraryName);
      var searchConstraint = new TableSearchConstraint.NameIn(true, new TableRef[] { tableRef });
      result = Utility.First(schema.GetTables(searchConstraint));
     }

@@ -89,7 +89,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
     {
      // A null library means the search is by logical name alone, unlike Table, which also matches
      // on library.
-     var tableRef = new TableRef(LogicalName, null);
+     var tableRef = new TableRef(DaltavoName, null);
      var searchConstraint = new TableSearchConstraint.NameIn(true, new TableRef[] { tableRef });
      result = Utility.First(schema.GetTables(searchConstraint));
     }
