@@ -127,10 +127,15 @@ namespace Daltavo.VisualStudio.ComponentModel
 
             presentation = new EntityTreeViewPresentation(treeView, actionStrip);
             presentation.SetData(this);
+            // A strip that comes and goes would move the tree under a drag.
+            presentation.HideActionStripWhenEmpty = false;
             presentation.CurrentEntityChanged += PresentationCurrentEntityChanged;
             document = new Document(presentation);
             document.AfterOperation += DocumentAfterOperation;
             dropTargetRegister.Register(treeHost);
+            // Mono delivers drops only to the control under the mouse.
+            treeView.AllowDrop = true;
+            dropTargetRegister.Register(treeView);
             dropTargetRegister.ObjectDrop += DropTargetObjectDrop;
         }
 

@@ -245,9 +245,9 @@ namespace Daltavo.VisualStudio.ComponentModel
 						}
 					}
 
-					// This also clears IsDirty when nothing changed. If an operation throws,
-					// neither this line nor AfterOperation runs.
-					this.IsDirty = documentModified || objectRegisterHasChanged;
+					// An operation that changed nothing leaves a dirty document dirty. If an
+					// operation throws, neither this line nor AfterOperation runs.
+					this.IsDirty |= documentModified || objectRegisterHasChanged;
 					{
 						if (AfterOperation != null)
 						{

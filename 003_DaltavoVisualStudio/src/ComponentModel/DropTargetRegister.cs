@@ -92,10 +92,11 @@ namespace Daltavo.VisualStudio.ComponentModel
 			if (treeHost != null)
 			{
 				// e.X and e.Y are in screen coordinates, so they are converted for the host and
-				// again for the child. GetChildAtPoint only looks at the host's direct children.
+				// again for the child. GetChildAtPoint only looks at the host's direct children;
+				// a tree registered itself is its own child.
 				Point p = new Point(e.X, e.Y);
 				Point p2 = treeHost.PointToClient(p);
-				Control child = treeHost.GetChildAtPoint(p2);
+				Control child = treeHost as TreeView ?? treeHost.GetChildAtPoint(p2);
 				if (child != null)
 				{
 					Point p3 = child.PointToClient(p);

@@ -237,7 +237,8 @@ namespace Daltavo.VisualStudio.ComponentModel.Generator
                 // replaces it with '_' anyway.
                 if (!obj.MustUseAssignedName)
                     name = name.Replace("$", "_");
-                obj.ActualName = GetSafeName(name);
+                // A namespace keeps its dots: each of its parts is made an identifier.
+                obj.ActualName = obj is CodeNamespaceInfo ? string.Join(".", Array.ConvertAll(name.Split('.'), GetSafeName)) : GetSafeName(name);
             }
 
             foreach (CodeObjectInfo sub in obj.SubObjects)
