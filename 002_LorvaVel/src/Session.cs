@@ -1575,7 +1575,7 @@ namespace LorvaVel
                 return;
             }
 
-            throw new NameResolutionException(m_Strings, m_Name);
+            throw new NameResolutionException(m_Strings, suppliedName);
         }
 
         internal void ResolveNames()
