@@ -117,29 +117,28 @@ namespace Daltavo.VisualStudio
     }
 
     /// <summary>
-    /// The settings of a repository connection.
+    /// Base of the connection dialogs: server, port and partition, then (AddLogOn) user name and
+    /// password.
     /// </summary>
-    internal class EditConnectionControl : FieldsControl
+    internal abstract class ServerFieldsControl : FieldsControl
     {
         private readonly TextBox server;
         private readonly TextBox portNumber;
         private readonly TextBox partition;
-        private readonly TextBox language;
-        private readonly TextBox codePage;
-        private readonly TextBox userName;
-        private readonly TextBox password;
-        private readonly CheckBox saveAuthenticationInfo;
+        private TextBox userName;
+        private TextBox password;
 
-        public EditConnectionControl()
+        protected ServerFieldsControl()
         {
             server = Add(Resources.DispServerName, new TextBox());
             portNumber = Add(Resources.DispServerPort, new TextBox());
             partition = Add(Resources.DispServerPartition, new TextBox());
-            language = Add(Resources.DispServerLanguage, new TextBox());
-            codePage = Add(Resources.DispLangCodePage, new TextBox());
+        }
+
+        protected void AddLogOn()
+        {
             userName = Add(Localizable.Resources.DispUserName, new TextBox());
             password = Add(Localizable.Resources.DispPassword, new TextBox { UseSystemPasswordChar = true });
-            saveAuthenticationInfo = Add(Localizable.Resources.DispSaveAuthenticationInfo, new CheckBox());
         }
 
         public string Server
@@ -158,6 +157,36 @@ namespace Daltavo.VisualStudio
         {
             get { return partition.Text.Trim(); }
             set { partition.Text = value ?? ""; }
+        }
+
+        public string UserName
+        {
+            get { return userName.Text; }
+            set { userName.Text = value ?? ""; }
+        }
+
+        public string Password
+        {
+            get { return password.Text; }
+            set { password.Text = value ?? ""; }
+        }
+    }
+
+    /// <summary>
+    /// The settings of a repository connection.
+    /// </summary>
+    internal class EditConnectionControl : ServerFieldsControl
+    {
+        private readonly TextBox language;
+        private readonly TextBox codePage;
+        private readonly CheckBox saveAuthenticationInfo;
+
+        public EditConnectionControl()
+        {
+            language = Add(Resources.DispServerLanguage, new TextBox());
+            codePage = Add(Resources.DispLangCodePage, new TextBox());
+            AddLogOn();
+            saveAuthenticationInfo = Add(Localizable.Resources.DispSaveAuthenticationInfo, new CheckBox());
         }
 
         public string Language
@@ -172,18 +201,6 @@ namespace Daltavo.VisualStudio
             set { codePage.Text = value.ToString(); }
         }
 
-        public string UserName
-        {
-            get { return userName.Text; }
-            set { userName.Text = value ?? ""; }
-        }
-
-        public string Password
-        {
-            get { return password.Text; }
-            set { password.Text = value ?? ""; }
-        }
-
         public bool SaveAuthenticationInfo
         {
             get { return saveAuthenticationInfo.Checked; }
@@ -195,57 +212,18 @@ namespace Daltavo.VisualStudio
     /// The "refresh objects" dialog: the server of a model, the languages to refresh and what to
     /// refresh.
     /// </summary>
-    internal class ConnectionControl : FieldsControl
+    internal class ConnectionControl : ServerFieldsControl
     {
-        private readonly TextBox server;
-        private readonly TextBox partition;
-        private readonly TextBox portNumber;
-        private readonly TextBox userName;
-        private readonly TextBox password;
         private readonly CheckedListBox languages;
         private readonly CheckBox refreshSchema;
         private readonly CheckBox refreshMultilingualTexts;
 
         public ConnectionControl()
         {
-            server = Add(Resources.DispServerName, new TextBox());
-            portNumber = Add(Resources.DispServerPort, new TextBox());
-            partition = Add(Resources.DispServerPartition, new TextBox());
-            userName = Add(Localizable.Resources.DispUserName, new TextBox());
-            password = Add(Localizable.Resources.DispPassword, new TextBox { UseSystemPasswordChar = true });
+            AddLogOn();
             languages = Add(Localizable.Resources.DispLanguages, new CheckedListBox { CheckOnClick = true, Height = 80 });
             refreshSchema = Add(Localizable.Resources.DispRefreshSchema, new CheckBox());
             refreshMultilingualTexts = Add(Localizable.Resources.DispRefreshMultilingualTexts, new CheckBox());
-        }
-
-        public string Server
-        {
-            get { return server.Text.Trim(); }
-            set { server.Text = value ?? ""; }
-        }
-
-        public string Partition
-        {
-            get { return partition.Text.Trim(); }
-            set { partition.Text = value ?? ""; }
-        }
-
-        public int PortNumber
-        {
-            get { return ToInt(portNumber.Text); }
-            set { portNumber.Text = value.ToString(); }
-        }
-
-        public string UserName
-        {
-            get { return userName.Text; }
-            set { userName.Text = value ?? ""; }
-        }
-
-        public string Password
-        {
-            get { return password.Text; }
-            set { password.Text = value ?? ""; }
         }
 
         public bool ShouldRefreshSchema

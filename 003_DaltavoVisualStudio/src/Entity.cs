@@ -239,19 +239,6 @@ namespace Daltavo.VisualStudio
                 peer.Activate();
         }
 
-        public void Remove()
-        {
-            if (peer != null)
-                peer.Remove();
-        }
-
-        public void AddChild(Entity child)
-        {
-            child.parent = this;
-            if (peer != null)
-                peer.AddChild(child);
-        }
-
         public Entity FindChild(string key)
         {
             return peer != null ? peer.FindChild(key) : null;

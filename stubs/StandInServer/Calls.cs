@@ -295,7 +295,7 @@ namespace StandInServer
             {
                 Rec begin = new Rec(0x82, 11);
                 begin.PutInt32(3, -1);
-                begin.Data[9] = (byte)Fields.Count;
+                Array.Copy(BitConverter.GetBytes((short)Fields.Count), 0, begin.Data, 9, 2);
                 reply.Add(begin);
                 foreach (KeyValuePair<string, string> f in Fields)
                 {
@@ -342,7 +342,7 @@ namespace StandInServer
             return r;
         }
 
-        /// <summary>A LOB file as the records 0x61 open, 0x33 data, 52 close and 0x35 result.</summary>
+        /// <summary>A LOB file as the records 0x31 directory, 0x61 open, 0x33 data, 52 close and 0x35 result.</summary>
         public static List<Rec> FileRecords(string name, byte[] content, char type)
         {
             List<Rec> recs = new List<Rec>();

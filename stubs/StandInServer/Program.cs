@@ -1,7 +1,8 @@
 // Stand-in for the IBM i application server (not the real host). The host can't be had, so this
 // small loopback program speaks the protocol as the LorvaVel runtime writes it and does the work of
 // the server functions on its own data folder. Its licence function LOSY002 always refuses.
-// Start: StandInServer.exe <port> <data folder>   (listens on 127.0.0.1 only)
+// Start: StandInServer.exe <port> <data folder> [--end-with-input]   (listens on 127.0.0.1 only;
+// with --end-with-input it ends when its standard input closes, as when the test run that started it ends)
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,9 +20,11 @@ namespace StandInServer
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: StandInServer <port> <data folder>");
+                Console.Error.WriteLine("usage: StandInServer <port> <data folder> [--end-with-input]");
                 return 2;
             }
+            if (args.Length > 2 && args[2] == "--end-with-input")
+                new Thread(() => { Console.In.ReadToEnd(); Environment.Exit(0); }) { IsBackground = true }.Start();
             Store store = new Store(args[1]);
             TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
             listener.Start();

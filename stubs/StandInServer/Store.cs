@@ -1,6 +1,6 @@
 // Stand-in for the IBM i application server (not the real host): its data, read at start from the
 // plain data file standin.dat in the data folder, plus the folders beside it (ifs, tables, spool,
-// outbox, dataqueues, logs). One entry a line, fields separated by '|', '#' starts a comment.
+// outbox, dataqueues, db) and its log files. One entry a line, fields separated by '|', '#' starts a comment.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -43,7 +43,7 @@ namespace Tests.EntityModelJobs
             string serialized = context.Serialize();
 
             Context restored = (Context)GeneratedModel.Type("StandIn.StandInContext").GetMethod("CreateFromSerialized", new[] { typeof(string) }).Invoke(null, new object[] { serialized });
-            restored.RootData.Session = new SessionHandle(host.Open());
+            GeneratedModel.BehindTheCheck(restored, host);
             restored.SubmitChanges();
 
             dynamic check = GeneratedModel.BehindTheCheck(host);

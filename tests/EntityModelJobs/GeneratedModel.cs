@@ -29,6 +29,9 @@ namespace Tests.EntityModelJobs
 
             string folder = Path.Combine(Path.GetTempPath(), "model-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
+            EventHandler removeFolder = delegate { try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { } };
+            AppDomain.CurrentDomain.DomainUnload += removeFolder;
+            AppDomain.CurrentDomain.ProcessExit += removeFolder;
             var options = new CompilerParameters(new[] { "System.dll", "System.Core.dll", typeof(Context).Assembly.Location },
                 Path.Combine(folder, "StandIn.Model.dll"));
             CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options, code.ToString());
@@ -65,8 +68,13 @@ namespace Tests.EntityModelJobs
         /// </summary>
         public static dynamic BehindTheCheck(StandInHost host, string user = "QUSER")
         {
-            dynamic context = NewContext();
-            ((Context)context).RootData.Session = new SessionHandle(host.Open(user));
+            return BehindTheCheck((Context)NewContext(), host, user);
+        }
+
+        /// <summary>The given context, put on such a session.</summary>
+        public static dynamic BehindTheCheck(Context context, StandInHost host, string user = "QUSER")
+        {
+            context.RootData.Session = new SessionHandle(host.Open(user));
             return context;
         }
     }

@@ -28,18 +28,12 @@ namespace Tests.RepositoryExplorer
             return Children(entity).Select(e => e.Text).ToArray();
         }
 
-        private static Entity Letter(Entity group, string letter)
-        {
-            return Child<AlphaGroupEntity>(group, letter);
-        }
-
         [Fact]
         public void AlphabeticalGroupingCanBeSwitchedOffAndOn()
         {
             using (Explorer x = new Explorer(host, "ENG"))
             {
-                SchemaEntity repository = Child<SchemaEntity>(x.Root);
-                x.Open(repository);
+                SchemaEntity repository = x.Repository();
                 TableGroup tables = Child<TableGroup>(repository);
                 Assert.Equal(26, Children(tables).OfType<AlphaGroupEntity>().Count());
                 Assert.Equal(new[] { "CUSTOMER_MASTER" }, Texts(Letter(tables, "C")));
@@ -60,8 +54,7 @@ namespace Tests.RepositoryExplorer
         {
             using (Explorer x = new Explorer(host, "ENG"))
             {
-                SchemaEntity repository = Child<SchemaEntity>(x.Root);
-                x.Open(repository);
+                SchemaEntity repository = x.Repository();
                 TableEntity customers = (TableEntity)Children(Letter(Child<TableGroup>(repository), "C")).Single();
                 Assert.Equal(new[] { Res("RepositoryExplorerColumnGroup"), Res("RepositoryExplorerLogicalTableGroup"), Res("RepositoryExplorerRelationshipGroup") }, Texts(customers));
                 ColumnGroup columns = Child<ColumnGroup>(customers);
@@ -83,8 +76,7 @@ namespace Tests.RepositoryExplorer
         {
             using (Explorer x = new Explorer(host, "ENG"))
             {
-                SchemaEntity repository = Child<SchemaEntity>(x.Root);
-                x.Open(repository);
+                SchemaEntity repository = x.Repository();
                 Assert.Equal(new[] { "ORDER_TOTALS" }, Texts(Letter(Child<FunctionGroup>(repository), "O")));
                 Assert.Equal(new[] { "CUSTOMER_NAME", "CUSTOMER_NUMBER" }, Texts(Letter(Child<FieldGroup>(repository), "C")));
                 ItemEntity welcome = (ItemEntity)Children(Letter(Child<MultilingualVariableGroup>(repository), "W")).Single();
@@ -99,8 +91,7 @@ namespace Tests.RepositoryExplorer
         {
             using (Explorer x = new Explorer(host, "ENG"))
             {
-                SchemaEntity repository = Child<SchemaEntity>(x.Root);
-                x.Open(repository);
+                SchemaEntity repository = x.Repository();
                 FieldEntity number = Child<FieldEntity>(Letter(Child<FieldGroup>(repository), "C"), "CUSTOMER_NUMBER");
                 using (Answers a = new Answers(Press(DialogResult.OK)))
                 {

@@ -87,6 +87,12 @@ namespace Tests.RepositoryExplorer
             return Children(entity).OfType<T>().Single(e => text == null || e.Text == text);
         }
 
+        /// <summary>The A-Z subgroup of a letter.</summary>
+        public static Entity Letter(Entity group, string letter)
+        {
+            return Child<AlphaGroupEntity>(group, letter);
+        }
+
         public static EntityAction Action(Entity entity, string text)
         {
             return entity.GetActions().Single(a => a.Text == text);
@@ -126,6 +132,14 @@ namespace Tests.RepositoryExplorer
             Schema schema = (Schema)entity.AssociatedObject;
             typeof(Server).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(schema.Server, Register(entity.Connection.Language, "QUSER"));
             return schema;
+        }
+
+        /// <summary>The first repository node, its schema connected as by <see cref="Open"/>.</summary>
+        public SchemaEntity Repository()
+        {
+            SchemaEntity repository = Child<SchemaEntity>(Root);
+            Open(repository);
+            return repository;
         }
 
         public void Dispose()

@@ -35,18 +35,19 @@ namespace Tests.RepositoryExplorer
                 .Invoke(tree, new object[] { new DragEventArgs(new DataObject(container), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move) });
         }
 
-        private static Entity Letter(Entity group, string letter)
-        {
-            return Child<AlphaGroupEntity>(group, letter);
-        }
-
-        /// <summary>A new model in the editor, as the designer's New model opens it.</summary>
-        private static ComponentModelEditor NewModel(Form window)
+        /// <summary>
+        /// A new model in the editor, as the designer's New model opens it, with a table, a field and a
+        /// function of the repository dropped on it.
+        /// </summary>
+        private static ComponentModelEditor NewModel(Form window, SchemaEntity repository)
         {
             ComponentModelEditor editor = new ComponentModelEditor { Dock = DockStyle.Fill };
             window.Controls.Add(editor);
             window.Show();
             editor.NewDocument();
+            Drop(editor, Children(Letter(Child<TableGroup>(repository), "C")).Single());
+            Drop(editor, Child<FieldEntity>(Letter(Child<FieldGroup>(repository), "B")));
+            Drop(editor, Child<FunctionEntity>(Letter(Child<FunctionGroup>(repository), "O")));
             return editor;
         }
 
@@ -56,12 +57,8 @@ namespace Tests.RepositoryExplorer
             using (Explorer x = new Explorer(host, "ENG"))
             using (Form window = new Form())
             {
-                SchemaEntity repository = Child<SchemaEntity>(x.Root);
-                x.Open(repository);
-                ComponentModelEditor editor = NewModel(window);
-                Drop(editor, Children(Letter(Child<TableGroup>(repository), "C")).Single());
-                Drop(editor, Child<FieldEntity>(Letter(Child<FieldGroup>(repository), "B")));
-                Drop(editor, Child<FunctionEntity>(Letter(Child<FunctionGroup>(repository), "O")));
+                SchemaEntity repository = x.Repository();
+                ComponentModelEditor editor = NewModel(window, repository);
                 Model.Schema model = editor.Document.Root;
                 Assert.Equal(new[] { "CUSTOMER_MASTER" }, model.Tables.OfType<Model.Table>().Select(t => t.LogicalName));
                 Assert.Equal(3, model.Tables.OfType<Model.Table>().Single().Columns.Count);
@@ -80,12 +77,8 @@ namespace Tests.RepositoryExplorer
             using (Explorer x = new Explorer(host, "ENG"))
             using (Form window = new Form())
             {
-                SchemaEntity repository = Child<SchemaEntity>(x.Root);
-                x.Open(repository);
-                ComponentModelEditor editor = NewModel(window);
-                Drop(editor, Children(Letter(Child<TableGroup>(repository), "C")).Single());
-                Drop(editor, Child<FieldEntity>(Letter(Child<FieldGroup>(repository), "B")));
-                Drop(editor, Child<FunctionEntity>(Letter(Child<FunctionGroup>(repository), "O")));
+                SchemaEntity repository = x.Repository();
+                ComponentModelEditor editor = NewModel(window, repository);
                 Drop(editor, Children(Letter(Child<MultilingualVariableGroup>(repository), "W")).Single());
                 Model.Schema model = editor.Document.Root;
                 Model.Table customers = model.Tables.OfType<Model.Table>().Single();

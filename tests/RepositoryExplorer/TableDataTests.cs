@@ -27,9 +27,8 @@ namespace Tests.RepositoryExplorer
         /// <summary>The table CUSTOMERS of a connected repository node.</summary>
         private static TableEntity Customers(Explorer x)
         {
-            SchemaEntity repository = Child<SchemaEntity>(x.Root);
-            x.Open(repository);
-            return (TableEntity)Children(Child<AlphaGroupEntity>(Child<TableGroup>(repository), "C")).Single();
+            SchemaEntity repository = x.Repository();
+            return (TableEntity)Children(Letter(Child<TableGroup>(repository), "C")).Single();
         }
 
         /// <summary>Views a table's data in a tab as the designer's main form does.</summary>

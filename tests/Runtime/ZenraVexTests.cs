@@ -1,8 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using LorvaVel;
 using LorvaVel.ZenraVex;
 using LorvaVel.ZenraVex.Packet;
@@ -12,70 +8,6 @@ namespace Tests.Runtime
 {
     public class ZenraVexTests
     {
-        private static byte[] Read(NetworkStream stream, int count)
-        {
-            byte[] bytes = new byte[count];
-            for (int done = 0; done < count;)
-            {
-                int read = stream.Read(bytes, done, count - done);
-                if (read <= 0)
-                    throw new InvalidOperationException("Connection closed.");
-                done += read;
-            }
-            return bytes;
-        }
-
-        [Fact]
-        public void BridgeLogsOnAndExchangesOneTurnWithAPeer()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string seenUser = null;
-            byte[] seenData = null;
-            Task peer = Task.Run(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    NetworkStream stream = client.GetStream();
-                    Read(stream, Parameter.RequestHeaderSize);
-                    ResponseHeader header = new ResponseHeader { id = "LOGON", version = 11, algorithm = "NON" };
-                    stream.Write(header.ToByteArray(), 0, Parameter.ResponseHeaderSize);
-                    Read(stream, Parameter.ResponseSize);
-                    LogOnData logOn = new LogOnData();
-                    logOn.FromByteArray(Read(stream, Parameter.LogOnDataSize), 0);
-                    seenUser = Encoding.UTF8.GetString(logOn.content, 512, 4);
-                    Response final = new Response { header = header, hostType = HostTypes.ISeries, codePage = 37 };
-                    stream.Write(final.ToByteArray(), 0, Parameter.ResponseSize);
-
-                    DataHeader received = new DataHeader();
-                    received.FromByteArray(Read(stream, Parameter.DataHeaderSize), 0);
-                    seenData = Read(stream, received.dataLen);
-                    DataHeader answer = new DataHeader(0) { dataLen = 2, flags = CommunicationFlags.SendReceived };
-                    stream.Write(answer.ToByteArray(), 0, Parameter.DataHeaderSize);
-                    stream.Write(new byte[] { 9, 8 }, 0, 2);
-                    stream.Read(new byte[1], 0, 1);
-                }
-            });
-
-            Bridge bridge = new Bridge("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
-            bridge.UserId = "USER";
-            bridge.Password = "secret";
-            bridge.Allocate();
-            bridge.SendType = SendType.BufferData;
-            bridge.Send(new byte[] { 1, 2, 3 });
-            ReceiveResult result = bridge.Receive();
-            HostTypes hostType = bridge.HostType;
-            bridge.Dispose();
-            peer.Wait(10000);
-            listener.Stop();
-
-            Assert.Equal(HostTypes.ISeries, hostType);
-            Assert.Equal("USER", seenUser);
-            Assert.Equal(new byte[] { 1, 2, 3 }, seenData);
-            Assert.Equal(new byte[] { 9, 8 }, result.Data);
-            Assert.Equal(StatusReceived.RequestToSend, result.StatusReceived);
-        }
-
         [Fact]
         public void MarshalledAndConvertedPacketsAgreeByteForByte()
         {

@@ -34,10 +34,12 @@ namespace Tests.StandIn
             probe.Stop();
             string exe = Path.Combine(server, "bin", "Release", "net48", "StandInServer.exe");
             bool mono = Type.GetType("Mono.Runtime") != null;
-            process = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + Port + " \"" + DataFolder + "\"")
+            process = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + Port + " \"" + DataFolder + "\" --end-with-input")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                // The server ends when this input closes, so it can't outlive an aborted test run.
+                RedirectStandardInput = true,
             });
             process.StandardOutput.ReadLine();
         }

@@ -58,11 +58,11 @@ namespace LorvaVel.EntityModel
 
     public enum LogLevel
     {
+        Unchanged = int.MinValue,
         /// <summary>
         /// Always sits below Emergency, so any filter that passes levels at or below a threshold
         /// always passes it. Lower numbers are more severe.
         /// </summary>
-        Unchanged = int.MinValue,
         Always = -1,
         Emergency = 0,
         Alert = 1,

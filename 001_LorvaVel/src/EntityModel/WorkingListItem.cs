@@ -1,44 +1,41 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace LorvaVel.EntityModel
 {
     /// <summary>
-    /// One row of a working list: values keyed by field name, as FunctionParameters holds them. A
+    /// One row of a working list: values keyed by field name, held by a FunctionParameters. A
     /// field that was never set reads as its default.
     /// </summary>
     public abstract class WorkingListItem
     {
-        private Dictionary<string, object> values = new Dictionary<string, object>();
+        private sealed class Values : FunctionParameters
+        {
+            protected internal override Field[] GetFields()
+            {
+                return new Field[0];
+            }
+        }
+
+        private readonly Values values = new Values();
 
         protected internal object GetValue(Field field)
         {
-            object value;
-            if (!values.TryGetValue(field.Name, out value))
-            {
-                value = field.GetDefaultValue();
-            }
-            return value;
+            return values.GetValue(field);
         }
 
         protected internal void SetValue(Field field, object value)
         {
-            if (value == null || Convert.IsDBNull(value))
-            {
-                value = field.GetDefaultValue();
-            }
-            values[field.Name] = field.EnsureCorrectRuntimeValue(value);
+            values.SetValue(field, value);
         }
 
         internal void Serialize(SerializationContext sc, BinaryWriter writer)
         {
-            sc.WriteSimpleDictionary<string, object>(values, writer);
+            values.Serialize(sc, writer);
         }
 
         internal void Deserialize(SerializationContext sc, BinaryReader reader)
         {
-            values = sc.ReadSimpleDictionary<string, object, Dictionary<string, object>>(reader);
+            values.Deserialize(sc, reader);
         }
     }
 }

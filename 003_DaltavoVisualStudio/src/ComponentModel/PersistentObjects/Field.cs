@@ -415,7 +415,7 @@ namespace Daltavo.VisualStudio.ComponentModel.PersistentObjects
                         SchemaModel.FieldSearchInfo fsi = new SchemaModel.FieldSearchInfo();
                         fsi.RetrieveExtended = true;
                         fsi.Constraint = new SchemaModel.FieldSearchConstraint.NameIn(new string[] { DaltavoName });
-                        // The name filter can match at most the field with this logical name. The
+                        // The name filter can match at most the field with this identifier. The
                         // first match, or null, is returned.
                         info = Utility.First(schema.GetFields(fsi));
                     }

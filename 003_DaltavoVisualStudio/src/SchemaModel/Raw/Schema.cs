@@ -467,8 +467,8 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
                 foreach (var name in constraint.Names)
                 {
                     var elements = name.Trim().Split('/');
-                    // A name must be "function/process", the form of the result keys below; other shapes leave the previous values in
-                    // the fields and that pair is sent again.
+                    // A name must be "function/process", the form of the result keys below; other
+                    // shapes leave the previous values in the fields and that pair is sent again.
                     if (elements.Length == 2)
                     {
                         call1ProcessIdField.Value = elements[1].Trim().ToUpperInvariant();
@@ -508,8 +508,7 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
                                     call1FunctionIdField.ValueAsString(), call1FunctionIdLongNameField.ValueAsString(), call1FunctionDescription.ValueAsString(),
                                     call1ProcessIdField.ValueAsString(), call1ProcessIdLongNameField.ValueAsString());
 
-                                // The result key is function then process, the reverse of the
-                                // "process/function" order of the input names.
+                                // The result key is function then process, as the input names are.
                                 string pair = call1FunctionIdField.Value.Trim().ToUpperInvariant() + "/" + call1ProcessIdField.Value.Trim().ToUpperInvariant();
                                 result[pair] = loadedFunction;
                             }
