@@ -224,7 +224,8 @@ namespace LorvaVel
 		{
 			m_OwnerSession = session;
 			// Recipients, attachments, options and text lines are each held in a working list on
-			// the LOSY016 function, so all Add calls accumulate on that function until Send.
+			// the LOSY016 function, which the session keeps: the lists are cleared for each mail, and
+			// the Add calls accumulate on them until Send.
 			m_SendEmail = m_OwnerSession.FunctionByIdentifier("LOSY016");
 
 			var  send_from_name  = m_OwnerSession.FieldDefinitionByIdentifier("LopnJSNme",FieldType.Alpha,true,255,"","",""
@@ -271,12 +272,14 @@ namespace LorvaVel
 			// Working list capacities are 9999 recipients, 50 attachments, 5 options and 9999 text
 			// lines. Five options matches the five options PopulateOptionsList can add.
 			m_Recipients = m_SendEmail.WorkingList("RCPNT_LST",9999,m_RecipientFields);
+			m_Recipients.ClearList();
 			
 			// Populate the Attachment Field List.
 			m_LopnAPth = new StringField(attachment_path);
 			m_LopnANme = new StringField(attachment_name);
 			m_AttachmentFields = new Field[]{m_LopnAPth,m_LopnANme} ;
 			m_Attachments = m_SendEmail.WorkingList("ATACH_LST",50,m_AttachmentFields);
+			m_Attachments.ClearList();
 
 
 			// Populate the Options List.
@@ -290,6 +293,7 @@ namespace LorvaVel
 			m_LopnNLne = new StringField(newline_flag);
 			m_TextFields = new Field[]{m_LopnETxt,m_LopnNLne};
 			m_Text = m_SendEmail.WorkingList("LIST_TXT",9999,m_TextFields);
+			m_Text.ClearList();
 
 			
 			// These defaults are not sent. An option reaches the server only if its property was
@@ -530,9 +534,7 @@ namespace LorvaVel
 			FieldDefinition retCode = m_OwnerSession.FieldDefinitionByIdentifier("LopnRetc",FieldType.Alpha,false,2,""
 				                                                                 ,"","","","","",false,false);
 
-			// The options are added to the working list on every call. Calling Send twice on the
-			// same instance therefore adds them again, and with all five options set the list can
-			// exceed its capacity of 5.
+			// The options list is filled anew on every call.
 			PopulateOptionsList();
 
 			//  Associate the working variable with the data file field.
@@ -559,6 +561,7 @@ namespace LorvaVel
 		/// </summary>
 		private void PopulateOptionsList()
 		{
+			m_Options.ClearList();
 			// Each set option becomes one name/value record. The shared option fields are
 			// overwritten before each AddRecord, so every record is filled just before it is
 			// added.

@@ -2374,9 +2374,8 @@ namespace LorvaVel
                 if (fileContentByte != null)
                 {
                     // The input is split into 4096-byte records. Each record is a fresh array, so
-                    // earlier records are not overwritten. The final partial record is sent as a
-                    // full 4096-byte array, with zero padding after byteCount; for example, 5000
-                    // bytes go as 4096 + 904 meaningful bytes plus 3192 zeros.
+                    // earlier records are not overwritten. The final partial record carries only its
+                    // byteCount bytes.
                     short byteCount = 0;
                     byte[] working = new byte[4096];
 
@@ -2399,6 +2398,7 @@ namespace LorvaVel
 
                     if (byteCount > 0)
                     {
+                        Array.Resize(ref working, byteCount);
                         lebinSend[0].Value = working;
                         lebinSendList.AddRecord(lebinSend.ToArray());
                     }

@@ -31,7 +31,7 @@ namespace LorvaVel.EntityModel {
 
                 // The owning job's details are filled in whether or not the lock was granted, so
                 // the exceptions below can report who holds it.
-                string result = session.ApplyLock(false, Name, _ids[0], _ids[1], _ids[2], _ids[3], out jobName, out jobUser, out jobNumber);
+                string result = session.ApplyLock(IsPermanent, Name, _ids[0], _ids[1], _ids[2], _ids[3], out jobName, out jobUser, out jobNumber);
                 ExceptionHelper.ThrowOnFail(session);
 
                 var info = new LockOwnerJobInfo(jobName, jobUser, jobNumber);

@@ -24,14 +24,14 @@ namespace LorvaVel.EntityModel
 
         public LNField<T> Field<T>(string name, LorvaVel.FieldType type, int length, int decimals)
         {
-            FieldDefinition definition = new FieldDefinition(session, name, FieldDefinition.NameType.Name, type, length, decimals, session.ShortCharCutOff);
+            FieldDefinition definition = new FieldDefinition(session, name, FieldDefinition.NameType.Identifier, type, length, decimals, session.ShortCharCutOff);
             LNField<T> ret = new LNField<T>(definition);
             return ret;
         }
 
         public LNField<T> Field<T>(string name, LorvaVel.FieldType type, int length, bool isDbcs)
         {
-            FieldDefinition definition = new FieldDefinition(session, name, FieldDefinition.NameType.Name, type, isDbcs, length, "", "", "", "", "", "", false, false, session.ShortCharCutOff);
+            FieldDefinition definition = new FieldDefinition(session, name, FieldDefinition.NameType.Identifier, type, isDbcs, length, "", "", "", "", "", "", false, false, session.ShortCharCutOff);
             LNField<T> ret = new LNField<T>(definition);
             return ret;
         }

@@ -257,7 +257,9 @@ namespace StandInServer
                 case '9':
                     return Encoding.UTF8.GetString(b, at, length);
             }
-            return Wire.Latin1.GetString(b, at, length).TrimEnd(' ', '\0');
+            // a fixed-length value is padded with blanks; a variable-length one keeps its own
+            string text = Wire.Latin1.GetString(b, at, length);
+            return c.IsRdmlX ? text : text.TrimEnd(' ', '\0');
         }
 
         private static string Unpack(byte[] b, int at, int length, int decimals)

@@ -17,6 +17,8 @@ namespace StandInServer
         public int Number;
         public string User = "";
         public Store Store;
+        /// <summary>The language the client opened the session with; the texts of LOSY056, LOSY057 and LOSY107 are in it.</summary>
+        public string Language = "";
 
         public string JobName { get { return "STANDIN"; } }
         public string JobNumber { get { return Number.ToString("000000"); } }
@@ -58,7 +60,7 @@ namespace StandInServer
                 case "LOSY017": Submit(c, job); break;
                 case "LOSY018": DataQueue(c, job.Store); break;
                 case "LOSY060": SystemVariables(c, job); break;
-                default: if (!Repository.Run(c, job.Store)) Generic(c, job.Store); break;
+                default: if (!Repository.Run(c, job.Store, job.Language)) Generic(c, job.Store); break;
             }
         }
 
@@ -92,6 +94,8 @@ namespace StandInServer
                 o[0] = f == null ? "ER" : "OK";
                 o[1] = row[0];
                 for (int i = 2; i < o.Length; i++) o[i] = f != null && i < f.Length ? f[i] : (i == 3 || i == 4 ? "0" : "");
+                // LopnEdit holds the edit code (one character) or else the edit word; the data has no keyboard shift for LopnKeyb
+                if (f != null) { o[11] = o[13].Length > 0 ? o[13] : o[11]; o[13] = ""; }
                 if (f == null) c.Messages.Add(new Message { Id = "LON0002", Text = "Field " + row[0] + " is not defined." });
                 output.Rows.Add(o);
             }

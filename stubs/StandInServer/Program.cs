@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 namespace StandInServer
@@ -51,6 +52,9 @@ namespace StandInServer
                     if (turn.Any(r => r.Type == 0x06)) break;
                     if (turn.Any(r => r.Type == 0x01))
                     {
+                        // The start session record comes before the client has the identity tables, in EBCDIC
+                        // (CCSID 37): the partition at 3, the language at 6 (4 characters).
+                        job.Language = Encoding.GetEncoding(37).GetString(turn.First(r => r.Type == 0x01).Data, 6, 4).Trim();
                         wire.SendTurn(OpenSession());
                         continue;
                     }

@@ -1,9 +1,11 @@
 // Stand-in for the IBM i application server (not the real host): the repository functions that the
 // designer's repository explorer calls, each computed from the data file's repository entries
-// (table, column, view, relation, process, mtext, sysvardef, language) and its field and name entries.
-// LOSY51A tables, LOSY052 columns, LOSY053 relationships, LOSY54A logical tables, LOSY55A functions,
-// LOSY56A fields, LOSY057 multilingual texts, LOSY058 physical table of a logical one, LOSY059
-// languages, LOSY061 system variables. Every answer fits one reply, so none is paged ("OV").
+// (table, column, view, relation, process, mtext, sysvardef, language) and its field, fieldtext and
+// name entries. LOSY51A tables, LOSY052 columns, LOSY053 relationships, LOSY54A logical tables,
+// LOSY55A functions, LOSY56A fields, LOSY057 multilingual texts, LOSY058 physical table of a logical
+// one, LOSY059 languages, LOSY061 system variables; and the texts that the entity model loads when a
+// model makes them Dynamic: LOSY056 field texts, LOSY107 multilingual texts. LOSY056, LOSY057 and
+// LOSY107 answer in the language of the session. Every answer fits one reply, so none is paged ("OV").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +15,7 @@ namespace StandInServer
     internal static class Repository
     {
         /// <summary>Runs a repository function; false when the id is not one of them.</summary>
-        public static bool Run(Call c, Store s)
+        public static bool Run(Call c, Store s, string language)
         {
             switch (c.Function.ToUpperInvariant())
             {
@@ -23,10 +25,12 @@ namespace StandInServer
                 case "LOSY54A": LogicalTables(c, s); break;
                 case "LOSY55A": ProcessFunctions(c, s); break;
                 case "LOSY56A": Fields(c, s); break;
-                case "LOSY057": MultilingualTexts(c, s); break;
+                case "LOSY056": FieldTexts(c, s, language); break;
+                case "LOSY057": MultilingualTexts(c, s, language); break;
                 case "LOSY058": PhysicalOfLogical(c, s); break;
                 case "LOSY059": Languages(c, s); break;
                 case "LOSY061": SystemVariables(c, s); break;
+                case "LOSY107": VariableTexts(c, s, language); break;
                 default: return false;
             }
             return true;
@@ -210,11 +214,44 @@ namespace StandInServer
             c.Set("LOSY056A_ReturnCode", "OK");
         }
 
-        // LOSY057: ALL_FLD Y every multilingual text, N the *MTXT names of LIST_IN -> LIST_OUT NAME_FLD,
-        // VALUE_FLD (in the default language), RETC_FLD; a name not found gives no row.
-        private static void MultilingualTexts(Call c, Store s)
+        // LOSY056: ALL_FLD Y every field, N the names of LIST_IN; DET_FLD C core (LIST_OUT1), E extended
+        // (LIST_OUT2) or A all (LIST_OUT3), one row a name in the order asked, RETC_FLD OK or ER; RETCODE,
+        // LASTFIELD. Description, label and headings are the fieldtext entry's in the session's language,
+        // else the field entry's.
+        private static void FieldTexts(Call c, Store s, string language)
         {
-            string[] language = s.All("language").FirstOrDefault(l => At(l, 3) == "Y") ?? s.All("language").FirstOrDefault();
+            string kind = c.Get("DET_FLD");
+            ListData output = c.List(kind == "E" ? "LIST_OUT2" : kind == "A" ? "LIST_OUT3" : "LIST_OUT1");
+            IEnumerable<string> names = c.Get("ALL_FLD") == "N"
+                ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : s.All("field").Select(f => f[1]);
+            foreach (string l in new[] { "LIST_OUT1", "LIST_OUT2", "LIST_OUT3" }) c.List(l).Rows.Clear();
+            foreach (string name in names.ToList())
+            {
+                string[] f = s.Find("field", name);
+                string[] t = f == null ? null : s.All("fieldtext").FirstOrDefault(e => Is(e[1], f[1]) && Is(e[2], language));
+                string[] texts = t ?? f;
+                int at = t != null ? 3 : 5;
+                output.Rows.Add(Row(output, f == null ? Values("RETC_FLD", "ER", "NAME_FLD", name) : Values(
+                    "RETC_FLD", "OK", "NAME_FLD", f[1], "TYPE_FLD", f[2], "LENG_FLD", f[3], "DECP_FLD", f[4], "DESC_FLD", At(texts, at),
+                    "EDIT_FLD", At(f, 11).Length > 0 ? At(f, 11) : At(f, 13), "DEFL_FLD", At(f, 12), "LABL_FLD", At(texts, at + 1),
+                    "COL1_FLD", At(texts, at + 2), "COL2_FLD", At(texts, at + 3), "COL3_FLD", At(texts, at + 4), "INPA_FLD", At(f, 10))));
+            }
+            c.Set("LASTFIELD", "");
+            c.Set("RETCODE", "OK");
+        }
+
+        /// <summary>The mtext entry of a name in the language, else in the default language, else any; null if none.</summary>
+        private static string[] MText(Store s, string name, string language)
+        {
+            string[] fallback = s.All("language").FirstOrDefault(l => At(l, 3) == "Y") ?? s.All("language").FirstOrDefault();
+            List<string[]> texts = s.All("mtext").Where(e => Is(e[1], name)).ToList();
+            return texts.FirstOrDefault(e => Is(e[2], language)) ?? texts.FirstOrDefault(e => fallback != null && Is(e[2], fallback[1])) ?? texts.FirstOrDefault();
+        }
+
+        // LOSY057: ALL_FLD Y every multilingual text, N the *MTXT names of LIST_IN -> LIST_OUT NAME_FLD,
+        // VALUE_FLD (in the session's language), RETC_FLD; a name not found gives no row.
+        private static void MultilingualTexts(Call c, Store s, string language)
+        {
             List<string[]> texts = s.All("mtext").ToList();
             IEnumerable<string> names = c.Get("ALL_FLD") == "N"
                 ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : texts.Select(t => t[1]).Distinct(StringComparer.OrdinalIgnoreCase);
@@ -222,7 +259,7 @@ namespace StandInServer
             output.Rows.Clear();
             foreach (string name in names.ToList())
             {
-                string[] t = texts.FirstOrDefault(e => Is(e[1], name) && language != null && Is(e[2], language[1])) ?? texts.FirstOrDefault(e => Is(e[1], name));
+                string[] t = MText(s, name, language);
                 if (t != null) output.Rows.Add(Row(output, Values("NAME_FLD", t[1], "VALUE_FLD", At(t, 3), "RETC_FLD", "OK")));
             }
             c.Set("LASTVAR", "");
@@ -268,6 +305,16 @@ namespace StandInServer
             }
             c.Set("LASTVAR", "");
             c.Set("RETCODE", "OK");
+        }
+
+        // LOSY107: ALL_FLD Y every multilingual text, N the *MTXT names of LIST_IN -> LIST_OUT NAME_FLD,
+        // VALUE_FLD (in the session's language), one row a name in the order asked, blank if not found.
+        private static void VariableTexts(Call c, Store s, string language)
+        {
+            IEnumerable<string> names = c.Get("ALL_FLD") == "N"
+                ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : s.All("mtext").Select(t => t[1]).Distinct(StringComparer.OrdinalIgnoreCase);
+            ListData output = c.List("LIST_OUT");
+            output.Rows = names.ToList().Select(n => Row(output, Values("NAME_FLD", n, "VALUE_FLD", At(MText(s, n, language) ?? new string[0], 3)))).ToList();
         }
     }
 }

@@ -355,9 +355,11 @@ namespace Tests.Designer
         [Fact]
         public void ModelThatDoesNotCompileShowsItsErrors()
         {
-            Call("LoadDaltavoComponentModel", Model("Orders.lcm"));
+            string file = Model("Orders.lcm");
+            Call("LoadDaltavoComponentModel", file);
+            PropertyDescriptor contextClass = TypeDescriptor.GetProperties(Editor.Document.Root, new Attribute[] { BrowsableAttribute.Yes })["ContextClass"];
             // The context class takes the name that begins its namespace, which then no longer leads to the model's other classes.
-            TypeDescriptor.GetProperties(Editor.Document.Root, new Attribute[] { BrowsableAttribute.Yes })["ContextClass"].SetValue(Editor.Document.Root, "Acme");
+            contextClass.SetValue(Editor.Document.Root, "Acme");
             string code;
             CompilerResults results = Build(Path.Combine(folder, "Orders.dll"), out code);
 
@@ -367,6 +369,11 @@ namespace Tests.Designer
             Assert.NotEmpty(errors);
             Assert.Contains(errors, e => e.Contains("Sales"));
             Assert.False(File.Exists(Path.Combine(folder, "Orders.dll")));
+
+            // Set back after the Build, the name is what Save writes.
+            contextClass.SetValue(Editor.Document.Root, "OrdersContext");
+            Assert.True(form.Save());
+            Assert.Contains(">OrdersContext</d1p1:ContextClass>", File.ReadAllText(file));
         }
     }
 }

@@ -1,6 +1,7 @@
 // Jobs of a generated context as a whole: serialized with its tracked changes and read back in
-// another context that submits them, and logging of a caller program (LOPENNETENTITYLOG), which
-// the entity model reads once a process.
+// another context that submits them, logging of a caller program (LOPENNETENTITYLOG), which the
+// entity model reads once a process, and the texts of fields and multilingual variables, which the
+// model (Dynamic texts) loads from the server in the session's language.
 using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
@@ -83,6 +84,29 @@ namespace Tests.EntityModelJobs
                 Assert.Equal(3, process.ExitCode);
             }
             Assert.Equal("Start Connect", File.ReadAllLines(log).First());
+        }
+
+        [Fact]
+        public void DynamicTextsComeFromTheServerInTheSessionsLanguage()
+        {
+            dynamic english = GeneratedModel.BehindTheCheck(host);
+            dynamic number = english.Localized[english.Fields.CUSTOMER_NUMBER];
+            Assert.Equal(new[] { "Customer", "Number", "Customer number" }, new string[] { number.Label, number.Heading2, number.Description });
+            Assert.Equal("The number that identifies a customer.\r\nIt is given when the customer is created and never changes.", (string)number.HelpText);
+            Assert.Equal("Name", (string)english.Localized[english.Fields.CUSTOMER_NAME].Label);
+            Assert.Equal("", (string)english.Localized[english.Fields.ITEM].Label);
+            dynamic texts = english.Localized;
+            ((CultureSpecific)texts).Ready(texts.Welcome, texts.Thanks, texts.Goodbye);
+            Assert.Equal(new[] { "Welcome", "", "Goodbye" }, new string[] { texts.Welcome.Text, texts.Thanks.Text, texts.Goodbye.Text });
+
+            Context context = GeneratedModel.NewContext();
+            context.Properties.LanguageNo = (int)Enum.Parse(GeneratedModel.Type("StandIn.Language"), "French");
+            dynamic french = GeneratedModel.BehindTheCheck(context, host);
+            number = french.Localized[french.Fields.CUSTOMER_NUMBER];
+            Assert.Equal(new[] { "Client", "Numéro", "Numéro du client" }, new string[] { number.Label, number.Heading2, number.Description });
+            Assert.Equal("Nom", (string)french.Localized[french.Fields.CUSTOMER_NAME].Label);
+            Assert.Equal("Balance", (string)french.Localized[french.Fields.ACCOUNT_BALANCE].Label);
+            Assert.Equal(new[] { "Bienvenue", "Au revoir" }, new string[] { french.Localized.Welcome.Text, french.Localized.Goodbye.Text });
         }
     }
 }

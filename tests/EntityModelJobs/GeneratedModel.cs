@@ -71,10 +71,10 @@ namespace Tests.EntityModelJobs
             return BehindTheCheck((Context)NewContext(), host, user);
         }
 
-        /// <summary>The given context, put on such a session.</summary>
+        /// <summary>The given context, put on such a session in the context's language.</summary>
         public static dynamic BehindTheCheck(Context context, StandInHost host, string user = "QUSER")
         {
-            context.RootData.Session = new SessionHandle(host.Open(user));
+            context.RootData.Session = new SessionHandle(host.Open(user, context.Properties.LanguageCode));
             return context;
         }
     }

@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using LorvaVel;
 using LorvaVel.EntityModel;
 using Tests.StandIn;
@@ -124,6 +125,15 @@ namespace Tests.EntityModelJobs
             Assert.Throws<ObjectUnlockFailException>((Action)(() => second.LogicalLocks.CustomerLock.Unlock(4711)));
             first.LogicalLocks.CustomerLock.Unlock(4711);
             second.LogicalLocks.CustomerLock.Lock(4711);
+            // the job's locks end with it, but for the persistent one
+            second.LogicalLocks.OrderLock.Lock(1);
+            ((Session)(SessionHandle)second.RootData.Session).Disconnect();
+            for (int i = 0; ; i++)
+            {
+                try { first.LogicalLocks.CustomerLock.Lock(4711); break; }
+                catch (ObjectAlreadyLockedException) when (i < 50) { Thread.Sleep(100); }
+            }
+            Assert.Throws<ObjectAlreadyLockedException>((Action)(() => first.LogicalLocks.OrderLock.Lock(1)));
         }
     }
 }

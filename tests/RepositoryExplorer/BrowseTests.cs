@@ -74,13 +74,13 @@ namespace Tests.RepositoryExplorer
         [Fact]
         public void FunctionsFieldsVariablesAndLanguagesAreListed()
         {
-            using (Explorer x = new Explorer(host, "ENG"))
+            using (Explorer x = new Explorer(host, "FRA"))
             {
                 SchemaEntity repository = x.Repository();
                 Assert.Equal(new[] { "ORDER_TOTALS" }, Texts(Letter(Child<FunctionGroup>(repository), "O")));
                 Assert.Equal(new[] { "CUSTOMER_NAME", "CUSTOMER_NUMBER" }, Texts(Letter(Child<FieldGroup>(repository), "C")));
                 ItemEntity welcome = (ItemEntity)Children(Letter(Child<MultilingualVariableGroup>(repository), "W")).Single();
-                Assert.Equal("Welcome", ((Daltavo.VisualStudio.SchemaModel.MultilingualVariable)welcome.AssociatedObject).Value);
+                Assert.Equal("Bienvenue", ((Daltavo.VisualStudio.SchemaModel.MultilingualVariable)welcome.AssociatedObject).Value);
                 Assert.Equal(new[] { "COMPANY" }, Texts(Letter(Child<SystemVariableGroup>(repository), "C")));
                 Assert.Equal(new[] { "ENG", "FRA" }, Texts(Child<LanguageGroup>(repository)));
             }

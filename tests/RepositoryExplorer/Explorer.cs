@@ -118,7 +118,7 @@ namespace Tests.RepositoryExplorer
         /// </summary>
         public LorvaVel.Session Register(string language, string user)
         {
-            LorvaVel.Session session = host.Open(user);
+            LorvaVel.Session session = host.Open(user, language);
             Type manager = typeof(Server).Assembly.GetType("Daltavo.VisualStudio.SchemaModel.SessionManager");
             string key = (string)manager.GetMethod("GetKey", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "127.0.0.1", host.Port, "DEM", language, user });
             IDictionary connections = (IDictionary)manager.GetField("connectionList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

@@ -29,6 +29,8 @@ namespace Tests.StandIn
             Assert.Equal("Customer number", number.Description);
             Assert.Equal(11, balance.Length);
             Assert.Equal(2, balance.Decimals);
+            Assert.Equal('J', balance.EditCode);
+            Assert.Equal(' ', balance.KeyboardShift);
             Assert.Equal(new[] { "The number that identifies a customer.", "It is given when the customer is created and never changes." }, number.HelpText());
 
             FieldDefinition unknown = session.FieldDefinition("NO_SUCH_FIELD");

@@ -126,13 +126,17 @@ namespace Tests.StandIn
             mail.Subject = "Invoice 4711";
             mail.AddLineOfText("Dear customer,", true);
             mail.AddLineOfText("please pay.", true);
+            mail.Importance = IBMiEmailImportance.High;
             Assert.Equal("OK", mail.Send());
-            string sent = File.ReadAllText(Directory.GetFiles(host.Data("outbox")).Single());
-            Assert.Contains("To: ann@example.com", sent);
-            Assert.Contains("Cc: Bob <bob@example.com>", sent);
-            Assert.Contains("Subject: Invoice 4711", sent);
-            Assert.EndsWith("Dear customer,\nplease pay.\n", sent);
-            Assert.Equal("ER", host.Open().IBMi.IBMiEmail("Nobody").Send());
+            Assert.Equal("OK", mail.Send());
+            string[] sent = Directory.GetFiles(host.Data("outbox")).OrderBy(f => f).Select(File.ReadAllText).ToArray();
+            Assert.Contains("To: ann@example.com", sent[0]);
+            Assert.Contains("Cc: Bob <bob@example.com>", sent[0]);
+            Assert.Contains("Subject: Invoice 4711", sent[0]);
+            Assert.EndsWith("X-IMPORTANCE: HIGH\n\nDear customer,\nplease pay.\n", sent[0].Replace("\r\n", "\n"));
+            // a repeated Send doubles no option; the next mail of the session starts with empty lists
+            Assert.Equal(sent[0], sent[1]);
+            Assert.Equal("ER", session.IBMi.IBMiEmail("Nobody").Send());
         }
 
         [Fact]
@@ -189,6 +193,8 @@ namespace Tests.StandIn
             Assert.Equal("OK", session.WriteFileAsText("/home/notes.txt", new[] { "line one   ", "line two" }, true));
             Assert.Equal("OK", session.WriteFileAsText("/home/notes.txt", new[] { "line three" }, false));
             Assert.Equal("line one\nline two\nline three\n", File.ReadAllText(host.Data("ifs/home/notes.txt")));
+            Assert.Equal("OK", session.WriteFileAsText("/home/blanks.txt", new[] { "x  " }, true, FileLineTerminator.LineFeed, false, ""));
+            Assert.Equal("x  \n", File.ReadAllText(host.Data("ifs/home/blanks.txt")));
             List<string> lines = new List<string>();
             Assert.Equal("OK", session.ReadFileAsText("/home/readme.txt", lines));
             Assert.Equal(new[] { "Welcome to the stand-in server.", "Second line." }, lines);
@@ -196,7 +202,7 @@ namespace Tests.StandIn
             Assert.Equal("OK", session.WriteFileAsBinary("/home/data.bin", content, true));
             List<byte> bytes = new List<byte>();
             Assert.Equal("OK", session.ReadFileAsBinary("/home/data.bin", bytes));
-            Assert.Equal(content, bytes.Take(content.Length));
+            Assert.Equal(content, bytes.ToArray());
             Assert.Equal("ER", session.ReadFileAsText("/home/missing.txt", new List<string>()));
         }
 

@@ -66,9 +66,10 @@ namespace Tests.StandIn
         }
 
         /// <summary>Connect's steps before its licence check: define and open the communications.</summary>
-        public Session Open(string user = "QUSER")
+        public Session Open(string user = "QUSER", string language = "ENG")
         {
             Session s = NewSession();
+            s.LanguageCode = language;
             MultilingualString strings = (MultilingualString)Private(s, "m_Strings");
             s.Comms.DefineCommunications(s.ComputerName, s.PortNumber, s.TCP_NODELAYEnabled, s.IPv6Enabled, s.Partition,
                 s.LanguageCode, s.LanguageIsDBCS, s.LanguageEncoding, s.XRunExceptionalArguments, s.PriorityExecution,

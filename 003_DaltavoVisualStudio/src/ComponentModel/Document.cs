@@ -248,6 +248,11 @@ namespace Daltavo.VisualStudio.ComponentModel
 					// An operation that changed nothing leaves a dirty document dirty. If an
 					// operation throws, neither this line nor AfterOperation runs.
 					this.IsDirty |= documentModified || objectRegisterHasChanged;
+					// A change drops the cached XML also when the document was dirty already.
+					if (documentModified || objectRegisterHasChanged)
+					{
+						this.contentCache = null;
+					}
 					{
 						if (AfterOperation != null)
 						{
