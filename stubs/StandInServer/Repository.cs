@@ -222,10 +222,8 @@ namespace StandInServer
         {
             string kind = c.Get("DET_FLD");
             ListData output = c.List(kind == "E" ? "LIST_OUT2" : kind == "A" ? "LIST_OUT3" : "LIST_OUT1");
-            IEnumerable<string> names = c.Get("ALL_FLD") == "N"
-                ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : s.All("field").Select(f => f[1]);
             foreach (string l in new[] { "LIST_OUT1", "LIST_OUT2", "LIST_OUT3" }) c.List(l).Rows.Clear();
-            foreach (string name in names.ToList())
+            foreach (string name in Names(c, s.All("field").Select(f => f[1])))
             {
                 string[] f = s.Find("field", name);
                 string[] t = f == null ? null : s.All("fieldtext").FirstOrDefault(e => Is(e[1], f[1]) && Is(e[2], language));
@@ -240,6 +238,17 @@ namespace StandInServer
             c.Set("RETCODE", "OK");
         }
 
+        /// <summary>ALL_FLD N: the names of LIST_IN; else all the given names.</summary>
+        private static List<string> Names(Call c, IEnumerable<string> all)
+        {
+            return (c.Get("ALL_FLD") == "N" ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : all).ToList();
+        }
+
+        private static IEnumerable<string> MTextNames(Store s)
+        {
+            return s.All("mtext").Select(t => t[1]).Distinct(StringComparer.OrdinalIgnoreCase);
+        }
+
         /// <summary>The mtext entry of a name in the language, else in the default language, else any; null if none.</summary>
         private static string[] MText(Store s, string name, string language)
         {
@@ -252,12 +261,9 @@ namespace StandInServer
         // VALUE_FLD (in the session's language), RETC_FLD; a name not found gives no row.
         private static void MultilingualTexts(Call c, Store s, string language)
         {
-            List<string[]> texts = s.All("mtext").ToList();
-            IEnumerable<string> names = c.Get("ALL_FLD") == "N"
-                ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : texts.Select(t => t[1]).Distinct(StringComparer.OrdinalIgnoreCase);
             ListData output = c.List("LIST_OUT");
             output.Rows.Clear();
-            foreach (string name in names.ToList())
+            foreach (string name in Names(c, MTextNames(s)))
             {
                 string[] t = MText(s, name, language);
                 if (t != null) output.Rows.Add(Row(output, Values("NAME_FLD", t[1], "VALUE_FLD", At(t, 3), "RETC_FLD", "OK")));
@@ -293,11 +299,9 @@ namespace StandInServer
         // (NAME_FLD, DESC_FLD, DERV_FLD, DTTP_FLD, LENG_FLD, DEC_FLD, EVAL_FLD, EVTP_FLD), RETC_FLD OK or ER.
         private static void SystemVariables(Call c, Store s)
         {
-            IEnumerable<string> names = c.Get("ALL_FLD") == "N"
-                ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : s.All("sysvardef").Select(v => v[1]);
             ListData output = c.List("LIST_OUT");
             output.Rows.Clear();
-            foreach (string name in names.ToList())
+            foreach (string name in Names(c, s.All("sysvardef").Select(v => v[1])))
             {
                 string[] v = s.Find("sysvardef", name);
                 output.Rows.Add(Row(output, v == null ? Values("NAME_FLD", name, "RETC_FLD", "ER") : Values("NAME_FLD", v[1], "DESC_FLD", At(v, 2),
@@ -311,10 +315,8 @@ namespace StandInServer
         // VALUE_FLD (in the session's language), one row a name in the order asked, blank if not found.
         private static void VariableTexts(Call c, Store s, string language)
         {
-            IEnumerable<string> names = c.Get("ALL_FLD") == "N"
-                ? c.List("LIST_IN").Rows.Select(r => r[0].Trim()) : s.All("mtext").Select(t => t[1]).Distinct(StringComparer.OrdinalIgnoreCase);
             ListData output = c.List("LIST_OUT");
-            output.Rows = names.ToList().Select(n => Row(output, Values("NAME_FLD", n, "VALUE_FLD", At(MText(s, n, language) ?? new string[0], 3)))).ToList();
+            output.Rows = Names(c, MTextNames(s)).Select(n => Row(output, Values("NAME_FLD", n, "VALUE_FLD", At(MText(s, n, language) ?? new string[0], 3)))).ToList();
         }
     }
 }
