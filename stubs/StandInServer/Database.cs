@@ -265,15 +265,7 @@ namespace StandInServer
             {
                 string[] row = t.Columns.Select(c => "").ToArray();
                 foreach (short n in st.Group) row[t.Column(cols[n].Name)] = first[n];
-                if (t.Keys.Length > 0 && t.Rows.Any(r => r != null && t.Keys.All(k => Same(r[t.Column(k)], row[t.Column(k)], false))))
-                {
-                    short[] wrong = st.Group.Where(n => t.Keys.Contains(cols[n].Name, StringComparer.OrdinalIgnoreCase)).ToArray();
-                    Rec errors = new Rec(81, 3 + 2 * wrong.Length);
-                    for (int i = 0; i < wrong.Length; i++) Array.Copy(BitConverter.GetBytes(wrong[i]), 0, errors.Data, 3 + 2 * i, 2);
-                    reply.Add(errors);
-                    Fail(reply, "VE", "LON0104", "Duplicate key in file " + t.Name + ".");
-                    return;
-                }
+                if (DuplicateKey(st, cols, t, new[] { row }, t.Rows, reply)) return;
                 if (!st.ValidateOnly) t.Rows.Add(row);
                 if (st.ReturnRrno && !st.ValidateOnly) reply.Add(Vectors(new short[] { 0 }, cols, row, t.Rows.Count, t));
             }
@@ -297,6 +289,11 @@ namespace StandInServer
                 Fail(reply, "ER", "LON0100", "Request " + action + " is not supported.");
                 return;
             }
+            else if (action == 120 && st.Group.Any(n => t.Keys.Contains(cols[n].Name, StringComparer.OrdinalIgnoreCase))
+                && DuplicateKey(st, cols, t, match.Select(rrn => Updated(st, cols, t, t.Rows[rrn - 1], first)), t.Rows.Where((r, i) => !match.Contains(i + 1)), reply))
+            {
+                return;
+            }
             else if (!st.ValidateOnly)
             {
                 foreach (int rrn in match)
@@ -310,6 +307,37 @@ namespace StandInServer
                 else if (st.ReturnRrno) reply.Add(Vectors(new short[] { 0 }, cols, null, shown, t));
             }
             reply.Add(Response("OK", 0));
+        }
+
+        /// <summary>A record with the group's values set in a copy.</summary>
+        private static string[] Updated(Statement st, List<Column> cols, Table t, string[] record, Dictionary<short, string> values)
+        {
+            string[] row = (string[])record.Clone();
+            foreach (short n in st.Group) row[t.Column(cols[n].Name)] = values[n];
+            return row;
+        }
+
+        /// <summary>
+        /// True when one of the rows has the key values of another or of a record of the others: the
+        /// reply then holds the group's key fields as field errors and LON0104.
+        /// </summary>
+        private static bool DuplicateKey(Statement st, List<Column> cols, Table t, IEnumerable<string[]> rows, IEnumerable<string[]> others, List<Rec> reply)
+        {
+            List<string[]> seen = others.Where(r => r != null).ToList();
+            foreach (string[] row in rows)
+            {
+                if (t.Keys.Length > 0 && seen.Any(r => t.Keys.All(k => Same(r[t.Column(k)], row[t.Column(k)], false))))
+                {
+                    short[] wrong = st.Group.Where(n => t.Keys.Contains(cols[n].Name, StringComparer.OrdinalIgnoreCase)).ToArray();
+                    Rec errors = new Rec(81, 3 + 2 * wrong.Length);
+                    for (int i = 0; i < wrong.Length; i++) Array.Copy(BitConverter.GetBytes(wrong[i]), 0, errors.Data, 3 + 2 * i, 2);
+                    reply.Add(errors);
+                    Fail(reply, "VE", "LON0104", "Duplicate key in file " + t.Name + ".");
+                    return true;
+                }
+                seen.Add(row);
+            }
+            return false;
         }
 
         private static void Fail(List<Rec> reply, string rc, string id, string text)

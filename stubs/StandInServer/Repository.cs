@@ -4,8 +4,8 @@
 // name entries. LOSY51A tables, LOSY052 columns, LOSY053 relationships, LOSY54A logical tables,
 // LOSY55A functions, LOSY56A fields, LOSY057 multilingual texts, LOSY058 physical table of a logical
 // one, LOSY059 languages, LOSY061 system variables; and the texts that the entity model loads when a
-// model makes them Dynamic: LOSY056 field texts, LOSY107 multilingual texts. LOSY056, LOSY057 and
-// LOSY107 answer in the language of the session. Every answer fits one reply, so none is paged ("OV").
+// model makes them Dynamic: LOSY056 field texts, LOSY107 multilingual texts. LOSY56A, LOSY056, LOSY057
+// and LOSY107 answer in the language of the session. Every answer fits one reply, so none is paged ("OV").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +24,7 @@ namespace StandInServer
                 case "LOSY053": Relationships(c, s); break;
                 case "LOSY54A": LogicalTables(c, s); break;
                 case "LOSY55A": ProcessFunctions(c, s); break;
-                case "LOSY56A": Fields(c, s); break;
+                case "LOSY56A": Fields(c, s, language); break;
                 case "LOSY056": FieldTexts(c, s, language); break;
                 case "LOSY057": MultilingualTexts(c, s, language); break;
                 case "LOSY058": PhysicalOfLogical(c, s); break;
@@ -191,8 +191,8 @@ namespace StandInServer
         // LOSY56A: LOSY056A_GetAllFields Y every field, N the names of LIST_IN; LOSY056A_TypeOfFieldInfo
         // C core (LIST_OUT1), E extended (LIST_OUT2) or A all (LIST_OUT3); a row's ReturnCode OK or ER.
         // Fields are the field entries (IDENT|TYPE|LENGTH|DECIMALS|DESCRIPTION|LABEL|COLHDG1-3|FLAGS|
-        // EDITWORD|DEFAULT|EDITCODE), their long names the DF name entries.
-        private static void Fields(Call c, Store s)
+        // EDITWORD|DEFAULT|EDITCODE), their long names the DF name entries; their texts as LOSY056's.
+        private static void Fields(Call c, Store s, string language)
         {
             string kind = c.Get("LOSY056A_TypeOfFieldInfo");
             ListData output = c.List(kind == "E" ? "LIST_OUT2" : kind == "A" ? "LIST_OUT3" : "LIST_OUT1");
@@ -203,11 +203,12 @@ namespace StandInServer
             foreach (string name in names.ToList())
             {
                 string[] f = s.Find("field", name);
+                string[] texts = f == null ? null : Texts(s, f, language);
                 output.Rows.Add(Row(output, f == null ? Values("LOSY056A_ReturnCode", "ER", "LOSY056A_FieldIdentifier", name) : Values(
                     "LOSY056A_ReturnCode", "OK", "LOSY056A_FieldIdentifier", f[1], "LOSY056A_FieldLongName", LongName(s, "DF", f[1]),
                     "LOSY056A_FieldType", f[2], "LOSY056A_FieldLength", f[3], "LOSY056A_FieldDecimalPlaces", f[4],
-                    "LOSY056A_FieldDescription", At(f, 5), "LOSY056A_FieldLabel", At(f, 6), "LOSY056A_FieldColumnHeading1", At(f, 7),
-                    "LOSY056A_FieldColumnHeading2", At(f, 8), "LOSY056A_FieldColumnHeading3", At(f, 9), "LOSY056A_FieldInputAttributes", At(f, 10),
+                    "LOSY056A_FieldDescription", texts[0], "LOSY056A_FieldLabel", texts[1], "LOSY056A_FieldColumnHeading1", texts[2],
+                    "LOSY056A_FieldColumnHeading2", texts[3], "LOSY056A_FieldColumnHeading3", texts[4], "LOSY056A_FieldInputAttributes", At(f, 10),
                     "LOSY056A_FieldEditCode", At(f, 11).Length > 0 ? At(f, 11) : At(f, 13), "LOSY056A_FieldDefaultValue", At(f, 12))));
             }
             c.Set("LOSY056A_LastField", "");
@@ -216,8 +217,7 @@ namespace StandInServer
 
         // LOSY056: ALL_FLD Y every field, N the names of LIST_IN; DET_FLD C core (LIST_OUT1), E extended
         // (LIST_OUT2) or A all (LIST_OUT3), one row a name in the order asked, RETC_FLD OK or ER; RETCODE,
-        // LASTFIELD. Description, label and headings are the fieldtext entry's in the session's language,
-        // else the field entry's.
+        // LASTFIELD.
         private static void FieldTexts(Call c, Store s, string language)
         {
             string kind = c.Get("DET_FLD");
@@ -226,16 +226,24 @@ namespace StandInServer
             foreach (string name in Names(c, s.All("field").Select(f => f[1])))
             {
                 string[] f = s.Find("field", name);
-                string[] t = f == null ? null : s.All("fieldtext").FirstOrDefault(e => Is(e[1], f[1]) && Is(e[2], language));
-                string[] texts = t ?? f;
-                int at = t != null ? 3 : 5;
+                string[] texts = f == null ? null : Texts(s, f, language);
                 output.Rows.Add(Row(output, f == null ? Values("RETC_FLD", "ER", "NAME_FLD", name) : Values(
-                    "RETC_FLD", "OK", "NAME_FLD", f[1], "TYPE_FLD", f[2], "LENG_FLD", f[3], "DECP_FLD", f[4], "DESC_FLD", At(texts, at),
-                    "EDIT_FLD", At(f, 11).Length > 0 ? At(f, 11) : At(f, 13), "DEFL_FLD", At(f, 12), "LABL_FLD", At(texts, at + 1),
-                    "COL1_FLD", At(texts, at + 2), "COL2_FLD", At(texts, at + 3), "COL3_FLD", At(texts, at + 4), "INPA_FLD", At(f, 10))));
+                    "RETC_FLD", "OK", "NAME_FLD", f[1], "TYPE_FLD", f[2], "LENG_FLD", f[3], "DECP_FLD", f[4], "DESC_FLD", texts[0],
+                    "EDIT_FLD", At(f, 11).Length > 0 ? At(f, 11) : At(f, 13), "DEFL_FLD", At(f, 12), "LABL_FLD", texts[1],
+                    "COL1_FLD", texts[2], "COL2_FLD", texts[3], "COL3_FLD", texts[4], "INPA_FLD", At(f, 10))));
             }
             c.Set("LASTFIELD", "");
             c.Set("RETCODE", "OK");
+        }
+
+        /// <summary>
+        /// A field's description, label and three column headings: the fieldtext entry's in the language
+        /// (IDENT|LANGUAGE|DESCRIPTION|LABEL|COLHDG1-3), else the field entry's.
+        /// </summary>
+        private static string[] Texts(Store s, string[] f, string language)
+        {
+            string[] t = s.All("fieldtext").FirstOrDefault(e => Is(e[1], f[1]) && Is(e[2], language));
+            return Enumerable.Range(t != null ? 3 : 5, 5).Select(i => At(t ?? f, i)).ToArray();
         }
 
         /// <summary>ALL_FLD N: the names of LIST_IN; else all the given names.</summary>

@@ -169,6 +169,14 @@ namespace Tests.Database
             Assert.False(name.ValidationError);
             Assert.Contains(customers.Messages, m => m.MessageId == "LON0104");
 
+            number.Value = 1; name.Value = "Moved";
+            customers.Update(new Field[] { number, name }, 2, false);
+            Assert.Equal("VE", customers.ReturnCode);
+            Assert.True(number.ValidationError);
+            Assert.Contains(customers.Messages, m => m.MessageId == "LON0104");
+            session.Commit();
+            Assert.Equal(new[] { "1 Acme Ltd", "2 Bolt and Nut Co" }, Names(Open().File("CUSTOMER_MASTER"), "CUSTNO == 1 || CUSTNO == 2"));
+
             session.FieldDefinitionByIdentifier("LOPNNAME");
             customers.Select(new Field[] { number, customers.StringField("LOPNNAME") }, null, false, null, false, false, false, false);
             Assert.Equal("ER", customers.ReturnCode);

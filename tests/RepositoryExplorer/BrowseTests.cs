@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Daltavo.VisualStudio;
 using Daltavo.VisualStudio.RepositoryExplorer;
+using Daltavo.VisualStudio.SchemaModel;
 using Tests.StandIn;
 using Xunit;
 using static Tests.RepositoryExplorer.Answers;
@@ -78,7 +79,10 @@ namespace Tests.RepositoryExplorer
             {
                 SchemaEntity repository = x.Repository();
                 Assert.Equal(new[] { "ORDER_TOTALS" }, Texts(Letter(Child<FunctionGroup>(repository), "O")));
-                Assert.Equal(new[] { "CUSTOMER_NAME", "CUSTOMER_NUMBER" }, Texts(Letter(Child<FieldGroup>(repository), "C")));
+                FieldGroup fields = Child<FieldGroup>(repository);
+                Assert.Equal(new[] { "CUSTOMER_NAME", "CUSTOMER_NUMBER" }, Texts(Letter(fields, "C")));
+                Assert.Equal("Numéro du client", ((Field)Child<FieldEntity>(Letter(fields, "C"), "CUSTOMER_NUMBER").AssociatedObject).Description);
+                Assert.Equal("Account balance", ((Field)Child<FieldEntity>(Letter(fields, "B"), "ACCOUNT_BALANCE").AssociatedObject).Description);
                 ItemEntity welcome = (ItemEntity)Children(Letter(Child<MultilingualVariableGroup>(repository), "W")).Single();
                 Assert.Equal("Bienvenue", ((Daltavo.VisualStudio.SchemaModel.MultilingualVariable)welcome.AssociatedObject).Value);
                 Assert.Equal(new[] { "COMPANY" }, Texts(Letter(Child<SystemVariableGroup>(repository), "C")));
