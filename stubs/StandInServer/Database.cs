@@ -263,8 +263,7 @@ namespace StandInServer
             List<int> match = Matches(st, cols, t, key, last);
             if (action == 70)
             {
-                string[] row = t.Columns.Select(c => "").ToArray();
-                foreach (short n in st.Group) row[t.Column(cols[n].Name)] = first[n];
+                string[] row = Updated(st, cols, t, t.Columns.Select(c => "").ToArray(), first);
                 if (DuplicateKey(st, cols, t, new[] { row }, t.Rows, reply)) return;
                 if (!st.ValidateOnly) t.Rows.Add(row);
                 if (st.ReturnRrno && !st.ValidateOnly) reply.Add(Vectors(new short[] { 0 }, cols, row, t.Rows.Count, t));
@@ -299,7 +298,7 @@ namespace StandInServer
                 foreach (int rrn in match)
                 {
                     if (action == 40) t.Rows[rrn - 1] = null;
-                    else foreach (short n in st.Group) t.Rows[rrn - 1][t.Column(cols[n].Name)] = first[n];
+                    else t.Rows[rrn - 1] = Updated(st, cols, t, t.Rows[rrn - 1], first);
                 }
                 int shown = match[match.Count - 1];
                 if (action == 120 && !st.WithRrno && st.ReturnRrno) reply.Add(Vectors(st.Group.Concat(new short[] { 0 }).ToArray(), cols, t.Rows[shown - 1], shown, t));
