@@ -105,7 +105,7 @@ namespace LorvaVel
                 return (FieldFormatStatus.FieldNotFullLength);
             }
 
-            if ((m_Definition.Unsigned == true) && (value < new decimal(-1)))
+            if ((m_Definition.Unsigned == true) && (value < new decimal(0)))
             {
                 return (FieldFormatStatus.NegativeNumberNotAllowed);
             }
