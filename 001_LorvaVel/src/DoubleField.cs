@@ -107,7 +107,7 @@ namespace LorvaVel
                 return (FieldFormatStatus.FieldNotFullLength);
             }
 
-            if ((m_Definition.Unsigned == true) && (value < (-1)))
+            if ((m_Definition.Unsigned == true) && (value < 0))
             {
                 return (FieldFormatStatus.NegativeNumberNotAllowed);
             }
@@ -126,10 +126,14 @@ namespace LorvaVel
             else if ((m_Definition.Type == FieldType.Packed) || (m_Definition.Type == FieldType.Signed))
             {
                 // Only the integer part is limited here; the number of fraction digits is not
-                // checked. When the text has no decimal separator, fractionStart is -1 and this
-                // check always passes.
+                // checked. When the text has no decimal separator (a whole number, or exponent
+                // notation such as 1E-05), the integer part is measured on its own.
                 int allowedStringLength = m_Definition.Length - m_Definition.Decimals;
                 int fractionStart = tempValue.IndexOf(System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+                if (fractionStart < 0)
+                {
+                    fractionStart = Math.Truncate(value).ToString("F0").Length;
+                }
                 if (value < 0)
                 {
                     ++allowedStringLength;
