@@ -264,7 +264,7 @@ namespace LorvaVel.EntityModel
       get
       {
         if (this.rootData == null)
-          return this.rootContext.rootData;
+          return this.rootContext.RootData;
         return this.rootData;
       }
     }
@@ -1943,14 +1943,14 @@ namespace LorvaVel.EntityModel
                                 Logging.Info("COMMIT changes");
                                 try
                                 {
-                                    // Commit failures are only logged. The caller sees no
-                                    // exception, and relation change lists are still cleared
-                                    // below.
+                                    // Commit failures are logged and passed on to the caller,
+                                    // so relation change lists are not cleared below.
                                     session.Commit();
                                 }
                                 catch (Exception ex)
                                 {
                                     Logging.Error("COMMIT failed", ex.Message);
+                                    throw;
                                 }
                             }
                             else
@@ -1977,6 +1977,11 @@ namespace LorvaVel.EntityModel
                     // throw exception so that context (ADO.NET) gets data rows to handle identifying properties
                     if (updateException != null)
                         throw updateException;
+                }
+                else if (updateException != null)
+                {
+                    // ValidateChanges passes unexpected exceptions on as well.
+                    throw updateException;
                 }
             }
             finally
@@ -2602,6 +2607,7 @@ namespace LorvaVel.EntityModel
                     catch (Exception ex)
                     {
                         Logging.Error("COMMIT failed", ex.Message);
+                        throw;
                     }
                 }
                 else
