@@ -288,7 +288,7 @@ namespace LorvaVel.EntityModel
             if (self.BaseViewTemplate.UseRowIdentity(this.Context))
                 return new TrackingIdentity(self.GetType(), self.ID);
             string tableAndKeyFields = self.PrimaryKeysAsID;
-            if (tableAndKeyFields != null)
+            if (!string.IsNullOrEmpty(tableAndKeyFields))
                 return new TrackingIdentity(self.GetType(), tableAndKeyFields);
             else
                 return TrackingIdentity.Empty;
