@@ -216,10 +216,9 @@ namespace LorvaVel.EntityModel
             DataObjectErrorInfo info = null;
 
             TrackingIdentity trackingId = TrackingIdentity.Deserialize(sc, reader);
-            // If the object is no longer tracked, the rest of the record is not consumed. The
-            // caller then receives null while the reader is left mid-record.
+            // If the object is no longer tracked, the rest of the record is still consumed and the
+            // caller receives null.
             DataObject o = context.GetTrackedObject(trackingId);
-            if (o != null)
             {
                 DataObjectErrorReason errorReason = (DataObjectErrorReason)reader.ReadInt32();
                 string message = reader.ReadString();
@@ -244,11 +243,12 @@ namespace LorvaVel.EntityModel
                     string name = reader.ReadString();
                     // The column is resolved by name against the object's current view, so it
                     // depends on the same model on both ends.
-                    Column col = o.BaseView.GetColumn(name);
+                    Column col = o != null ? o.BaseView.GetColumn(name) : null;
                     columns[i] = col;
                 }
 
-                info = new DataObjectErrorInfo(errorReason, o, message, isPrevalidationError, errors,
+                if (o != null)
+                    info = new DataObjectErrorInfo(errorReason, o, message, isPrevalidationError, errors,
                         prevalidationErrors, columns);
             }
 
