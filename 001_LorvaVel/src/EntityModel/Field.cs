@@ -645,10 +645,15 @@ namespace LorvaVel.EntityModel {
 
 		/// <summary>
 		/// Every FieldFormatStatus must be listed here; an unlisted one throws
-		/// NotSupportedException. The notSupportedError argument is not read here.
+		/// NotSupportedException. A set notSupportedError argument yields DataTypeNotSupported.
 		/// </summary>
 		internal static BasicValidationError Map(FieldFormatStatus status, bool notSupportedError) 
 		{
+			if (notSupportedError) 
+			{
+				return BasicValidationError.DataTypeNotSupported;
+			}
+
 			switch (status) 
 			{
 				case FieldFormatStatus.ContainsLowerCase:
