@@ -43,7 +43,8 @@ namespace LorvaVel.EntityModel {
 					Resolve(null);
 					break;
 				case ConflictResolveMode.OverwriteCurrentValues:
-					Resolve(this.DatabaseValue);
+					Resolve(null);
+					this.CurrentValue = this.DatabaseValue;
 					break;
 			}
 		}
