@@ -66,7 +66,7 @@ namespace LorvaVel.EntityModel {
 			Context context = sc.Context;
 			TrackingIdentity trackingIdentity = TrackingIdentity.Deserialize(sc, reader);
 			// Returns null when the tracked object is no longer present in the context. Entries
-			// whose column is unknown or whose value is null are dropped after their data is read,
+			// whose column is unknown are dropped after their data is read,
 			// so the reader stays in position.
 			DataObject obj = context.GetTrackedObject(trackingIdentity);
 
@@ -80,7 +80,7 @@ namespace LorvaVel.EntityModel {
 					Column column = obj.BaseView.GetColumn(fieldName);
 					object databaseValue = sc.ReadSimpleValue(reader);
 					
-					if (column != null && databaseValue != null) {
+					if (column != null) {
 						conflict = new MemberChangeConflict(obj, column, databaseValue);
 					}
 
@@ -90,6 +90,12 @@ namespace LorvaVel.EntityModel {
 				}
 				
 				change = new ObjectChangeConflict(obj, conflicts);
+			} else {
+				int n = reader.ReadInt32();
+				for (int i=0; i<n; i++) {
+					reader.ReadString();
+					sc.ReadSimpleValue(reader);
+				}
 			}
 
 			return change;
