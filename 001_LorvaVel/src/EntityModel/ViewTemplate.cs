@@ -14,8 +14,8 @@ namespace LorvaVel.EntityModel
     /// </summary>
     public abstract class ViewTemplate
     {
-        private Dictionary<string, Field> keyFieldMap;
-        private Dictionary<string, Field> fieldMap;
+        private volatile Dictionary<string, Field> keyFieldMap;
+        private volatile Dictionary<string, Field> fieldMap;
 
         /// <summary>
         /// Changed from protected to protected internal to workaround no friend declaration in C#.
@@ -57,17 +57,18 @@ namespace LorvaVel.EntityModel
 
         internal bool IsKeyField(Field field)
         {
-            // Double-checked lazy build under a lock on the template. The map is assigned before
-            // it is filled, so another thread can see it partly built.
+            // Double-checked lazy build under a lock on the template. The map is filled before
+            // it is assigned, so another thread never sees it partly built.
             if (keyFieldMap == null)
             {
                 lock (this)
                 {
                     if (keyFieldMap == null)
                     {
-                        keyFieldMap = new Dictionary<string, Field>();
+                        Dictionary<string, Field> map = new Dictionary<string, Field>();
                         foreach (var field2 in KeyFields)
-                            keyFieldMap[field2.Name] = field2;
+                            map[field2.Name] = field2;
+                        keyFieldMap = map;
                     }
                 }
             }
@@ -80,9 +81,10 @@ namespace LorvaVel.EntityModel
                 {
                     if (fieldMap == null)
                     {
-                        fieldMap = new Dictionary<string, Field>();
+                        Dictionary<string, Field> map = new Dictionary<string, Field>();
                         foreach (Field field in AllFields)
-                            fieldMap[field.Name] = field;
+                            map[field.Name] = field;
+                        fieldMap = map;
                     }
                 }
             return fieldMap[name];
