@@ -385,9 +385,9 @@ namespace LorvaVel
                 result.m_Initialized = this.m_Initialized;
                 result.m_State = this.m_State;
                 result.m_ValidationError = this.m_ValidationError;
-                // The value is copied only when its type matches the new field's type. Throws if
-                // m_Value is null.
-                if (m_Value.GetType() == result.Type)
+                // The value is copied only when its type matches the new field's type. A null
+                // m_Value is not copied.
+                if (m_Value != null && m_Value.GetType() == result.Type)
                     result.m_Value = this.m_Value;
             }
             return (T)result;
