@@ -1290,6 +1290,13 @@ namespace LorvaVel
 
             while (i < length)
             {
+                if (lastParen && (whereClause[i] != ' ') && (whereClause[i] != ')'))
+                {
+                    tokens.Insert(t - 1, 'A');
+                    fieldText.Insert(t - 1, null);
+                    t++;
+                    lastParen = false;
+                }
                 switch (whereClause[i])
                 {
                     case ' ':
@@ -1312,7 +1319,7 @@ namespace LorvaVel
                             fieldText.Add(null);
                         }
                         i++;
-                        lastNumber = false;
+                        lastNumber = true;
                         break;
                     case '+':
                         tokens.Add('C');
@@ -1431,9 +1438,10 @@ namespace LorvaVel
                         break;
                     default:
                         // An operand that directly follows '(' takes over that token's slot: t is
-                        // stepped back so the operand overwrites the 'A', and lastParen makes the
-                        // next ')' emit nothing. For "(X == 1)" the output is O G P with no A or
-                        // B. Spaces are skipped first, so "( X" collapses the same way.
+                        // stepped back so the operand overwrites the 'A', and lastParen makes a
+                        // ')' directly after the operand emit nothing. For "(X)" the output is O
+                        // with no A or B; any other token after the operand puts the 'A' back.
+                        // Spaces are skipped first, so "( X" collapses the same way.
                         if ((t > 0) && (tokens[t - 1] == 'A'))
                         {
                             t--;
