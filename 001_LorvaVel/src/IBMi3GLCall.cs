@@ -93,7 +93,7 @@ namespace LorvaVel
                 lengthFieldIdentifier);
             // The descriptor is the direction character followed by the type, for example
             // direction 'I' with a character value gives "IA2560".
-            if (type == IBMi3GLCallTypes.Character)
+            if (type == IBMi3GLCallTypes.Alpha)
             {
                 longField.Value = string.Format("{0}A2560",
                     (char)direction);
@@ -220,11 +220,12 @@ namespace LorvaVel
 
         /// <summary>
         /// Reads a value back after Call. Character values come back raw; the 15,5 packed type is
-        /// formatted with 5 decimals and every other numeric type with none.
+        /// formatted with 5 decimals and every other numeric type with the decimal places in the last
+        /// digit of its type value.
         /// </summary>
         public string GetFieldValue(short number, IBMi3GLCallTypes type)
         {
-            if (type == IBMi3GLCallTypes.Character)
+            if (type == IBMi3GLCallTypes.Alpha)
             {
                 return m_StringField[number - 1].Value;
             }
@@ -233,7 +234,7 @@ namespace LorvaVel
                 decimal output = m_DecimalField[number - 1].Value;
                 return output.ToString("F5");
             }
-            return m_DecimalField[number - 1].Value.ToString("F0");
+            return m_DecimalField[number - 1].Value.ToString("F" + ((int) type % 10));
         }
         /// <summary>
         /// Makes the call to this program 
