@@ -386,7 +386,7 @@ namespace LorvaVel
                 typeField.Value = "N";
 
                 // LOPNI numeric
-                queryFieldName = $"LOPN{fieldNumber:X}P309";
+                queryFieldName = $"LOPNI{fieldNumber:X}P309";
                 this.m_OwnerSession.FieldDefinitionByIdentifier(queryFieldName, FieldType.Packed, 30, 9, "", "", "", "", "", ' ', "", "0", false);
                 DecimalField valueField = this.m_Program.DecimalField(queryFieldName);
                 string num = value.ToString();
@@ -1216,7 +1216,7 @@ namespace LorvaVel
             this.AddField(this.m_ExchangeListOut, 12, name12, type12, value12);
             this.AddField(this.m_ExchangeListOut, 13, name13, type13, value13);
             this.AddField(this.m_ExchangeListOut, 14, name14, type14, value14);
-            // Parameter 15 uses the names "LOPNIFNME", "LOPNIFTYP", "LOPNIFCHR" and "LOPNFP309".
+            // Parameter 15 uses the names "LOPNIFNME", "LOPNIFTYP", "LOPNIFCHR" and "LOPNIFP309".
             this.AddField(this.m_ExchangeListOut, 15, name15, type15, value15);
             // This results in 45 parameter fields, followed by 9 main fields.
             return this.Submit(15);
