@@ -107,8 +107,8 @@ namespace LorvaVel
                 return (FieldFormatStatus.FieldNotFullLength);
             }
 
-            // The test is below -1, so -1 itself passes the unsigned check.
-            if ((m_Definition.Unsigned == true) && (value < (-1)))
+            // The test is below 0, so any negative value fails the unsigned check.
+            if ((m_Definition.Unsigned == true) && (value < 0))
             {
                 return (FieldFormatStatus.NegativeNumberNotAllowed);
             }
