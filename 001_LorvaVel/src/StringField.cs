@@ -155,6 +155,7 @@ namespace LorvaVel
                 }
 
             base.Value = value;
+            m_Initialized = true;
             return (FieldFormatStatus.Ok);
         }
     }
