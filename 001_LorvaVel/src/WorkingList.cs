@@ -114,6 +114,7 @@ namespace LorvaVel
 						fields[i].Definition.Name);
 				}
 				fields[i].Value = xcomFieldValue.Value;
+				fields[i].SqlNull = xcomFieldValue.SqlNull;
 				i++;
 			}
 			return true;
@@ -149,6 +150,7 @@ namespace LorvaVel
 						fields[i].Definition.Name);
 				}
 				fields[i].Value = xcomFieldValue.Value;
+				fields[i].SqlNull = xcomFieldValue.SqlNull;
 				i++;
 			}
 			return true;
@@ -186,6 +188,7 @@ namespace LorvaVel
 						fields[i].Definition.Name);
 				}
 				fields[i].Value = xcomFieldValue.Value;
+				fields[i].SqlNull = xcomFieldValue.SqlNull;
 				i++;
 			}
 			return true;
