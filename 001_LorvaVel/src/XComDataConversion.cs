@@ -140,9 +140,9 @@ namespace LorvaVel {
 								sbyte ch;
 								if(i < actualLength) {
 									// The cast to sbyte keeps only the low byte of the char.
-									// Characters from 0x80 to 0xFF become negative, and (ushort)
-									// then gives 65408 or more, which is beyond the 256-entry
-									// table.
+									// Characters from 0x80 to 0xFF become negative, so the
+									// table is indexed through (byte) to stay within its 256
+									// entries.
 									ch = (sbyte)data[i];
 								}
 								else {
@@ -161,7 +161,7 @@ namespace LorvaVel {
 									buffer[bufferPostion] = 0x7c;
 								}
 								else { 
-									buffer[bufferPostion] = m_CtoSTranslationTable[(ushort)ch];
+									buffer[bufferPostion] = m_CtoSTranslationTable[(byte)ch];
 								}
 
 								bufferPostion++;
@@ -303,8 +303,7 @@ namespace LorvaVel {
 										byte[] buffer,
 										int bufferPosition)
 		{
-			// This overload builds a mapped string but never writes it back to data, so the array
-			// is encoded unmapped.
+			// The mapped text is written back into data before the array is encoded.
 			MapUnicodeCharactersToServer(data);
 
             byte[] bytes = this.m_Encoding.GetBytes(data);
@@ -1390,12 +1389,17 @@ namespace LorvaVel {
 				    short i = (short)fieldLength;
 				    int j = bufferPosition + fieldLength - 1;
 				    byte msb = buffer[j];
-				    // A last byte whose zone is below 0xF is the sign carrier. Masking with 0x4f
-				    // keeps the 0x40 bit that SetFieldValue reads as negative. Example: 0xD5
-				    // becomes 0x45.
+				    // A last byte whose zone is below 0xF is the sign carrier. A C zone is positive
+				    // and becomes an ASCII digit; otherwise masking with 0x4f keeps the 0x40 bit
+				    // that SetFieldValue reads as negative. Example: 0xD5 becomes 0x45.
 				    if(msb < 0xf0) {
 					    
-					    buffer[j] = (byte)(msb & 0x4f);
+					    if((msb & 0xf0) == 0xc0) {
+						    buffer[j] = (byte)((msb & 0x0f) | 0x30);
+					    }
+					    else {
+						    buffer[j] = (byte)(msb & 0x4f);
+					    }
 					    i--;
 				    }
 				    short j2 = 0;
@@ -1528,12 +1532,15 @@ namespace LorvaVel {
 						    stringX += (char)m_CtoSUnicodeMappings[c];
 					    }
 					    else {
+						    if((c >> 16) > 0) {
+							    stringX += (char)(c >> 16);
+						    }
 						    stringX += (char)c;
 					    }
 					    i++;
 				    } while(i < length);
 			    }
-			    stringX.ToCharArray();
+			    stringX.PadRight(length).CopyTo(0, charArray, 0, length);
 		    }
 	    }
 
@@ -1562,6 +1569,9 @@ namespace LorvaVel {
 						    mappedString += (char)m_CtoSUnicodeMappings[c];
 					    }
 					    else {
+						    if((c >> 16) > 0) {
+							    mappedString += (char)(c >> 16);
+						    }
 						    mappedString += (char)c;
 					    }
 					    i++;
@@ -1604,6 +1614,9 @@ namespace LorvaVel {
 						    }						
 					    }
 					    else {
+						    if((c >> 16) > 0) {
+							    mappedString += (char)(c >> 16);
+						    }
 						    mappedString += (char)c;
 					    }
 					    i++;
@@ -1983,6 +1996,10 @@ namespace LorvaVel {
                     if (value[value.Length - 1] == '-')
                     {
                         value = "-" + (value.TrimEnd('-'));
+                    }
+                    if (field.Type == XComFieldType.Decimal)
+                    {
+                        return Decimal.Parse(value, ServerNumberCultureInfo);
                     }
                     return float.Parse(value, ServerNumberCultureInfo);
                 case XComFieldType.Integer :
