@@ -876,7 +876,7 @@ namespace LorvaVel
 					ConvertWhereData(whereTokens, whereValues, whereRealFieldNames, whereRealFieldValues, dbmFieldNames, dbmFieldValues);
 				}
 				XComNetObject functionNetObject = this.SendFunctionDefinition(connected, connectionType, comms, netObjectManager, dataConversion);
-				string dbmKey = this.GenerateStatementKeyForSelect(fieldNames, keyFieldNames, genericKeySearch, whereTokens, dbmFieldNames, returnRRNO, lockRecord, backwards, useKeyAsStartingPosition);
+				string dbmKey = this.GenerateStatementKeyForSelect(fieldNames, keyFieldNames, genericKeySearch, whereTokens, dbmFieldNames, returnRRNO, lockRecord, backwards, useKeyAsStartingPosition) + (stopWhenWhereFails ? "1" : "0");
 				XComNetObject dbmNetObject;
 				string key;
 				bool created = false;
