@@ -41,7 +41,7 @@ namespace LorvaVel
                     // Name.
                     dataConversion.XConvertDataToServer(
                         Convert.ToInt32(XComRecordNetObjectWorkingListColumnsSizes.Name),
-                        field.Name.ToCharArray(0, Math.Min(field.Name.Length, Convert.ToInt32(9))),
+                        field.Name.ToCharArray(0, Math.Min(field.Name.Length, Convert.ToInt32(XComRecordNetObjectWorkingListColumnsSizes.Name))),
                         connectionType,
                         false,
                         (sbyte)' ',
