@@ -83,16 +83,9 @@ namespace LorvaVel
         public int BufferRecordData( bool connected, ConnectionType connectionType, XComDataConversion dataConversion,
             XComField field, XComFieldValue value )
         {
-            int bufferLength;
-
-            if ( (short) connectionType == 0 ) //MSWin
-            {
-                bufferLength = 10240;
-            }
-            else //AIX, AS400
-            {
-                bufferLength = 65552;
-            }
+            // The caller sends the record before it would pass the buffer's 32025 bytes, for
+            // every connection type.
+            int bufferLength = m_Buffer.Length;
 
             //Convert to server data type - after last field in row filler part will add
             int convertedLength = dataConversion.ConvertVectorToServer( field, value,
