@@ -631,7 +631,10 @@ namespace LorvaVel
                     }
                     finally
                     {
-                        socket.Blocking = blocking;
+                        if (this.p_socket == socket)
+                        {
+                            socket.Blocking = blocking;
+                        }
                     }
                 }
             }
