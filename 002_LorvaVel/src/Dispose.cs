@@ -853,7 +853,15 @@ namespace LorvaVel
         {
             // Mutex first, then file; Unlock releases them in reverse order.
             LockMutex();
-            LockFile();
+            try
+            {
+                LockFile();
+            }
+            catch
+            {
+                UnlockMutex();
+                throw;
+            }
             if (p_lockCount == 0)
             {
                 // Only the outermost Lock records the count, so Unlock can tell whether the whole
