@@ -277,15 +277,15 @@ namespace LorvaVel
 				return m_StringField[number - 1].Value;
 			}
 		    
-			// Only Packed_15_5 is returned with its five decimals. Every other numeric type is
-			// formatted with "F0", which rounds away any fraction.
+			// Packed_15_5 is returned with its five decimals. Every other numeric type is
+			// formatted with the decimal places encoded in the last digit of its type value.
 			if( type == IBMi3GLCallTypes.Packed_15_5)
 			{
 				var currentValue = m_DecimalField[number - 1].Value; 
                 return currentValue.ToString("F5");
 			}
 				
-			return m_DecimalField[number - 1].Value.ToString("F0");
+			return m_DecimalField[number - 1].Value.ToString("F" + ((int) type % 10));
 		}
 
 		/// <summary>
