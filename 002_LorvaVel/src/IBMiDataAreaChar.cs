@@ -74,8 +74,7 @@ namespace LorvaVel
         internal IBMiDataAreaChar(Session session, string name, string library)
             : base(session, name, library)
         {
-            // The start position is 1-based. A length of 0 means "use the length of the current
-            // data" (see Process).
+            // The start position is 1-based. A length of 0 means "use the whole data" (see Process).
             m_StartPosition = 1;
             m_Length = 0;
             m_Data = "";   
@@ -176,12 +175,11 @@ namespace LorvaVel
 		    var startPos = new IntegerField(dstp);
 		    startPos.Value = m_StartPosition;
 		    var length = new IntegerField(dlen);
-		    // When Length is 0 the length sent is the length of m_Data. On a get that is the
-		    // previous data, so a first get with Length 0 requests 0 characters, because m_Data
-		    // starts empty.
+		    // When Length is 0 the length sent on a put is the length of m_Data, and on a get it is
+		    // 0, which asks for all the data from the start position.
 		    if (m_Length == 0)
 		    {
-		        length.Value = m_Data.Length;
+		        length.Value = action == 'G' ? 0 : m_Data.Length;
 		    }
 		    else
 		    {
