@@ -338,6 +338,11 @@ public sealed class SessionManager:IDisposable
 	public void Dispose()
 	{
 		Dispose(true);
+		lock (syncRoot) {
+			if (instance == this) {
+				instance = null;
+			}
+		}
 		GC.SuppressFinalize(this);
 	}
 
