@@ -103,8 +103,9 @@ namespace LorvaVel
                 {
                     throw new WorkingListUnexpectedFieldException(m_Strings, fields[i].Definition.Name);
                 }
-                // Only Value is copied back; the caller's SqlNull is left as it was.
+                // Value and SqlNull are both copied back.
                 fields[i].Value = xcfv.Value;
+                fields[i].SqlNull = xcfv.SqlNull;
                 i++;
             }
             return true;
@@ -133,6 +134,7 @@ namespace LorvaVel
                     throw new WorkingListUnexpectedFieldException(m_Strings, fields[i].Definition.Name);
                 }
                 fields[i].Value = xcfv.Value;
+                fields[i].SqlNull = xcfv.SqlNull;
                 i++;
             }
             return true;
@@ -162,6 +164,7 @@ namespace LorvaVel
                     throw new WorkingListUnexpectedFieldException(m_Strings, fields[i].Definition.Name);
                 }
                 fields[i].Value = xcfv.Value;
+                fields[i].SqlNull = xcfv.SqlNull;
                 i++;
             }
             return true;
