@@ -125,9 +125,10 @@ namespace LorvaVel
                             peeking = false;
                             break;
                         }
-                    // Unknown commands are only peeked at and never consumed.
+                    // Unknown commands are read and skipped.
                     default:
                         {
+                            comms.ReceiveRecord(connected, false, recordCommand);
                             break;
                         }
                 }
