@@ -1564,6 +1564,10 @@ namespace Daltavo.VisualStudio
             /// </param>
             public void AddChild(Entity entity)
             {
+                // A parent still showing its loading placeholder fetches all its children on
+                // first expansion, so no node is added here.
+                if (owner.GetDummyNode(TreeNode) != null)
+                    return;
                 TreeNode node = owner.CreateNode(entity);
                 // CreateNode has already associated this entity with the node. Calling Associate
                 // again detaches it and adds it back, so the unique key is removed from the
