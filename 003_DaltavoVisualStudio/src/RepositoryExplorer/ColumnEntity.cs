@@ -94,7 +94,7 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
 
 		public override EntityActionExecuteResult ExecuteAction(EntityAction action, Entity item)
 		{
-			if (action == actionViewHelpText)
+			if (action == actionViewHelpText && Column != null)
 			{
 				// This reaches through Column.Field, so it assumes the column has a field behind
 				// it.
