@@ -124,6 +124,7 @@ namespace Daltavo.VisualStudio.SchemaModel
 		public override bool IsKeyColumn(Column column, out int order)
 		{
 			order = -1;
+			InitializeColumns();
 			bool result = keyFieldCache.Contains(column.Field.Name);
 			if (result)
 			{
