@@ -340,6 +340,7 @@ namespace Daltavo.VisualStudio
             }
             catch (Exception exc)
             {
+                isSaved = false;
                 Utility.ShowError(exc);
             }
 
