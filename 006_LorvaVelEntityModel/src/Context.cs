@@ -214,7 +214,7 @@ namespace LorvaVel.EntityModel
             {
                 if ( rootData == null )
                 {
-                    return rootContext.rootData;
+                    return rootContext.RootData;
                 }
                 return rootData;
             }
@@ -1890,6 +1890,7 @@ namespace LorvaVel.EntityModel
                                     catch ( Exception ex )
                                     {
                                         Logger.Logging.Error( "COMMIT failed", ex.Message );
+                                        throw;
                                     }
                                 }
                                 else
@@ -1912,12 +1913,15 @@ namespace LorvaVel.EntityModel
 
                         if ( failException != null )
                         {
-                            // This rethrow happens only when not simulating. During
-                            // ValidateChanges an unexpected exception is logged and swallowed, and
-                            // the result shows only failList.
+                            // When not simulating, the exception is rethrown after the rollback.
+                            // During ValidateChanges it is rethrown below.
                             throw failException;
                         }
 
+                    }
+                    else if ( failException != null )
+                    {
+                        throw failException;
                     }
                 }
                 finally
@@ -2574,6 +2578,7 @@ namespace LorvaVel.EntityModel
                         catch ( Exception ex )
                         {
                             Logger.Logging.Error( "COMMIT failed", ex.Message );
+                            throw;
                         }
                     }
                     else
