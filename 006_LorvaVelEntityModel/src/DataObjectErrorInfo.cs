@@ -153,33 +153,35 @@ namespace LorvaVel.EntityModel {
   }
  }
  /// <summary>
- /// Returns null when the tracked object is not in this context. In that case nothing after the
- /// identity is read, so the caller's stream is left partway through this entry.
+ /// Returns null when the tracked object is not in this context. In that case the rest of the
+ /// entry is still read, so the caller's stream ends at the close of this entry.
  /// </summary>
  internal static DataObjectErrorInfo Deserialize(SerializationContext sc, BinaryReader reader) {
   Context context = sc.Context;
   DataObjectErrorInfo info = null;
   TrackingIdentity identity = TrackingIdentity.Deserialize(sc, reader);
   DataObject dataObject = context.GetTrackedObject(identity);
-  if (dataObject != null) {
-   DataObjectErrorReason reason = (DataObjectErrorReason) reader.ReadInt32();
-   string text = reader.ReadString();
-   bool prevalidation = reader.ReadBoolean();
-   Error[] errorArray = new Error[reader.ReadInt32()];
-   for (int i = 0; i < errorArray.Length; i++) {
-    errorArray[i] = Error.Deserialize(sc, reader);
-   }
-   BasicValidationError[] validationErrors = new BasicValidationError[reader.ReadInt32()];
-   for (int i = 0; i < validationErrors.Length; i++) {
-    validationErrors[i] = (BasicValidationError) reader.ReadInt32();
-   }
-   Column[] columnArray = new Column[reader.ReadInt32()];
-   for (int i = 0; i < columnArray.Length; i++) {
-    string columnName = reader.ReadString();
-    // Columns are resolved by name against the live object's view, so they must exist in the
-    // current model.
+  DataObjectErrorReason reason = (DataObjectErrorReason) reader.ReadInt32();
+  string text = reader.ReadString();
+  bool prevalidation = reader.ReadBoolean();
+  Error[] errorArray = new Error[reader.ReadInt32()];
+  for (int i = 0; i < errorArray.Length; i++) {
+   errorArray[i] = Error.Deserialize(sc, reader);
+  }
+  BasicValidationError[] validationErrors = new BasicValidationError[reader.ReadInt32()];
+  for (int i = 0; i < validationErrors.Length; i++) {
+   validationErrors[i] = (BasicValidationError) reader.ReadInt32();
+  }
+  Column[] columnArray = new Column[reader.ReadInt32()];
+  for (int i = 0; i < columnArray.Length; i++) {
+   string columnName = reader.ReadString();
+   // Columns are resolved by name against the live object's view, so they must exist in the
+   // current model.
+   if (dataObject != null) {
     columnArray[i] = dataObject.BaseView.GetColumn(columnName);
    }
+  }
+  if (dataObject != null) {
    info = new DataObjectErrorInfo(reason, dataObject, text, prevalidation, errorArray, validationErrors, columnArray);
   }
   return info;
