@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 
 namespace LorvaVel.EntityModel
 {
@@ -131,12 +132,12 @@ namespace LorvaVel.EntityModel
 
 		public static implicit operator NumberExpression<T>(double literal)
 		{
-			return new NumberExpression<T>(literal.ToString());
+			return new NumberExpression<T>(literal.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static implicit operator NumberExpression<T>(decimal literal)
 		{
-			return new NumberExpression<T>(literal.ToString());
+			return new NumberExpression<T>(literal.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static NumberExpression<T> operator +(NumberExpression<T> expr1, NumberExpression<T> expr2)
