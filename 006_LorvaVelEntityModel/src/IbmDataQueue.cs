@@ -25,11 +25,11 @@ namespace LorvaVel.EntityModel
             using (SessionHandle sessionHandle = Context.GetSession(this, true)) {
 
                 IBMi ibmi = (IBMi)sessionHandle;
-                // Checked against MaxLength rather than the capped length, so data between 257 and
-                // MaxLength characters passes this check.
-                if (data.Length > MaxLength)
+                // Checked against the capped length, since that is the length passed to the
+                // server.
+                if (data.Length > EffMaxLength)
                 {
-                    throw new InvalidOperationException("Data is too long, max length = " + MaxLength);
+                    throw new InvalidOperationException("Data is too long, max length = " + EffMaxLength);
                 }
                 String result = ibmi.SendToDataQueue(Name, EffMaxLength, data);
                 ExceptionHelper.ThrowOnFail(ibmi, typeof(IbmDataQueueFailException));
