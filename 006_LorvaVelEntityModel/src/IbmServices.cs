@@ -1313,8 +1313,8 @@ namespace LorvaVel.EntityModel
         internal StringDataArea(string name, string library)
         {
             this.name = name;
-            // A null library is stored as "".
-            this.library = library ?? "";
+            // A null library is stored as null.
+            this.library = library;
         }
     }
 
@@ -1403,8 +1403,8 @@ namespace LorvaVel.EntityModel
         internal NumericDataArea(string name, string library)
         {
             this.name = name;
-            // A null library is stored as "".
-            this.library = library ?? "";
+            // A null library is stored as null.
+            this.library = library;
         }
     }
 }
