@@ -42,7 +42,8 @@ namespace LorvaVel.EntityModel
 					Resolve(null);
 					break;
                 case ConflictResolveMode.OverwriteCurrentValues:
-					Resolve(DatabaseValue);
+					OriginalValue = DatabaseValue;
+					CurrentValue = DatabaseValue;
 					break;
 			}
 		}
