@@ -72,7 +72,7 @@ namespace LorvaVel.EntityModel
 			var trackingIdentity = TrackingIdentity.Deserialize(sc, reader);
 			var @object = context.GetTrackedObject(trackingIdentity);
 
-			// An object no longer tracked gives null and its member data is not read.
+			// An object no longer tracked gives null and its member data is read and discarded.
 			if (@object != null)
 			{
 				var conflictList = new List<MemberChangeConflict>();
@@ -86,9 +86,9 @@ namespace LorvaVel.EntityModel
 					var column = @object.BaseView.GetColumn(fieldName);
 					var value = sc.ReadSimpleValue(reader);
 
-					// Unknown columns and null values are skipped, so a conflict read back may
+					// Unknown columns are skipped, so a conflict read back may
 					// have fewer members than were written and may then count as deleted.
-					if (column != null && value != null)
+					if (column != null)
 					{
 						conflict = new MemberChangeConflict(@object, column, value);
 					}
@@ -100,6 +100,16 @@ namespace LorvaVel.EntityModel
 				}
 
 				objectChangeConflict = new ObjectChangeConflict(@object, conflictList);
+			}
+			else
+			{
+				int memberCount = reader.ReadInt32();
+
+				for (int memberIndex = 0; memberIndex < memberCount; memberIndex++)
+				{
+					reader.ReadString();
+					sc.ReadSimpleValue(reader);
+				}
 			}
 			return objectChangeConflict;
 		}
