@@ -52,8 +52,8 @@ namespace LorvaVel.EntityModel
             List<T> resultTemp = new List<T>();
             View.Retrieve(columns, condition, keyValues, true, this, resultTemp);
 
-            // When nothing comes back, rows already in the list are kept and not cleared.
-            if (resultTemp.Count > 0)
+            // When nothing comes back, rows already in the list are cleared.
+            if (resultTemp.Count > 0 || rowCollection != null)
             {
                 if (rowCollection == null)
                 {
