@@ -119,7 +119,7 @@ namespace LorvaVel.EntityModel
 			return context.GetColumnContainer(this).GetColumn(field);
 		}
 
-		Dictionary<string, Field> keyFieldMap;
+		volatile Dictionary<string, Field> keyFieldMap;
 
 		/// <summary>
 		/// Builds the map once under a lock with double-checked initialisation; later calls read it
@@ -133,11 +133,12 @@ namespace LorvaVel.EntityModel
 				{
 					if (keyFieldMap == null)
 					{
-						keyFieldMap = new Dictionary<string, Field>();
+						Dictionary<string, Field> map = new Dictionary<string, Field>();
 						foreach(Field keyField in this.KeyFields)
 						{
-							keyFieldMap[keyField.Name] = keyField;
+							map[keyField.Name] = keyField;
 						}
+						keyFieldMap = map;
 					}
 				}
 			}
@@ -146,7 +147,7 @@ namespace LorvaVel.EntityModel
 		}
 
 
-		Dictionary<string, Field> fieldMap;
+		volatile Dictionary<string, Field> fieldMap;
 
 		/// <summary>
 		/// Throws KeyNotFoundException for an unknown name.
@@ -159,11 +160,12 @@ namespace LorvaVel.EntityModel
 				{
 					if (fieldMap == null)
 					{
-						fieldMap = new Dictionary<string, Field>();
+						Dictionary<string, Field> map = new Dictionary<string, Field>();
 						foreach (Field field in this.AllFields)
 						{
-							fieldMap[field.Name] = field;
+							map[field.Name] = field;
 						}
+						fieldMap = map;
 					}
 				}
 			}
