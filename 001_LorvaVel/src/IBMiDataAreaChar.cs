@@ -118,11 +118,11 @@ namespace LorvaVel
             IntegerField lopnDStP = new IntegerField(fieldDef5);
             lopnDStP.Value = m_StartPosition;
             IntegerField lopnDLen = new IntegerField(fieldDef6);
-            // A Length of 0 means "use the data's length". On a get, m_Data still holds the
-            // previous result, so on first use the length sent is 0.
+            // A Length of 0 means "use the data's length" on a put. On a get 0 is sent, which
+            // asks for all the data from the start position.
             if (m_Length == 0)
             {
-                lopnDLen.Value = m_Data.Length;
+                lopnDLen.Value = action == 'G' ? 0 : m_Data.Length;
             }
             else
             {
