@@ -192,8 +192,9 @@ namespace LorvaVel
 						recordResponseReturnCode.SetFromBuffer(connectionType, dataConversion);
 						errorCommitRollback = (recordResponseReturnCode.ReturnCode != RecordStringMapOption.OK) ;
 						break;
-					// Other record types do not change the outcome.
+					// Other record types are read and skipped; they do not change the outcome.
 					default:
+						comms.ReceiveRecord(connected, false, recordResponse);
 						break;
 				}
 			}
