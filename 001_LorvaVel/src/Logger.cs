@@ -406,7 +406,12 @@ namespace LorvaVel {
     /// </summary>
     public void Lock() {
       LockMutex();
-      LockFile();
+      try {
+        LockFile();
+      } catch {
+        UnlockMutex();
+        throw;
+      }
       if(p_lockCount == 0) {
         p_usageBeforeLock = p_usageCount;
       }
