@@ -636,6 +636,11 @@ namespace LorvaVel.EntityModel
 
         internal static BasicValidationError Map(FieldFormatStatus status, bool notSupportedError)
         {
+            if (notSupportedError)
+            {
+                return BasicValidationError.DataTypeNotSupported;
+            }
+
             switch (status)
             {
                 case FieldFormatStatus.ContainsLowerCase: return BasicValidationError.ContainsLowerCase;
