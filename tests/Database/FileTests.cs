@@ -58,6 +58,9 @@ namespace Tests.Database
             Assert.Equal(new object[] { 5002m, 5001m }, rows.Rows.Cast<DataRow>().Select(r => r["ORDNO"]));
 
             Assert.Equal(new[] { "1 Acme Ltd", "4 Acme Trading", "2 Bolt and Nut Co", "3 Cogs Inc" }, Names(session.File("CUSTOMERS_BY_NAME"), "CUSTNO < 100"));
+            // a group in parentheses keeps its precedence, and '-' after ')' subtracts
+            Assert.Equal(new[] { "1 Acme Ltd" }, Names(customers, "(BALANCE > 0 || CUSTNAME == 'Cogs Inc') && CUSTNO < 3"));
+            Assert.Equal(new[] { "1 Acme Ltd" }, Names(customers, "(BALANCE + 10) - 100 > 0"));
         }
 
         [Fact]

@@ -192,6 +192,12 @@ namespace Tests.Designer
             Assert.Same(function.LocalFields[0], function.WorkingLists[0].Fields[0].Field);
             string model = Text(editor);
             Assert.True(editor.IsDirty);
+            // a save that fails (the file's place taken by a folder) reports false and leaves the model unsaved
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            Assert.False(form.Save());
+            Assert.True(editor.IsDirty);
+            Directory.Delete(file);
 
             Assert.True(form.Save());
             Assert.False(editor.IsDirty);

@@ -14,6 +14,19 @@ namespace Tests.EntityModel
                 .Or(StringExpression<Customer>.Column("NAME") != DbValue.Null);
 
             Assert.Equal("(((NAME=='O''Neil')&&(CUSNO>=5))||(NAME<>:SQLNULL))", condition.GetString());
+
+            // numbers are written with a point whatever the culture
+            System.Globalization.CultureInfo saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal("(BAL>=1.5)", (NumberExpression<Customer>.Column("BAL") >= 1.5m).GetString());
+                Assert.Equal("(BAL<2.25)", (NumberExpression<Customer>.Column("BAL") < 2.25).GetString());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
         }
     }
 }

@@ -55,6 +55,11 @@ namespace Tests.EntityModelJobs
             dynamic[] byName = context.CustomersByName.RetrieveList();
             Assert.Equal(new[] { 1, 4, 2 }, byName.Select(c => (int)c.CustomerNumber).Where(n => n == 1 || n == 2 || n == 4));
             Assert.Equal(DataObjectState.Unmodified, ((Context)context).GetObjectState(cogs));
+            // a child of a child context
+            Type contextType = GeneratedModel.Type("StandIn.StandInContext");
+            object child = Activator.CreateInstance(contextType, new object[] { (Context)context, true });
+            dynamic grandchild = Activator.CreateInstance(contextType, new object[] { child, true });
+            Assert.Equal("Cogs Inc", (string)grandchild.Customers.RetrieveItem(3).CustomerName);
         }
 
         [Fact]
@@ -79,9 +84,15 @@ namespace Tests.EntityModelJobs
             Assert.Equal(1, (int)((dynamic)validation.InvalidObjects.Single().Object).CustomerNumber);
             Assert.Equal(new[] { "701 Delta Goods 10.00", "702 Echo Supplies 5.00" }, Stored(701, 709));
 
-            Assert.Throws<ApplyChangesException>(() => context.SubmitChanges());
+            ApplyChangesException failure = Assert.Throws<ApplyChangesException>(() => context.SubmitChanges());
             Assert.Equal(new[] { "701 Delta Goods 10.00", "702 Echo Supplies 5.00" }, Stored(701, 709));
+            Assert.NotEmpty(failure.Errors);
+            // saved and read back after the rows are gone, each entry is still read whole
+            string savedFailure = context.Serialize(failure);
             context.Clear();
+            ApplyChangesException failureBack = context.DeserializeApplyChangesException(savedFailure);
+            Assert.Empty(failureBack.Errors);
+            Assert.Empty(failureBack.ChangeConflicts);
             delta = model.Customers.RetrieveItem(701);
             delta.Balance = 12.5m;
             context.Delete(model.Customers.RetrieveItem(702));

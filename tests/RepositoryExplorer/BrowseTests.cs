@@ -61,6 +61,8 @@ namespace Tests.RepositoryExplorer
                 ColumnGroup columns = Child<ColumnGroup>(customers);
                 Assert.Equal(new[] { "CUSTOMER_NUMBER", "CUSTOMER_NAME", "ACCOUNT_BALANCE" }, Texts(columns));
                 Assert.Equal(new[] { true, false, false }, Children(columns).Select(c => c.Image == Resources.KeyColumn));
+                customers.AssociatedObject.ClearCache();   // as a refresh of the table's nodes does
+                Assert.Equal(new[] { true, false, false }, Children(columns).Select(c => c.Image == Resources.KeyColumn));
 
                 TableEntity byName = Child<TableEntity>(Child<LogicalTableGroup>(customers));
                 Assert.Equal("CUSTOMERS_BY_NAME", byName.Text);

@@ -45,6 +45,13 @@ namespace Tests.Runtime
             Assert.Equal(-42.0, (double)decoded[1]);
             Assert.Equal("HELLO", decoded[2]);
             Assert.Equal(98765.0, (double)decoded[3]);
+            if (connectionType == ConnectionType.ClientToOS400)
+            {
+                // a zoned value whose last byte carries the positive C zone: +42
+                XComFieldValue zoned = new XComFieldValue();
+                conversion.ConvertVectorToClient(fields[1], connectionType, new byte[] { 0xF0, 0xF0, 0xF0, 0xF4, 0xC2 }, 0, zoned);
+                Assert.Equal(42.0, (double)zoned.Value);
+            }
         }
 
         [Fact]

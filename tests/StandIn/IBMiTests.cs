@@ -31,6 +31,10 @@ namespace Tests.StandIn
             company.SetDataArea("Testing");
             Assert.Equal("OK", company.ReturnCode);
             Assert.Equal("Stand-in Testing Company", session.IBMi.IBMiDataAreaChar("COMPANY").GetDataArea());
+            // a get after a put on the same area reads all of it again
+            IBMiDataAreaChar reread = session.IBMi.IBMiDataAreaChar("COMPANY", "DEMOLIB");
+            reread.SetDataArea("Stand-in");
+            Assert.Equal("Stand-in Testing Company", reread.GetDataArea());
 
             IBMiDataAreaNumeric next = session.IBMi.IBMiDataAreaNumeric("NEXTORDER", "DEMOLIB");
             Assert.Equal(1000, next.GetDataArea());
@@ -112,6 +116,14 @@ namespace Tests.StandIn
                 IBMi3GLCallTypes.Signed_5_0, IBMiParameterDirection.OutputOnly, ref length));
             Assert.Equal("Hello,World", greeting);
             Assert.Equal("5", length);
+            string qty = "2", price = "1.25", amount = "", withFee = "";
+            Assert.Equal("OK", session.IBMi.IBMi3GLCall("PRICEPGM",
+                IBMi3GLCallTypes.Signed_15_5, IBMiParameterDirection.InputOnly, ref qty,
+                IBMi3GLCallTypes.Signed_15_5, IBMiParameterDirection.InputOnly, ref price,
+                IBMi3GLCallTypes.Signed_15_5, IBMiParameterDirection.OutputOnly, ref amount,
+                IBMi3GLCallTypes.Signed_15_5, IBMiParameterDirection.OutputOnly, ref withFee));
+            Assert.Equal("2.50000", amount);
+            Assert.Equal("3.00000", withFee);
             string nothing = "";
             Assert.Equal("ER", session.IBMi.IBMi3GLCall("NOPGM", IBMi3GLCallTypes.Alpha, IBMiParameterDirection.InputOnly, ref nothing));
         }
@@ -218,6 +230,11 @@ namespace Tests.StandIn
             Assert.Equal("OK", session.CopyFileToClient("/home/readme.txt", back, FileMode.Text));
             Assert.Equal("Welcome to the stand-in server.\nSecond line.\n", File.ReadAllText(back));
             Assert.Equal("ER", session.CopyFileToClient("/home/missing.txt", back));
+            // a text file with a character from 0x80 to 0xFF
+            string cafe = Path.Combine(host.DataFolder, "cafe.txt");
+            File.WriteAllText(cafe, "Caf\u00e9 au lait\n");
+            Assert.Equal("OK", session.CopyFileToServer(cafe, "/home/cafe.txt", FileMode.Text));
+            Assert.Equal("Caf\u00e9 au lait\n", File.ReadAllText(host.Data("ifs/home/cafe.txt"), System.Text.Encoding.GetEncoding(28591)));
         }
 
         [Fact]
