@@ -1048,14 +1048,14 @@ namespace LorvaVel.EntityModel
 
     public ITable[] GetAllTables()
     {
-        View[] a1 = this.GetAllViews();
-        ITable[] rgv;
+        View[] views = this.GetAllViews();
+        ITable[] tables;
 
-        rgv = new ITable[a1.Length];
-        for (int i = 0; i < a1.Length; i++)
-            rgv[i] = (ITable)a1[i];
+        tables = new ITable[views.Length];
+        for (int i = 0; i < views.Length; i++)
+            tables[i] = (ITable)views[i];
 
-        return rgv;
+        return tables;
     }
     #endregion
 
@@ -2511,12 +2511,12 @@ namespace LorvaVel.EntityModel
                 // Refetch fileds from database
                 if (this.Options.UpdateLocalValuesAfterSubmitChanges)
                 {
-                    var resetValue = view.Fetch(row, null);
-                    if (resetValue != null)
+                    var refetchedValues = view.Fetch(row, null);
+                    if (refetchedValues != null)
                     {
-                        foreach (KeyValuePair<Field, object> hotDrop in resetValue)
+                        foreach (KeyValuePair<Field, object> fieldValue in refetchedValues)
                         {
-                            row.SetValue(hotDrop.Key, hotDrop.Value, true);
+                            row.SetValue(fieldValue.Key, fieldValue.Value, true);
                         }
                     }
                 }

@@ -101,16 +101,16 @@ namespace LorvaVel.EntityModel
                 LNField<int> length = u.Field<int>("LENG_FLD", LorvaVel.FieldType.Signed, 7, 0);
                 LNField<int> decimals = u.Field<int>("DECP_FLD", LorvaVel.FieldType.Signed, 3, 0);
                 LNField<string> lngDesc = u.Field<string>("DESC_FLD", LorvaVel.FieldType.Alpha, 40, true);
-                LNField<string> sourcesFrom = u.Field<string>("REFF_FLD", LorvaVel.FieldType.Alpha, 10, false);
+                LNField<string> referenceField = u.Field<string>("REFF_FLD", LorvaVel.FieldType.Alpha, 10, false);
 
                 LNField<string> editCode = u.Field<string>("EDIT_FLD", LorvaVel.FieldType.Alpha, 20, true);
-                LNField<string> defaultVR = u.Field<string>("DEFL_FLD", LorvaVel.FieldType.Alpha, 20, true);
+                LNField<string> defaultValue = u.Field<string>("DEFL_FLD", LorvaVel.FieldType.Alpha, 20, true);
                 LNField<string> label = u.Field<string>("LABL_FLD", LorvaVel.FieldType.Alpha, 15, true);
                 LNField<string> heading1 = u.Field<string>("COL1_FLD", LorvaVel.FieldType.Alpha, 20, true);
                 LNField<string> heading2 = u.Field<string>("COL2_FLD", LorvaVel.FieldType.Alpha, 20, true);
                 LNField<string> heading3 = u.Field<string>("COL3_FLD", LorvaVel.FieldType.Alpha, 20, true);
-                LNField<string> helpText = u.Field<string>("INPA_FLD", LorvaVel.FieldType.Alpha, 40, true);
-                LNField<string> headingTypes = u.Field<string>("KBSH_FLD", LorvaVel.FieldType.Alpha, 1, true);
+                LNField<string> inputAttributes = u.Field<string>("INPA_FLD", LorvaVel.FieldType.Alpha, 40, true);
+                LNField<string> keyboardShift = u.Field<string>("KBSH_FLD", LorvaVel.FieldType.Alpha, 1, true);
 
                 LNField<string> retCode = u.Field<string>("RETC_FLD", LorvaVel.FieldType.Alpha, 2, false);
                 LNField<string> opt_all = u.Field<string>("ALL_FLD", LorvaVel.FieldType.Alpha, 1, false);
@@ -118,9 +118,9 @@ namespace LorvaVel.EntityModel
                 LNField<string> returnCode = u.Field<string>("RETCODE", LorvaVel.FieldType.Alpha, 2, false);
                 LNField<string> lastField = u.Field<string>("LASTFIELD", LorvaVel.FieldType.Alpha, 10, false);
 
-                var listOutFields1 = new LorvaVel.Field[] { retCode, name, type, length, decimals, lngDesc, sourcesFrom };
-                var listOutFields2 = new LorvaVel.Field[] { retCode, name, editCode, defaultVR, label, heading1, heading2, heading3, helpText, headingTypes };
-                var listOutFields3 = new LorvaVel.Field[] { retCode, name, type, length, decimals, lngDesc, sourcesFrom, editCode, defaultVR, label, heading1, heading2, heading3, helpText, headingTypes };
+                var listOutFields1 = new LorvaVel.Field[] { retCode, name, type, length, decimals, lngDesc, referenceField };
+                var listOutFields2 = new LorvaVel.Field[] { retCode, name, editCode, defaultValue, label, heading1, heading2, heading3, inputAttributes, keyboardShift };
+                var listOutFields3 = new LorvaVel.Field[] { retCode, name, type, length, decimals, lngDesc, referenceField, editCode, defaultValue, label, heading1, heading2, heading3, inputAttributes, keyboardShift };
 
                 LNList listIn = u.List(f, "LIST_IN", name);
                 listIn.Clear();
@@ -160,7 +160,7 @@ namespace LorvaVel.EntityModel
                 if (f.ReturnCode != "OK")
                     throw new OperationException(f.Messages);
 
-                var x1 = (Session)s;
+                var session = (Session)s;
 
                 // Assumes the output list comes back in the order the names were sent; it stops
                 // early if fewer rows are returned, leaving the rest as "".
@@ -173,7 +173,7 @@ namespace LorvaVel.EntityModel
                     {
                         // Help text is read from the session's field definition, not the list,
                         // with lines joined by CRLF.
-                        var details = x1.FieldDefinition(r.field.Name).HelpText();
+                        var details = session.FieldDefinition(r.field.Name).HelpText();
                         var info = dict[r.field.ResourceId];
 
                         // The order must match the GetResource offsets 0 to 5.

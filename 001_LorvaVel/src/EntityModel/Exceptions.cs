@@ -134,22 +134,22 @@ namespace LorvaVel.EntityModel
             this.errors = new Error[0];
             this.isPrevalidationError = true;
             this.errorReason = DataObjectErrorReason.PrevalidationError;
-            List<Column> validivalidationscolumns = new List<Column>();
+            List<Column> invalidColumns = new List<Column>();
             List<BasicValidationError> validationErrors = new List<BasicValidationError>();
             StringBuilder message = new StringBuilder();
             foreach (KeyValuePair<Field, BasicValidationError> kvp in simpleValidationErrors)
             {
                 Field field = kvp.Key;
                 BasicValidationError validationError = kvp.Value;
-                Column validivalidationscolumn = @object.BaseView.GetColumn(field);
-                validivalidationscolumns.Add(validivalidationscolumn);
+                Column invalidColumn = @object.BaseView.GetColumn(field);
+                invalidColumns.Add(invalidColumn);
                 validationErrors.Add(validationError);
                 if (message.Length > 0) message.Append(", ");
-                message.Append(validivalidationscolumn.Name);
+                message.Append(invalidColumn.Name);
                 message.Append(": ");
                 message.Append(validationError.ToString());
             }
-            this.columns = validivalidationscolumns.ToArray();
+            this.columns = invalidColumns.ToArray();
             this.prevalidationColumnErrors = validationErrors.ToArray();
             // Produces braces around comma-separated pairs. For example, two errors give "{Name:
             // Required, Age: Range}", and no errors give "{}".
