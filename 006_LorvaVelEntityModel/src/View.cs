@@ -328,15 +328,15 @@ namespace LorvaVel.EntityModel
 				#endregion
 
 				#region Run Fetch
-				File fl = GetDaltavoFile((Session)session);
+				File file = GetDaltavoFile((Session)session);
 				// Apply copies only the block size, select limit and invalid-field marking to the
 				// file. Locking and KeepLastCount are passed with the call itself.
-				ViewRetrieveSettings oldSettings = AdvancedSettings;
-				oldSettings.Apply(fl);
+				ViewRetrieveSettings settings = AdvancedSettings;
+				settings.Apply(file);
 				long rrn;
 				try
 				{
-					rrn = fl.Fetch(daltavoFields.ToArray(), daltavoKeyFields.ToArray(), whereClause, true, oldSettings.LockRow, oldSettings.KeepLastCount);
+					rrn = file.Fetch(daltavoFields.ToArray(), daltavoKeyFields.ToArray(), whereClause, true, settings.LockRow, settings.KeepLastCount);
 				}
 				catch (WhereClauseException ex)
 				{
@@ -344,9 +344,9 @@ namespace LorvaVel.EntityModel
 				}
 				// A return code of "NR" means no record matched. It is checked before ThrowOnFail
 				// so that a missing row gives null rather than an exception.
-				if (fl.ReturnCode == "NR")
+				if (file.ReturnCode == "NR")
 					return null;
-				ExceptionHelper.ThrowOnFail(fl);
+				ExceptionHelper.ThrowOnFail(file);
 				#endregion
 
 				#region Move Daltavo Values to DataObject
@@ -379,9 +379,9 @@ namespace LorvaVel.EntityModel
 					foreach (Field f in BaseTemplate.KeyFields)
 					{
 						// This lookup needs every base key field to be either fetched or supplied.
-						// Step 254 guarantees this when columns are listed.
-						LorvaVel.Field w = keyMatches[f.Name];
-						object key = f.GetRuntimeValue(w);
+						// GetRetrieveInfo adds the key fields to listed columns when row identity is off.
+						LorvaVel.Field keyField = keyMatches[f.Name];
+						object key = f.GetRuntimeValue(keyField);
 						predefinedKeys.Add(key);
 					}
 
@@ -579,25 +579,25 @@ namespace LorvaVel.EntityModel
 				#endregion
 
 				#region Run Select
-				File fl = GetDaltavoFile((Session)session);
-				ViewRetrieveSettings oldSettings = AdvancedSettings;
-				oldSettings.Apply(fl);
+				File file = GetDaltavoFile((Session)session);
+				ViewRetrieveSettings settings = AdvancedSettings;
+				settings.Apply(file);
 
 				// Select takes the inverse of exactKeyMatch. When a relationship is given, false
 				// is always passed, whatever the caller asked for.
-				bool exactKeyMatch2 = !exactKeyMatch;
+				bool genericKeySearch = !exactKeyMatch;
 				if (relationship != null)
-					exactKeyMatch2 = false;
+					genericKeySearch = false;
 				System.Data.DataTable table;
 				try
 				{
-					table = fl.Select(daltavoFields.ToArray(), daltavoKeyFields.ToArray(), exactKeyMatch2, whereClause, true, oldSettings.LockRow, oldSettings.ReadBackwards, oldSettings.UseKeyAsStartingPosition);
+					table = file.Select(daltavoFields.ToArray(), daltavoKeyFields.ToArray(), genericKeySearch, whereClause, true, settings.LockRow, settings.ReadBackwards, settings.UseKeyAsStartingPosition);
 				}
 				catch (WhereClauseException ex)
 				{
 					throw new WhereClauseSyntaxErrorException(ex.Message);
 				}
-				ExceptionHelper.ThrowOnFail(fl);
+				ExceptionHelper.ThrowOnFail(file);
 				#endregion
 
 				#region Move Daltavo Values to DataObjects
