@@ -445,13 +445,13 @@ namespace LorvaVel
 
            // Any integer is accepted, named or not, e.g. "12" becomes (LogLevel)12; text matching
            // nothing above throws FormatException here.
-           int ill = System.Convert.ToInt32(ll, CultureInfo.InvariantCulture); //Can throw an exception
-           if (ill < 0)
+           int numericLevel = System.Convert.ToInt32(ll, CultureInfo.InvariantCulture); //Can throw an exception
+           if (numericLevel < 0)
            {
                // Every negative number maps to Always.
                return LogLevel.Always;
            }
-           return (LogLevel)ill;
+           return (LogLevel)numericLevel;
        }
 
         /// <summary>

@@ -311,7 +311,7 @@ namespace LorvaVel
         public WorkingList WorkingList(String name, int maxEntries, params Field[] fields)
         {
             WorkingList workingList = null;
-            List<FieldDefinition> uasynchronizedFields = new List<FieldDefinition>();
+            List<FieldDefinition> unsynchronizedFields = new List<FieldDefinition>();
             string k = name.ToUpper();
             bool found = m_WorkingLists.TryGetValue(k, out workingList);
             if (!found)
@@ -326,13 +326,13 @@ namespace LorvaVel
                     f.Definition.ResolveName();
                     if (!f.Definition.Synchronized)
                     {
-                        uasynchronizedFields.Add(f.Definition);
+                        unsynchronizedFields.Add(f.Definition);
                     }
                 }
 
-                if (uasynchronizedFields.Count > 0)
+                if (unsynchronizedFields.Count > 0)
                 {
-                    m_OwnerSession.SynchronizeFields(uasynchronizedFields);
+                    m_OwnerSession.SynchronizeFields(unsynchronizedFields);
                 }
 
                 workingList = new WorkingList(name, maxEntries, 0, fieldDefinitions, m_Strings);
@@ -358,7 +358,7 @@ namespace LorvaVel
             object[] exchangeListOutValues = null;
             XComField[] exchangeListInDefinitions = null;
             object[] exchangeListInValues = null;
-            List<FieldDefinition> uasynchronizedFields = new List<FieldDefinition>();
+            List<FieldDefinition> unsynchronizedFields = new List<FieldDefinition>();
             String functionReturnCode = "";
 
             m_Log.Log(LogLevel.Debug, "Call", "Started");
@@ -394,7 +394,7 @@ namespace LorvaVel
                             f.Definition.ResolveName();
                             if (!f.Definition.Synchronized)
                             {
-                                uasynchronizedFields.Add(f.Definition);
+                                unsynchronizedFields.Add(f.Definition);
                             }
                             exchangeListOutDefinitions[j] = f.Definition.XComField;
                             // Values are taken at call time, so changes to passed fields after
@@ -416,7 +416,7 @@ namespace LorvaVel
                             f.Definition.ResolveName();
                             if (!f.Definition.Synchronized)
                             {
-                                uasynchronizedFields.Add(f.Definition);
+                                unsynchronizedFields.Add(f.Definition);
                             }
                             exchangeListInDefinitions[j] = f.Definition.XComField;
                             j++;
@@ -433,11 +433,11 @@ namespace LorvaVel
                         }
 
                         // Synchronize all fields
-                        if (uasynchronizedFields.Count > 0)
+                        if (unsynchronizedFields.Count > 0)
                         {
                             // Synchronizing may replace a definition's XComField, so the arrays
                             // are rebuilt to hold the updated definitions.
-                            m_OwnerSession.SynchronizeFields(uasynchronizedFields);
+                            m_OwnerSession.SynchronizeFields(unsynchronizedFields);
 
                             if (m_ExchangeListOut != null)
                             {

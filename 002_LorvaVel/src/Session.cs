@@ -499,8 +499,8 @@ namespace LorvaVel
 
                 foreach (XComMessage thisMessage in connectMessages)
                 {
-                    StatusMessage fatMessage = new StatusMessage(thisMessage.MessageId, thisMessage.MessageFile, thisMessage.Text1stLevel, thisMessage.Text2ndLevelLength, thisMessage.Text2ndLevel);
-                    m_Messages.Add(fatMessage);
+                    StatusMessage statusMessage = new StatusMessage(thisMessage.MessageId, thisMessage.MessageFile, thisMessage.Text1stLevel, thisMessage.Text2ndLevelLength, thisMessage.Text2ndLevel);
+                    m_Messages.Add(statusMessage);
                 }
             }
         }

@@ -412,7 +412,7 @@ namespace Daltavo.VisualStudio
         /// <param name="valueToCheck">The value to check.</param>
         /// <param name="flag">The flag.</param>
         /// <returns><sees langword="yes"/> if value set; otherwise, <seealso langword="no"/>.</returns>
-        private bool Yes(EntityRefreshBehaviour valueToCheck, EntityRefreshBehaviour flag)
+        private bool HasFlag(EntityRefreshBehaviour valueToCheck, EntityRefreshBehaviour flag)
         {
             return ((valueToCheck & flag) != 0);
         }
@@ -1053,7 +1053,7 @@ namespace Daltavo.VisualStudio
                 if (data != null)
                 {
                     Entity rootEntity = data.Entity;
-                    if (Yes(mode, EntityRefreshBehaviour.Self))
+                    if (HasFlag(mode, EntityRefreshBehaviour.Self))
                     {
                         RefreshNodeSelfOnly(rootNode);
                     }
@@ -1062,8 +1062,8 @@ namespace Daltavo.VisualStudio
                     // instead.
                     if (IsChildrenRetrieved(rootNode))
                     {
-                        if (Yes(mode, EntityRefreshBehaviour.ImmediateSubEntities)
-                            || Yes(mode, EntityRefreshBehaviour.AllSubEntities))
+                        if (HasFlag(mode, EntityRefreshBehaviour.ImmediateSubEntities)
+                            || HasFlag(mode, EntityRefreshBehaviour.AllSubEntities))
                         {
                             // Existing children are indexed by entity key so the refresh can tell
                             // which fetched entities already have a node. If two nodes share a
@@ -1117,7 +1117,7 @@ namespace Daltavo.VisualStudio
                                     RefreshNodeSelfOnly(node);
                                     // Recursion passes AllSubEntities only, without Self, because
                                     // RefreshNodeSelfOnly has just updated this child.
-                                    if (Yes(mode, EntityRefreshBehaviour.AllSubEntities))
+                                    if (HasFlag(mode, EntityRefreshBehaviour.AllSubEntities))
                                         RefreshNodeUI(node, EntityRefreshBehaviour.AllSubEntities);
                                 }
                             }

@@ -570,18 +570,18 @@ namespace Daltavo.VisualStudio
                         // Compile the code
                         CSharpCodeProvider csProvider = new CSharpCodeProvider();
                         {
-                            var compilerpParams = new CompilerParameters();
+                            var compilerParams = new CompilerParameters();
                             {
                                 // Generate an assembly
-                                compilerpParams.OutputAssembly = assemblyFileName;
-                                compilerpParams.GenerateExecutable = true;
-                                compilerpParams.IncludeDebugInformation = false;
-                                compilerpParams.GenerateInMemory = false;
-                                compilerpParams.WarningLevel = 3;
-                                compilerpParams.TreatWarningsAsErrors = false;
+                                compilerParams.OutputAssembly = assemblyFileName;
+                                compilerParams.GenerateExecutable = true;
+                                compilerParams.IncludeDebugInformation = false;
+                                compilerParams.GenerateInMemory = false;
+                                compilerParams.WarningLevel = 3;
+                                compilerParams.TreatWarningsAsErrors = false;
                                 // "/target:library" makes the output a DLL, and "/optimize" turns
                                 // on compiler optimizations.
-                                compilerpParams.CompilerOptions = "/target:library /optimize";
+                                compilerParams.CompilerOptions = "/target:library /optimize";
 
                                 // Add the assembly references
                                 string directory = Path.GetDirectoryName(Application.ExecutablePath);
@@ -591,13 +591,13 @@ namespace Daltavo.VisualStudio
 
                                 // Framework assemblies are given by name and resolved by the
                                 // compiler.
-                                compilerpParams.ReferencedAssemblies.Add("mscorlib.dll");
-                                compilerpParams.ReferencedAssemblies.Add("System.dll");
-                                compilerpParams.ReferencedAssemblies.Add("System.Data.dll");
-                                compilerpParams.ReferencedAssemblies.Add("System.Xml.dll");
-                                compilerpParams.ReferencedAssemblies.Add(Path.Combine(directory, "EntityModel.dll"));
+                                compilerParams.ReferencedAssemblies.Add("mscorlib.dll");
+                                compilerParams.ReferencedAssemblies.Add("System.dll");
+                                compilerParams.ReferencedAssemblies.Add("System.Data.dll");
+                                compilerParams.ReferencedAssemblies.Add("System.Xml.dll");
+                                compilerParams.ReferencedAssemblies.Add(Path.Combine(directory, "EntityModel.dll"));
 
-                                CompilerResults results = csProvider.CompileAssemblyFromSource(compilerpParams, compilationUnitCode);
+                                CompilerResults results = csProvider.CompileAssemblyFromSource(compilerParams, compilationUnitCode);
                                 if (results.Errors.Count > 0)
                                 {
                                     // The form gets the generated source along with the results so

@@ -633,21 +633,21 @@ namespace LorvaVel.EntityModel
 
                     // The failure message names the queue as library/queue when a library was
                     // given.
-                    string wwho;
+                    string queueOrUserName;
                     if (queueName != null)
                     {
-                        wwho = queueName;
+                        queueOrUserName = queueName;
                         if (libraryName != null)
                         {
-                            wwho = libraryName + "/" + wwho;
+                            queueOrUserName = libraryName + "/" + queueOrUserName;
                         }
                     }
                     else
                     {
-                        wwho = userName;
+                        queueOrUserName = userName;
                     }
 
-                    throw new IbmGetSpoolFileListException(string.Format(message, who, wwho));
+                    throw new IbmGetSpoolFileListException(string.Format(message, who, queueOrUserName));
                 }
 
                 foreach (IBMiSpoolFile peer in peers)

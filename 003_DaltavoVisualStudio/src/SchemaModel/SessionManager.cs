@@ -86,16 +86,16 @@ namespace Daltavo.VisualStudio.SchemaModel
 
                     // Tracing is turned on only when the variable is "1", "on", "enabled" or
                     // "yes", ignoring case and surrounding blanks.
-                    string u8repexpTraceEnvValue = Environment.GetEnvironmentVariable("LOPENNET_REPEXP_TRACE");
-                    if (u8repexpTraceEnvValue != null)
+                    string traceSetting = Environment.GetEnvironmentVariable("LOPENNET_REPEXP_TRACE");
+                    if (traceSetting != null)
                     {
-                        u8repexpTraceEnvValue = u8repexpTraceEnvValue.Trim().ToLower();
+                        traceSetting = traceSetting.Trim().ToLower();
                     }
 
-                    if (u8repexpTraceEnvValue == "1" ||
-                        u8repexpTraceEnvValue == "on" ||
-                        u8repexpTraceEnvValue == "enabled" ||
-                        u8repexpTraceEnvValue == "yes")
+                    if (traceSetting == "1" ||
+                        traceSetting == "on" ||
+                        traceSetting == "enabled" ||
+                        traceSetting == "yes")
                     {
                         session.XRunExceptionalArguments = "ITRO=Y ITRL=9 ITRC=ALL ITRM=999999999";
                     }

@@ -98,7 +98,7 @@ namespace Daltavo.VisualStudio.ComponentModel.Generator
 					{
 						// A property counts as accessible if any one of its accessors is visible;
 						// properties with no visible accessor leave it false.
-						bool accessibe = false;
+						bool accessible = false;
 						// Property can be fragmented to Set and Get method which we cannot access
 						if (member is PropertyInfo)
 						{
@@ -106,21 +106,21 @@ namespace Daltavo.VisualStudio.ComponentModel.Generator
 							MethodInfo[] accessors = pi.GetAccessors();
 							foreach (MethodInfo m in accessors)
 							{
-								accessibe = IsMemberVisible((int)m.Attributes);
-								if (accessibe)
+								accessible = IsMemberVisible((int)m.Attributes);
+								if (accessible)
 									break;
 							}
 						}
 						else if (member is MethodInfo)
 						{
-							accessibe = IsMemberVisible((int)((MethodInfo)member).Attributes);
+							accessible = IsMemberVisible((int)((MethodInfo)member).Attributes);
 						}
 						else if (member is FieldInfo)
 						{
-							accessibe = IsMemberVisible((int)((System.Reflection.FieldInfo)member).Attributes);
+							accessible = IsMemberVisible((int)((System.Reflection.FieldInfo)member).Attributes);
 						}
 						// if we can access it, then add
-						if (accessibe)
+						if (accessible)
 						{
 							string key = GetNameKey(member.Name);
 							useNames[key] = true;

@@ -285,10 +285,10 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
                         if (call1ReturnCodeField.Value == "OK")
                         {
                             // Load the field into the Field collection
-                            FieldExtendedInfo effieldInfo = null;
+                            FieldExtendedInfo fieldExtendedInfo = null;
                             if (includeExtended)
                             {
-                                effieldInfo = new FieldExtendedInfo(call1FieldEditcodeField.Value, call1FieldDefaultValueField.Value,
+                                fieldExtendedInfo = new FieldExtendedInfo(call1FieldEditcodeField.Value, call1FieldDefaultValueField.Value,
                                     call1FieldLabelField.Value, call1FieldColumnHeading1Field.Value, call1FieldColumnHeading2Field.Value,
                                     call1FieldColumnHeading3Field.Value, call1FieldKeyboardShiftField.Value, call1FieldInputAttributesField.Value);
                             }
@@ -301,15 +301,15 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
                                 var f = new Field(this, call1InFieldIdField.Value, call1FieldLongNameField.Value,
                                     call1InFieldIdField.Value, call1FieldLongNameField.Value, call1FieldDescriptionField.Value,
                                     type.Value, call1FieldLengthField.Value, call1FieldDecPlacesField.Value,
-                                    call1FieldReferenceFieldField.Value, GetFieldExtendedInfo, effieldInfo);
+                                    call1FieldReferenceFieldField.Value, GetFieldExtendedInfo, fieldExtendedInfo);
                                 constructedObjects.Add(f);
                             }
-                            else if (effieldInfo != null)
+                            else if (fieldExtendedInfo != null)
                             {
                                 // When only extended info is asked for, the list holds
                                 // FieldExtendedInfo objects instead of Field objects, so callers
                                 // must know which mode they asked for.
-                                constructedObjects.Add(effieldInfo);
+                                constructedObjects.Add(fieldExtendedInfo);
                             }
                         }
                     }
@@ -620,8 +620,8 @@ namespace Daltavo.VisualStudio.SchemaModel.Raw
                         codepage = GetDefaultCodepage(name);
                     }
                     var isDefault = getIsDefaultField.Value == "Y";
-                    var describable = getLanguageDescField.Value;
-                    var l = new Language(this, name, name, describable, codepage, isDefault);
+                    var description = getLanguageDescField.Value;
+                    var l = new Language(this, name, name, description, codepage, isDefault);
                     result[l.Name.Trim().ToUpperInvariant()] = l;
                 }
             }
