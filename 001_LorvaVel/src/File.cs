@@ -401,7 +401,7 @@ namespace LorvaVel
 					DataTable fetchResult = new DataTable();
 					DataTable validFields = new DataTable();
 
-					System.Type uintType = System.Type.GetType("System.UInt32");
+					System.Type uintType = typeof(uint);
 
 					foreach (Field f in fieldsToInsert)
 					{
@@ -468,8 +468,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);
@@ -513,8 +512,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);
@@ -616,8 +614,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);
@@ -664,7 +661,7 @@ namespace LorvaVel
 					DataTable fetchResult = new DataTable();
 					DataTable validFields = new DataTable();
 
-					System.Type uintType = System.Type.GetType("System.UInt32");
+					System.Type uintType = typeof(uint);
 
 					foreach (Field f in fieldsToUpdate)
 					{
@@ -728,8 +725,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);
@@ -777,7 +773,7 @@ namespace LorvaVel
 					DataTable fetchResult = new DataTable();
 					DataTable validFields = new DataTable();
 
-					System.Type uintType = System.Type.GetType("System.UInt32");
+					System.Type uintType = typeof(uint);
 
 					foreach (Field f in fieldsToUpdate)
 					{
@@ -857,8 +853,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);
@@ -906,7 +901,7 @@ namespace LorvaVel
 					DataTable fetchResult = new DataTable();
 					DataTable validFields = new DataTable();
 
-					System.Type uintType = System.Type.GetType("System.UInt32");
+					System.Type uintType = typeof(uint);
 
 					foreach (Field f in fieldsToRetrieve)
 					{
@@ -959,8 +954,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);
@@ -1021,7 +1015,7 @@ namespace LorvaVel
 					DataTable fetchResult = new DataTable();
 					DataTable validFields = new DataTable();
 
-					System.Type uintType = System.Type.GetType("System.UInt32");
+					System.Type uintType = typeof(uint);
 
 					foreach (Field f in fieldsToRetrieve)
 					{
@@ -1103,8 +1097,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);
@@ -1167,7 +1160,7 @@ namespace LorvaVel
 					DataTable fetchResult = new DataTable();
 					DataTable validFields = new DataTable();
 
-					System.Type uintType = System.Type.GetType("System.UInt32");
+					System.Type uintType = typeof(uint);
 
 					foreach (Field f in fieldsToRetrieve)
 					{
@@ -1241,8 +1234,7 @@ namespace LorvaVel
 				if (m_OwnerSession.Connected)
 				{
 					// Retrieve messages
-					List<XComMessage> messages = new List<XComMessage>();
-					messages = m_OwnerSession.Comms.GetMessages();
+					List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
 					foreach (XComMessage m in messages)
 					{
 						StatusMessage message = new StatusMessage(m.MessageId, m.MessageFile, m.Text1stLevel, m.Text2ndLevelLength, m.Text2ndLevel);

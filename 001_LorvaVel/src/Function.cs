@@ -566,8 +566,7 @@ namespace LorvaVel
         if (m_OwnerSession.Connected)
         {
           // Cannot fail because of structural validations
-          List<XComMessage> messages = new List<XComMessage>();
-          messages = m_OwnerSession.Comms.GetMessages();
+          List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
           foreach (XComMessage msg in messages)
           {
             StatusMessage lMessage = new StatusMessage(

@@ -503,8 +503,7 @@ namespace LorvaVel
             {
                 // Server messages are gathered in finally so they reach Messages on success and on
                 // every exception, including a licence failure.
-                List<XComMessage> xcomMessages = new List<XComMessage>();
-                xcomMessages = Comms.GetMessages();
+                List<XComMessage> xcomMessages = Comms.GetMessages();
 
                 foreach (XComMessage msg in xcomMessages)
                 {

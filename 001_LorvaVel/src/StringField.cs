@@ -34,7 +34,7 @@ namespace LorvaVel
                 // the stored array, so later reads skip this conversion.
                 if((m_Definition.Type == FieldType.Binary) || (m_Definition.Type == FieldType.Varbinary))
                 {
-                    if(base.Value.GetType() == System.Type.GetType("System.Byte[]"))
+                    if(base.Value.GetType() == typeof(byte[]))
                     {
                         byte[] buffer = ((Byte[])(base.Value));
                         char[] chars = new char[buffer.Length];

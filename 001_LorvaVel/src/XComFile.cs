@@ -1565,7 +1565,7 @@ namespace LorvaVel
 						if (! fieldValue.SqlNull)
 						{
 							//Do a check on this field - if its being returned as a string convert from a byte array into a string
-							if (resultTable.Columns[field.Name].DataType == Type.GetType("System.String"))
+							if (resultTable.Columns[field.Name].DataType == typeof(string))
 							{
 								row[field.Name] = XComField.ByteArrayToByteString((byte[]) fieldValue.Value);
 							}

@@ -206,7 +206,7 @@ namespace LorvaVel
                 for (uint i = 5; i > 0; i--)
                 {
                     dataConversion.XConvertDataToServer(
-                    Convert.ToInt32(3),
+                    3,
                     charBuffer2,
                     connectionType,
                     false,
@@ -214,7 +214,7 @@ namespace LorvaVel
                     false,
                     m_Buffer,
                     locationInBuffer);
-                    locationInBuffer += Convert.ToInt32(3);
+                    locationInBuffer += 3;
                 }
 
                 charBuffer[0] = (char)'N';

@@ -104,24 +104,24 @@ namespace LorvaVel
 
                 // Client Page Size.
                 dataConversion.ConvertNumeric(m_PageSize, 'S', m_Buffer, locationInBuffer);
-                locationInBuffer += Convert.ToInt32(2);
+                locationInBuffer += 2;
 
                 // Reserved.
-                for (uint i = Convert.ToUInt32(2); i > 0; i--)
+                for (uint i = 2; i > 0; i--)
                 {
                     m_Buffer[locationInBuffer] = (byte)0;
                     locationInBuffer++;
                 }
 
                 // Zero total byte counter.
-                for (uint i = Convert.ToUInt32(12); i > 0; i--)
+                for (uint i = 12; i > 0; i--)
                 {
                     m_Buffer[locationInBuffer] = 255;
                     locationInBuffer++;
                 }
 
                 // Zero total byte counter.
-                for (uint i = Convert.ToUInt32(12); i > 0; i--)
+                for (uint i = 12; i > 0; i--)
                 {
                     m_Buffer[locationInBuffer] = (byte)0;
                     locationInBuffer++;
@@ -142,7 +142,7 @@ namespace LorvaVel
 
                 // 7 * reserved
                 byte reserved = m_Buffer[locationInBuffer - 1];
-                for (uint i = Convert.ToUInt32(7); i > 0; i--)
+                for (uint i = 7; i > 0; i--)
                 {
                     m_Buffer[locationInBuffer] = reserved;
                     locationInBuffer++;
@@ -150,7 +150,7 @@ namespace LorvaVel
 
                 // sortlist version.
                 dataConversion.ConvertNumeric(m_ListVersion, 'S', m_Buffer, locationInBuffer);
-                locationInBuffer += Convert.ToInt32(2);
+                locationInBuffer += 2;
 
             }
             // Unlike the other object records, the block size here includes the 68-byte header.

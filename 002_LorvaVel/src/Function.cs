@@ -492,8 +492,7 @@ namespace LorvaVel
                 // still reach Messages.
                 if (m_OwnerSession.Connected)
                 {
-                    List<XComMessage> messages = new List<XComMessage>();
-                    messages = m_OwnerSession.Comms.GetMessages();
+                    List<XComMessage> messages = m_OwnerSession.Comms.GetMessages();
                     foreach (XComMessage message in messages)
                     {
                         StatusMessage status = new StatusMessage(message.MessageId, message.MessageFile, message.Text1stLevel, message.Text2ndLevelLength, message.Text2ndLevel);

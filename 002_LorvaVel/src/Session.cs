@@ -494,8 +494,7 @@ namespace LorvaVel
             {
                 // The finally block copies communication messages into Messages even when
                 // connecting throws, so callers can inspect why the attempt failed.
-                List<XComMessage> connectMessages = new List<XComMessage>();
-                connectMessages = Comms.GetMessages();
+                List<XComMessage> connectMessages = Comms.GetMessages();
 
                 foreach (XComMessage thisMessage in connectMessages)
                 {
