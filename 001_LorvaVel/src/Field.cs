@@ -354,7 +354,7 @@ namespace LorvaVel
             return sValue;
         }
         #endregion
-        #region IClonable Members
+        #region ICloneable Members
 
         public object Clone()
         {

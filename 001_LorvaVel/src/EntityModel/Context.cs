@@ -2527,7 +2527,7 @@ namespace LorvaVel.EntityModel
     }
     #endregion
 
-    #region To be refactored...
+    #region Update multiple rows
     /// <summary>
     /// Sets or deletes many rows at once by key values and a where condition, then commits unless a
     /// manual transaction is open. The key values pair by index with the template's key fields.
