@@ -20,8 +20,8 @@ namespace Tests.EntityModelJobs
         static Assembly Build()
         {
             string root = Path.GetDirectoryName(typeof(GeneratedModel).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(root, "005_DaltavoVisualStudio"))) root = Path.GetDirectoryName(root);
-            Assembly designer = Assembly.LoadFrom(Path.Combine(root, "005_DaltavoVisualStudio", "bin", "Release", "net48", "Daltavo.exe"));
+            while (!Directory.Exists(Path.Combine(root, "Daltavo"))) root = Path.GetDirectoryName(root);
+            Assembly designer = Assembly.LoadFrom(Path.Combine(root, "Daltavo", "bin", "Release", "net48", "Daltavo.exe"));
             Type generatorType = designer.GetType("Daltavo.VisualStudio.ComponentModel.CodeGenerator", true);
             var code = new StringWriter();
             generatorType.GetMethod("GenerateCode").Invoke(Activator.CreateInstance(generatorType),

@@ -86,7 +86,7 @@ namespace LorvaVel
 
         /// <summary>
         /// Numbers of the messages that the runtime's exceptions format; the texts are in the
-        /// embedded MultilingualStrings.x_{eng,fra,jpn}.txt.gz tables (sources in 001_LorvaVel/src/Resources).
+        /// embedded MultilingualStrings.x_{eng,fra,jpn}.txt.gz tables (sources in LorvaVel/Resources).
         /// </summary>
         public static class ReasonCode
         {
