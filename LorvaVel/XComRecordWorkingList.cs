@@ -83,13 +83,11 @@ namespace LorvaVel
         public int BufferRecordData( bool connected, ConnectionType connectionType, XComDataConversion dataConversion,
             XComField field, XComFieldValue value )
         {
+            //Convert to server data type - after last field in row filler part will add
             // The caller sends the record before it would pass the buffer's 32025 bytes, for
             // every connection type.
-            int bufferLength = m_Buffer.Length;
-
-            //Convert to server data type - after last field in row filler part will add
             int convertedLength = dataConversion.ConvertVectorToServer( field, value,
-                bufferLength - m_BufferPosition, connectionType, m_Buffer, m_BufferPosition );
+                m_Buffer.Length - m_BufferPosition, connectionType, m_Buffer, m_BufferPosition );
 
             m_BufferPosition += convertedLength;
 

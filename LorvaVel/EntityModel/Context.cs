@@ -1973,16 +1973,12 @@ namespace LorvaVel.EntityModel
                     }
 
                     // -----------------------
+                }
 
-                    // throw exception so that context (ADO.NET) gets data rows to handle identifying properties
-                    if (updateException != null)
-                        throw updateException;
-                }
-                else if (updateException != null)
-                {
-                    // ValidateChanges passes unexpected exceptions on as well.
+                // throw exception so that context (ADO.NET) gets data rows to handle identifying properties;
+                // ValidateChanges passes it on as well
+                if (updateException != null)
                     throw updateException;
-                }
             }
             finally
             {
