@@ -356,9 +356,7 @@ namespace LorvaVel.EntityModel
 
 		public static implicit operator DateTimeExpression<T>(DateTime value)
 		{
-			// This converts with FieldType.Time, the same as TimeExpression, not with the date or
-			// timestamp type.
-			var str = Field.GetDbValue(value, FieldType.Time).ToString();
+			var str = Field.GetDbValue(value, FieldType.Datetime).ToString();
 			return new DateTimeExpression<T>("'" + str + "'");
 		}
 

@@ -14,6 +14,8 @@ namespace Tests.EntityModel
                 .Or(StringExpression<Customer>.Column("NAME") != DbValue.Null);
 
             Assert.Equal("(((NAME=='O''Neil')&&(CUSNO>=5))||(NAME<>:SQLNULL))", condition.GetString());
+            Assert.Equal("(CREATED>='2020-03-05 14:07:09')",
+                (DateTimeExpression<Customer>.Column("CREATED") >= new System.DateTime(2020, 3, 5, 14, 7, 9)).GetString());
 
             // numbers are written with a point whatever the culture
             System.Globalization.CultureInfo saved = System.Threading.Thread.CurrentThread.CurrentCulture;
