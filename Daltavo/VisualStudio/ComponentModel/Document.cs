@@ -168,12 +168,13 @@ namespace Daltavo.VisualStudio.ComponentModel
 
 		/// <summary>
 		/// Resets identities, maps and state for a fresh or loaded tree. With no root given, it
-		/// builds an empty Schema. The contentCache argument is not used here.
+		/// builds an empty Schema. The cached XML becomes the text the tree was read from, or none.
 		/// </summary>
 		private void Initialize(Schema root, ContentCache contentCache)
 		{
 			nextRuntimeIdentity = RuntimeIdentity.First;
 			isDirty = false;
+			this.contentCache = contentCache;
 
 			this.operationContext = null;
 
