@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Daltavo.VisualStudio;
 using ComponentModelEditor = Daltavo.VisualStudio.ComponentModel.ComponentModelEditor;
+using MTextRuntimeContainer = Daltavo.VisualStudio.ComponentModel.MTextRuntimeContainer;
 using Daltavo.VisualStudio.RepositoryExplorer;
 using Tests.StandIn;
 using Xunit;
@@ -99,6 +100,11 @@ namespace Tests.RepositoryExplorer
                     Run(editor.Document.EntityContainer.RootEntity, Resources.ModelEditorRefreshObjects);
                 Assert.Equal(new[] { "Customer master", "Account balance", "Order totals" }, new[] { customers.Description, balance.Description, totals.Description });
                 Assert.Equal("Welcome", welcome.TextContainer["ENG"]);
+
+                // texts are saved as the model is and read back in place, a '!' or '@' included
+                welcome.TextContainer[1, "ENG"] = "!Hello @ once";
+                MTextRuntimeContainer saved = MTextRuntimeContainer.Parse(welcome.TextContainer.ToString(), welcome);
+                Assert.Equal(new[] { "Welcome", "!Hello @ once" }, new[] { saved[0, "ENG"], saved[1, "ENG"] });
             }
         }
     }

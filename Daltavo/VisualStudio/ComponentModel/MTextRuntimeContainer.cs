@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Daltavo.VisualStudio.ComponentModel.PersistentObjects;
 
 namespace Daltavo.VisualStudio.ComponentModel
@@ -85,7 +86,9 @@ namespace Daltavo.VisualStudio.ComponentModel
 					{
 						text = "";
 					}
-					text = text.Replace("@", "@!"); // escape it
+					// '@' is escaped as "@!". A run of '!' at the start of a text or after an '@' is
+					// doubled, so a text beginning with '!' is told apart from an escaped '@'.
+					text = Regex.Replace(text, "(@|^)(!*)", m => m.Groups[1].Value.Replace("@", "@!") + m.Groups[2].Value + m.Groups[2].Value);
 
 					bits.Add(text);
 				}
@@ -119,9 +122,10 @@ namespace Daltavo.VisualStudio.ComponentModel
 				{
 					str = "";
 				}
-				// Escaped "@!" is hidden behind \x01 before splitting and restored per field, so
-				// only bare "@" separates fields.
-				str = str.Replace("@!", "\x01"); // Don't want it to match the @ separators
+				// After an '@', an odd run of '!' is an escaped '@' and an even run a separator; either
+				// way the run was doubled. The escaped '@' is hidden behind \x01 before splitting and
+				// restored per field, so only bare "@" separates fields.
+				str = Regex.Replace(str, "(@|^)(!*)", m => (m.Groups[2].Length % 2 == 1 ? "\x01" : m.Groups[1].Value) + new string('!', m.Groups[2].Length / 2));
 				bits = str.Split(new char[] { '@' });
 			}
 
