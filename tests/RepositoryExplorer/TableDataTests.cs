@@ -147,6 +147,18 @@ namespace Tests.RepositoryExplorer
                     Click(ui, "cancelButton");
                 Assert.Equal(before, Rows(ui));
                 Assert.True(Part<DataGridView>(ui, "dataGridView").ReadOnly);
+
+                // a row still being edited is cancelled too
+                DataGridView grid = Part<DataGridView>(ui, "dataGridView");
+                Click(ui, "editButton");
+                grid.CurrentCell = grid.Rows[0].Cells[1];
+                DataRowView editing = (DataRowView)grid.Rows[0].DataBoundItem;
+                editing.BeginEdit();
+                editing["CUSTNAME"] = "Pending";
+                using (new Answers(Press(DialogResult.Yes)))
+                    Click(ui, "cancelButton");
+                ((CurrencyManager)grid.BindingContext[Data(ui)]).EndCurrentEdit();
+                Assert.Equal(before, Rows(ui));
             }
         }
     }

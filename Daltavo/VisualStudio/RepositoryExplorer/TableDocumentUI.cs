@@ -288,7 +288,10 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
         {
             DataTable dt = DataTable;
             bool proceedToCancel = true;
-            // With no changes, edit mode is left without asking.
+            // A cell or row still being edited is ended first, so it counts as a change and is
+            // reverted with the others. With no changes, edit mode is left without asking.
+            if (dt != null && dataGridView.EndEdit())
+                ((CurrencyManager)this.dataGridView.BindingContext[dt]).EndCurrentEdit();
             if (dt != null && dt.GetChanges() != null)
             {
                 proceedToCancel = Utility.Ask(Resources.QueryCancelTableContentEdit);
