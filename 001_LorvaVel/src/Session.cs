@@ -2397,10 +2397,8 @@ namespace LorvaVel
                 if (fileContentByte != null)
                 {
                     short counter = 0;
-                    // Bytes are sent in 4096-byte records. The last record is always a full
-                    // 4096-byte array, so it is padded with zeros after the real data. For
-                    // example, 5000 bytes become two records, the second holding 904 bytes
-                    // followed by 3192 zeros.
+                    // Bytes are sent in 4096-byte records. The last record carries only its
+                    // counter bytes, so 5000 bytes become records of 4096 and 904 bytes.
                     byte[] workingArray = new byte[4096];
                     foreach (byte b in fileContentByte)
                     {
@@ -2422,6 +2420,7 @@ namespace LorvaVel
                     }
                     if (counter > 0)
                     {
+                        Array.Resize(ref workingArray, counter);
                         inBinFields[0].Value = workingArray;
                         inWorkingListBin.AddRecord(inBinFields);
                     }   
