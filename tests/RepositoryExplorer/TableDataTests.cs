@@ -100,6 +100,9 @@ namespace Tests.RepositoryExplorer
                 grid.CurrentCell = grid.Rows[0].Cells[1];
                 Click(ui, "insertDbNullButton");
                 Assert.Equal(DBNull.Value, Data(ui).Rows[0]["CUSTNAME"]);
+                grid.CurrentCell = grid.Rows[0].Cells[3];
+                Click(ui, "insertDbNullButton");
+                Assert.Equal(1L, Data(ui).Rows[0]["@RRN"]);
                 using (Answers a = new Answers(Press(DialogResult.Yes)))
                 {
                     Click(ui, "saveButton");

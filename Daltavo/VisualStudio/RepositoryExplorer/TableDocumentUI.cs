@@ -141,7 +141,7 @@ namespace Daltavo.VisualStudio.RepositoryExplorer
         private void setDbNullButton_Click(object sender, EventArgs e)
         {
             DataGridViewCell currentCell = dataGridView.CurrentCell;
-            if (currentCell == null)
+            if (currentCell == null || currentCell.ReadOnly)
             {
                 return;
             }
